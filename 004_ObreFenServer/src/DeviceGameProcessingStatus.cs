@@ -1,0 +1,13 @@
+namespace ObreFen.Server
+{
+    enum DeviceGameProcessingStatus
+    {
+        Starting,
+        StartingRepeat,
+        Started,
+        Stopping,
+        StoppingRepeat,
+        Stopped,
+        StoppedExternal
+    }
+}

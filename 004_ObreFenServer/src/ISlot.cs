@@ -1,0 +1,9 @@
+using ObreFen.Common;
+
+namespace ObreFen.Server
+{
+    internal interface ISlot : ISlotContract
+    {
+        void ValidateFirmwareDependantProperties();
+    }
+}

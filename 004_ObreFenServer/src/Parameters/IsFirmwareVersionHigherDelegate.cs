@@ -1,0 +1,4 @@
+namespace ObreFen.Server.Parameters
+{
+    public delegate bool IsFirmwareVersionHigherDelegate(uint minimumRequieredVersion);
+}

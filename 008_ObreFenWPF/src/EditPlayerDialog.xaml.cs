@@ -1,0 +1,15 @@
+/*
+ * Declares a callback taking a player view model, plus three possible edit outcomes.
+ */
+using ObreFen.WPF.ViewModelLayer;
+
+namespace ObreFen.WPF
+{
+    public delegate void EditPlayerEventHandler(PlayerViewModel dialogReturn);
+
+    public enum EditPlayerDialogResult {
+        Ok,
+        Cancel,
+        Invalid
+    }
+}

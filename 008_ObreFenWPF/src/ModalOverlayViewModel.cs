@@ -1,0 +1,9 @@
+namespace ObreFen.WPF
+{
+	public class ModalOverlayViewModel : BaseModalViewModel
+	{
+		public ModalOverlayViewModel()
+		{
+		}
+	}
+}

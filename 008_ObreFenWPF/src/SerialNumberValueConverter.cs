@@ -1,0 +1,31 @@
+using System;
+using System.Linq;
+using ObreFen.Common;
+using ObreFen.Common.Extensions;
+
+namespace ObreFen.WPF
+{
+    public class SerialNumberValueConverter : IParameterValueConverter<Array, string>
+    {
+        public string Convert(Array input)
+        {
+            if (input == null)
+            {
+                return null;
+            }
+            // Elements that are not bytes are dropped, and the rest are reversed before hex
+            // formatting. For example, {0x01, 0x02} is formatted in the order 0x02, 0x01.
+            return input.OfType<byte>().Reverse().ToArray().ToHexString();
+            
+        }
+
+        public Array ConvertBack(string input)
+        {
+            if (input == null)
+            {
+                return null;
+            }
+            return input.ToBytes1251();
+        }
+    }
+}
