@@ -118,7 +118,7 @@ namespace VisualToPdf.Wpf
                 stream.Seek(0, SeekOrigin.Begin);
 
                 var documentImage = Common.GetInstance(stream);
-                documentImage.ScaleToFit(documentSize);
+                documentImage.ScaleToFit(documentSize.Width, documentSize.Height);
                 documentImage.SetAbsolutePosition(0, 0);
 
                 return documentImage;
