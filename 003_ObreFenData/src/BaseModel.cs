@@ -10,7 +10,7 @@ namespace ObreFen.Data
     public abstract class BaseModel<T> : IBaseDataModel
         where  T : IBaseDataModel
     {
-        protected static LiteDatabase _database;
+        protected static LiteDatabase _database => DbManager.Instance.Database;
 
         public int Id { get; set; }
         public DateTime CreateDatetime { get; set; }
@@ -243,6 +243,16 @@ namespace ObreFen.Data
                 _database.Rollback();
                 return false;
             }
+        }
+
+        public bool Insert()
+        {
+            return Insert((T)(object)this);
+        }
+
+        public bool Update()
+        {
+            return Update((T)(object)this);
         }
 
         public virtual void ResetReferencedProperties()

@@ -5,6 +5,7 @@ using System.Reflection;
 using ObreFen.Common;
 using LiteDB;
 using ObreFen.Data.Database.Enities;
+using ObreFen.Data.Database.LiteDb;
 
 namespace ObreFen.Data
 {
@@ -35,6 +36,29 @@ namespace ObreFen.Data
         {
             get;
         }
+
+        public LiteDbTable<UserRoleData> UserRoleDatas { get; } = new LiteDbTable<UserRoleData>();
+        public LiteDbTable<UserData> UserDatas { get; } = new LiteDbTable<UserData>();
+        public LiteDbTable<PlayerData> PlayerDatas { get; } = new LiteDbTable<PlayerData>();
+        public LiteDbTable<PlayerRoleData> PlayerRoleDatas { get; } = new LiteDbTable<PlayerRoleData>();
+        public LiteDbTable<PlayerRoleParameterData> PlayerRoleParameterDatas { get; } = new LiteDbTable<PlayerRoleParameterData>();
+        public LiteDbTable<PlayerRoleLocalizationData> PlayerRoleLocalizationDatas { get; } = new LiteDbTable<PlayerRoleLocalizationData>();
+        public LiteDbTable<ScenarioData> ScenarioDatas { get; } = new LiteDbTable<ScenarioData>();
+        public LiteDbTable<ScenarioParameterData> ScenarioParameterDatas { get; } = new LiteDbTable<ScenarioParameterData>();
+        public LiteDbTable<ScenarioLocalizationData> ScenarioLocalizationDatas { get; } = new LiteDbTable<ScenarioLocalizationData>();
+        public LiteDbTable<WeaponData> WeaponDatas { get; } = new LiteDbTable<WeaponData>();
+        public LiteDbTable<WeaponParameterData> WeaponParameterDatas { get; } = new LiteDbTable<WeaponParameterData>();
+        public LiteDbTable<GameSessionStatisticData> GameSessionStatistics { get; } = new LiteDbTable<GameSessionStatisticData>();
+        public LiteDbTable<GameStatisticData> GameStatistics { get; } = new LiteDbTable<GameStatisticData>();
+        public LiteDbTable<TeamStatisticData> TeamStatistics { get; } = new LiteDbTable<TeamStatisticData>();
+        public LiteDbTable<DeviceGameStatisticData> DeviceGameStatisticDatas { get; } = new LiteDbTable<DeviceGameStatisticData>();
+        public LiteDbTable<DeviceGameStatisticKillsStatsData> DeviceGameStatisticKillsStatsDatas { get; } = new LiteDbTable<DeviceGameStatisticKillsStatsData>();
+        public LiteDbTable<FiscalStatisticData> FiscalStatisticDatas { get; } = new LiteDbTable<FiscalStatisticData>();
+        public LiteDbTable<TournamentData> TournamentDatas { get; } = new LiteDbTable<TournamentData>();
+        public LiteDbTable<TeamData> TeamDatas { get; } = new LiteDbTable<TeamData>();
+        public LiteDbTable<CategoryData> CategoryDatas { get; } = new LiteDbTable<CategoryData>();
+        public LiteDbTable<TeamCardData> TeamCardDatas { get; } = new LiteDbTable<TeamCardData>();
+        public LiteDbTable<TeamCardPlayerData> TeamCardPlayerDatas { get; } = new LiteDbTable<TeamCardPlayerData>();
 
         public DbManager()
         {

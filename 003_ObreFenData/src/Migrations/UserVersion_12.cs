@@ -3,6 +3,7 @@ namespace ObreFen.Data.Migrations
     using System;
     using System.Linq;
 
+    using ObreFen.Common;
     using ObreFen.Common.Log;
     using ObreFen.Data.Database.Enities;
     using ObreFen.Data.Database.Enities.Enums;

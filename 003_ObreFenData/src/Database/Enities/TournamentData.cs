@@ -1,0 +1,9 @@
+using ObreFen.Common;
+
+namespace ObreFen.Data.Database.Enities
+{
+    public class TournamentData : BaseModel<TournamentData>, ITournamentDataContract
+    {
+        public string TournamentName { get; set; }
+    }
+}
