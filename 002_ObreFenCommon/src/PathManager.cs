@@ -1,0 +1,47 @@
+/*
+ * The program's folders (under the user's local application data folder, see
+ * PathManagerVariables) and the names of the files it writes. Each folder getter creates the
+ * folder when it is missing.
+ */
+using System;
+using System.IO;
+
+namespace ObreFen.Common
+{
+    public static class PathManager
+    {
+        private const string LogsDirectoryName = "Logs";
+
+        public static string ObrefenDataDirectory => Ensure(PathManagerVariables.ObrefenDataDirectory);
+
+        public static string ObrefenLogsDirectory => Ensure(Path.Combine(PathManagerVariables.LocalApplicationDataDirectory, LogsDirectoryName));
+
+        public static string ObrefenSoundsDirectory => Ensure(PathManagerVariables.LocalApplicationSoundsDirectory);
+
+        public static string ObrefenPlayerAvatarsDirectory => Ensure(PathManagerVariables.LocalApplicationPlayerAvatarsDirectory);
+
+        public static string ObrefenScenarioAvatarsDirectory => Ensure(PathManagerVariables.LocalApplicationScenarioAvatarsDirectory);
+
+        public static string GetObrefenUpdateDirectory(bool createIfNotExists)
+        {
+            var directory = PathManagerVariables.LocalApplicationUpdateDirectory;
+            return createIfNotExists ? Ensure(directory) : directory;
+        }
+
+        public static string GetDesktopDirectory() => Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+
+        public static string GetPdfReportFileName(DateTime time) => $"ObreFen_GameReport_{time:yyyy-MM-dd_HH-mm-ss}.pdf";
+
+        public static string GetPdfSessionReportFileName(DateTime time) => $"ObreFen_SessionReport_{time:yyyy-MM-dd_HH-mm-ss}.pdf";
+
+        public static string GetTournamentsPdfReportFileName(DateTime time) => $"ObreFen_TournamentsReport_{time:yyyy-MM-dd_HH-mm-ss}.pdf";
+
+        public static string GetJsonStatisticFileName(DateTime gameStartTime) => $"ObreFen_GameStatistic_{gameStartTime:yyyy-MM-dd_HH-mm-ss}.json";
+
+        private static string Ensure(string directory)
+        {
+            Directory.CreateDirectory(directory);
+            return directory;
+        }
+    }
+}
