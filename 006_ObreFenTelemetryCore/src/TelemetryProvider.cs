@@ -85,7 +85,7 @@ namespace ObreFen.Telemetry.Core
         public static void ReportException(Exception exception)
         {
             var model = Model ?? TelemetrySystemDataModel.LoadFromFile(TelemetryFilePath) ?? new TelemetrySystemDataModel();
-            String directory = Path.Combine(PathManagerVariables.ObrefenDataDirectory, PathManagerVariables.ReportDirectory);
+            String directory = GetDataFilePath(PathManagerVariables.ReportDirectory);
             Directory.CreateDirectory(directory);
             String s = Environment.NewLine;
             File.WriteAllText(Path.Combine(directory, $"{DateTime.Now:yyyyMMdd_HHmmss_fff}_{Guid.NewGuid():N}.txt"),
@@ -116,8 +116,7 @@ namespace ObreFen.Telemetry.Core
 
         private static String GetDataFilePath(String fileName)
         {
-            Directory.CreateDirectory(PathManagerVariables.ObrefenDataDirectory);
-            return Path.Combine(PathManagerVariables.ObrefenDataDirectory, fileName);
+            return Path.Combine(PathManager.ObrefenDataDirectory, fileName);
         }
 
         private static String Send(Func<HttpClient, String> request)
