@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using ObreFen.Common.ParametersIdentity;
+using static ObreFen.Common.ParametersIdentity;
 using ObreFen.Data.Database.Enities;
 using LiteDB;
 
