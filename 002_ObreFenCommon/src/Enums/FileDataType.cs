@@ -16,12 +16,4 @@ namespace ObreFen.Common
         IeeeFloat = 3,
         Extensible = 0xFFFE
     }
-
-    /// <summary>Answer of a yes/no question; Yes is 0.</summary>
-    public enum YesNoDialogResult
-    {
-        Yes,
-        No,
-        Undefined
-    }
 }

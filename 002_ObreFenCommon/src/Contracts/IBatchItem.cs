@@ -1,7 +1,7 @@
 /*
  * Any implementer need only expose a read-only Name string property.
  */
-namespace ObreFen.WPF
+namespace ObreFen.Common
 {
     public interface IBatchItem
     {

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Net.NetworkInformation;
+using ObreFen.Common.Log;
+
+namespace ObreFen.Common
+{
+    /// <summary>What every device (UDP, mobile app, Bluetooth LE) tells about itself.</summary>
+    public interface IDeviceContract
+    {
+        PhysicalAddress MacAddress { get; }
+        string DeviceName { get; }
+        DeviceConnectionType ConnectionType { get; }
+        DeviceStateEnum DeviceState { get; }
+        ProtocolVersion Version { get; }
+        DeviceType Type { get; }
+        bool IsLegacyDevice { get; }
+        bool IsEmulated { get; }
+        bool IsInitialized { get; }
+        ILog DeviceLog { get; }
+        void Log(string message, LogMessageType type);
+    }
+
+    public interface IDevice : IDeviceContract, IDisposable
+    {
+    }
+
+    /// <summary>A device that takes part in games: slots, master slot, game preset state.</summary>
+    public interface IPlayableDeviceContract : IDeviceContract
+    {
+        event Action<IDeviceUpdateArguments> DeviceUpdated;
+        IEnumerable<ISlotContract> Slots { get; }
+        ISlotContract Master { get; }
+        bool IsUnderServerControl { get; }
+        ushort GetCurrentPlayerId();
+        TeamValue GetCurrentTeam();
+        string GetFirmwareInfo();
+    }
+
+    /// <summary>A device a player (from the database or a bound mobile app) is assigned to.</summary>
+    public interface IPlayerAssignedDevice
+    {
+        event Action<IPlayerAssignment> PlayerDataChanged;
+        IPlayerAssignment Player { get; }
+        bool HasAssignment { get; }
+        bool HasAssignmentToMobilePlayer { get; }
+        bool AssignPlayer(IPlayerAssignment player);
+    }
+
+    public interface IPlayerAssignment
+    {
+        event Action PlayerDataChanged;
+        int? PlayerDbId { get; }
+        string PlayerName { get; }
+        string PlayerNickName { get; }
+        string PlayerPhoneNumber { get; }
+        string PlayerImagePath { get; }
+        bool AssignedToMobilePlayer { get; }
+        void UpdatePlayerData(string fullName, string imagePath, DateTime? lastVisitDate);
+        void UpdatePlayerData(string fullName, string nickName, string phoneNumber, string imagePath, DateTime? lastVisitDate);
+        void SetRandomNickName();
+    }
+
+    public enum DeviceUpdateType
+    {
+        DeviceState,
+        SlotState,
+        ParameterValue,
+        UpdateResult,
+        ServerControl,
+        SetGamePreset
+    }
+
+    public interface IDeviceUpdateArguments
+    {
+        DeviceUpdateType UpdateType { get; }
+    }
+
+    /// <summary>Parameters whose values changed, as (slot number, parameter) pairs.</summary>
+    public class DeviceParametersValueUpdateArguments : IDeviceUpdateArguments
+    {
+        public DeviceParametersValueUpdateArguments(List<(uint SlotNumber, ParametersIdentity.Parameters Parameter)> updatedParameters)
+        {
+            UpdatedParameters = updatedParameters;
+        }
+
+        public DeviceUpdateType UpdateType => DeviceUpdateType.ParameterValue;
+
+        public List<(uint SlotNumber, ParametersIdentity.Parameters Parameter)> UpdatedParameters { get; }
+    }
+
+    /// <summary>Live state of a player's device during a game.</summary>
+    public interface IDeviceCurrentStateData
+    {
+        PhysicalAddress DeviceId { get; }
+        TeamValue CurrentTeam { get; }
+        ushort StartHP { get; }
+        ushort CurrentHP { get; }
+        byte CurrentLivesCount { get; }
+        ushort CurrentArmor { get; }
+        ushort CurrentBulletsCount { get; }
+        bool NoLivesLeft { get; }
+        bool InfiniteLives { get; }
+    }
+}
