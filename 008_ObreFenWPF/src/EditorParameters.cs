@@ -7,7 +7,8 @@ namespace ObreFen.WPF
     {
         TextBox,
         ComboBox,
-        FlagsComboBox
+        FlagsComboBox,
+        LevelsControl
     }
 }
 

@@ -40,4 +40,17 @@ namespace ObreFen.WPF
             return System.Convert.ToUInt64(input);
         }
     }
+
+    public class EnumByteParameterValueConverter<V> : IParameterValueConverter<byte, V> where V : struct
+    {
+        public V Convert(byte input)
+        {
+            return (V)Enum.ToObject(typeof(V), input);
+        }
+
+        public byte ConvertBack(V input)
+        {
+            return System.Convert.ToByte(input);
+        }
+    }
 }

@@ -276,7 +276,7 @@ namespace ObreFen.WPF
 
             _disabled = true;
             _playbackEngine.StopBackground();
-            if (_waitForegroundEnded && !forceEndSound && _playbackEngine.ForegroundPlaybackState == AudioPlaybackState.Playing)
+            if (_waitForegroundEnded && !forceEndSound && _playbackEngine.ForegroundPlaybackState == PlaybackState1.Playing)
             {
                 _playbackEngine.ForegroundSoundEnded += PlayEndGameSoundInner;
                 return;

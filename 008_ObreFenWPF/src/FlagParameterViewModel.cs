@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ObreFen.Common;
+using ObreFen.WPF.Common;
 
 namespace ObreFen.WPF
 {
@@ -102,7 +103,7 @@ namespace ObreFen.WPF
 
         private IParameterValueConverter<byte, V> CreateDefaultConverter()
         {
-            var converterType = typeof(DefaultParameterValueConverter<,>).MakeGenericType(new[] { typeof(byte), typeof(byte) });
+            var converterType = typeof(EnumByteParameterValueConverter<>).MakeGenericType(new[] { typeof(V) });
             return (IParameterValueConverter<byte, V>)Activator.CreateInstance(converterType);
         }
 

@@ -167,7 +167,7 @@ namespace ObreFen.WPF
                     progressNotifier.HideLoadingIndicator();
                     SocialPublishResponse result = await facebookPublisher.PublishAsync(null, Application.Current.Dispatcher);
 
-                    if (result.Result == SocialPublishResult.OK)
+                    if (result.Result == SocialPublishResult.Success)
                     {
                         mvm.ShowOkMessage(pubishToVKontakteTitle, okMessage);
                     }
@@ -241,7 +241,7 @@ namespace ObreFen.WPF
                         return new SocialPublishRequest(Path.GetFileName(file), file, imageFilePaths);
                     }, Application.Current.Dispatcher);
 
-                    if (result.Result == SocialPublishResult.OK)
+                    if (result.Result == SocialPublishResult.Success)
                     {
                         mvm.ShowOkMessage(pubishToVKontakteTitle, okMessage);
                     }

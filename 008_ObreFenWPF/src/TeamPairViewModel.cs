@@ -17,8 +17,8 @@ namespace ObreFen.WPF
 
         #region Properties
 
-        public IEnumerable<Common.TeamValue> TeamColors { get; } =
-            Enum.GetValues(typeof(Common.TeamValue)).Cast<Common.TeamValue>().Take(4);
+        public IEnumerable<ObreFen.Common.TeamValue> TeamColors { get; } =
+            Enum.GetValues(typeof(ObreFen.Common.TeamValue)).Cast<ObreFen.Common.TeamValue>().Take(4);
 
         #endregion
 
@@ -61,8 +61,8 @@ namespace ObreFen.WPF
         }
 
 
-        public IEnumerable<Common.TeamValue?> CurrentTeamColors =>
-            new Common.TeamValue?[] { LeftTeam.TeamColor, RightTeam?.TeamColor };
+        public IEnumerable<ObreFen.Common.TeamValue?> CurrentTeamColors =>
+            new ObreFen.Common.TeamValue?[] { LeftTeam.TeamColor, RightTeam?.TeamColor };
 
         public bool HasDevices => (LeftTeam?.HasDevices ?? false) || (RightTeam?.HasDevices ?? false);
 
@@ -77,9 +77,9 @@ namespace ObreFen.WPF
                     .Select(x => x.DeviceUniqueId).ToArray();
         }
 
-        public Common.TeamValue[] GetDevicesTeamColors()
+        public ObreFen.Common.TeamValue[] GetDevicesTeamColors()
         {
-            var teamColors = new List<Common.TeamValue>();
+            var teamColors = new List<ObreFen.Common.TeamValue>();
             teamColors.Add(_leftTeam.TeamColor);
 
             if (_rightTeam != null)
@@ -88,11 +88,11 @@ namespace ObreFen.WPF
             return teamColors.ToArray();
         }
 
-        public Common.DeviceStartGameParameter[] GetDeviceStartGameParameters()
+        public ObreFen.Common.DeviceStartGameParameter[] GetDeviceStartGameParameters()
         {
             return _leftTeam.DeviceList
                 .Union(_rightTeam?.DeviceList ?? new WpfObservableRangeCollection<DeviceViewModel>(true)).Select(x =>
-                    new Common.DeviceStartGameParameter(x.DeviceUniqueId, x.PlayerId, x.TeamColor, x.Role,
+                    new ObreFen.Common.DeviceStartGameParameter(x.DeviceUniqueId, x.PlayerId, x.TeamColor, x.Role,
                         x.DeviceType, x.PlayerNickName)).ToArray();
         }
 

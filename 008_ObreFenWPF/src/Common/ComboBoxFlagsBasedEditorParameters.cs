@@ -1,6 +1,5 @@
 using System;
 
-using ObreFen.Services.Contracts;
 
 namespace ObreFen.WPF.Common
 {
