@@ -16,12 +16,17 @@ namespace ObreFen.Common
             VersionFirmware = 0x03000002,
             VersionHardware = 0x03000003,
             BatteryLevel = 0x03000004,
-            Rssi = 0x03000005,
+            MacAddress = 0x03000005,
             DeviceName = 0x03000006,
-            SlotState = 0x03000007,
-            SlotName = 0x03000008,
-            DeviceID = 0x03000009,
-            WeaponType = 0x0300000A,
+            Rssi = 0x03000007,
+            SlotState = 0x03000008,
+            SlotName = 0x03000009,
+            DeviceID = 0x0300000A,
+            WeaponType = 0x0300000B,
+
+            // Wi-Fi settings (also the Bluetooth LE characteristic ids)
+            WifiSsid = 0x04010002,
+            WifiKey = 0x04010003,
 
             // player and role
             PlayerId = 0x04020001,
