@@ -17,7 +17,7 @@ namespace ObreFen.Ble
         private BluetoothLEDeviceDisplay()
         {
             var deviceName = $"BLE Device Name #{RandomProvider.GetInt(1, 100)}";
-            var macAddress = Extensions.RandomMACAddressGenerator.GenerateMACAddress();
+            var macAddress = Common.Extensions.RandomMACAddressGenerator.GenerateMACAddress();
             var rssi = RandomProvider.GetInt(1, 101);
             var version = ProtocolVersion.AvailableVersions[RandomProvider.GetInt(0, ProtocolVersion.AvailableVersions.Length)];
             var wifiSsid = $"WiFi_SSID_{RandomProvider.GetInt(1, 100)}";
@@ -357,7 +357,7 @@ namespace ObreFen.Ble
             throw new NotSupportedException();
         }
 
-        public void Log(string message)
+        public void Log(string message, Common.Log.LogMessageType type)
         {
         }
     }

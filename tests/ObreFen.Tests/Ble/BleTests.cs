@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using ObreFen.Ble;
+using ObreFen.Common;
+using WindowsStandIn;
+using Xunit;
+
+namespace ObreFen.Tests.Ble
+{
+    public class BleTests
+    {
+        private class ProgressRecorder : IProgressNotifyModel
+        {
+            public readonly List<string> Calls = new List<string>();
+            public event Action ProgressBarCancelled;
+            public void ShowLoadingIndicator() => Calls.Add("Show");
+            public void ShowLoadingIndicator(TimeSpan timeout) => Calls.Add("Show");
+            public void HideLoadingIndicator() => Calls.Add("Hide");
+            public void ShowProgressBar(bool cancellable) => Calls.Add("Bar");
+            public void SetProgressBarValue(int value) => Calls.Add($"{value}%");
+            public void SetProgressBarText(string value) => Calls.Add(value);
+        }
+
+        private static SimulatedPeripheral Peripheral(byte id, bool withWifiService = true)
+        {
+            var service = ProtocolVersion.V11.BleServiceUuid;
+            var peripheral = new SimulatedPeripheral { BluetoothAddress = 0xB1E000000000UL + id, LocalName = $"Obrefen {id}" };
+            peripheral.ServiceUuids.Add(service);
+            peripheral.ManufacturerData[0x1B0A] = new byte[] { 0x2C, 0x3D, 0x4E, id };
+            if (withWifiService)
+            {
+                peripheral.AddService(service, Characteristic(BluetoothLEDeviceDisplay.WIFI_SSID_CHARACTERISTIC_ID),
+                    Characteristic(BluetoothLEDeviceDisplay.WIFI_KEY_CHARACTERISTIC_ID), Characteristic(BluetoothLEDeviceDisplay.WIFI_ENABLE_CHARACTERISTIC_ID));
+            }
+
+            BleRadio.Place(peripheral);
+            return peripheral;
+        }
+
+        private static Guid Characteristic(string id) => new Guid(ProtocolVersion.V11.BleServiceUuid.ToString().Substring(0, 28) + id);
+
+        [Fact]
+        public async Task ControllerFindsAdvertisingDeviceAndLosesItAfterAdvertsStop()
+        {
+            var peripheral = Peripheral(0x5F);
+            var found = new TaskCompletionSource<BluetoothLEDeviceDisplay>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var lost = new TaskCompletionSource<BluetoothLEDeviceDisplay>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var cancellation = new CancellationTokenSource();
+            using (var controller = new BleController(LogManager.ServerLog, cancellation))
+            {
+                controller.OnBleDeviceFound += d => { if (d.DeviceName == peripheral.LocalName) found.TrySetResult(d); };
+                controller.OnBleDeviceLost += d => { if (d.BluetoothAddress == peripheral.BluetoothAddress) lost.TrySetResult(d); };
+                controller.StartSearch();
+
+                var device = await found.Task.WaitAsync(TimeSpan.FromSeconds(5));
+                Assert.Equal(PhysicalAddress.Parse("0A1B2C3D4E5F"), device.MacAddress);
+                Assert.Equal(ProtocolVersion.V11, device.Version);
+
+                peripheral.Advertising = false;
+                await Task.Delay(500);
+                // as if the code's disconnection period had passed since the last advert
+                var period = (int)typeof(BleController).GetField("DISCONNECTION_PERIOD", BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
+                typeof(BluetoothLEDeviceDisplay).GetProperty(nameof(device.LastAdvertisementTime)).SetValue(device, DateTime.Now.AddMilliseconds(-period));
+                Assert.Same(device, await lost.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            }
+
+            cancellation.Cancel();
+            BleRadio.Remove(peripheral);
+        }
+
+        [Fact]
+        public async Task WifiSettingsAreWrittenToTheDevice()
+        {
+            var peripheral = Peripheral(0x60);
+            var device = new BluetoothLEDeviceDisplay(peripheral.BluetoothAddress, ProtocolVersion.V11, peripheral.Rssi);
+            var progress = new ProgressRecorder();
+
+            var result = await device.WriteWifiSettings("Arena Wi-Fi", "pa55word", progress);
+
+            Assert.True(result.Ok, result.Message);
+            var writes = peripheral.Writes.Select(w => $"{w.Key.ToString().Substring(28)}={Convert.ToHexString(w.Value)}");
+            Assert.Equal(new[]
+            {
+                "00000001=00",
+                "04010002=" + Convert.ToHexString(Encoding.UTF8.GetBytes("Arena Wi-Fi")),
+                "04010003=" + Convert.ToHexString(Encoding.UTF8.GetBytes("pa55word")),
+                "00000001=01"
+            }, writes);
+            Assert.Equal("Arena Wi-Fi", device.WifiSsid);
+            Assert.Equal(new[] { "Show", "Hide" }, progress.Calls);
+            device.Dispose();
+            BleRadio.Remove(peripheral);
+        }
+
+        [Fact]
+        public async Task DeviceWithoutTheWifiServiceIsAnsweredUnreachable()
+        {
+            var peripheral = Peripheral(0x61, withWifiService: false);
+            var device = new BluetoothLEDeviceDisplay(peripheral.BluetoothAddress, ProtocolVersion.V11, peripheral.Rssi);
+
+            var result = await device.WriteWifiSettings("Arena Wi-Fi", "pa55word", new ProgressRecorder());
+
+            Assert.False(result.Ok);
+            Assert.Equal("Unable to reach BLE service", result.Message);
+            Assert.Empty(peripheral.Writes);
+            device.Dispose();
+            BleRadio.Remove(peripheral);
+        }
+    }
+}
