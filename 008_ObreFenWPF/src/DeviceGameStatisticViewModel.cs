@@ -1,7 +1,5 @@
 using ObreFen.Common;
 using ObreFen.Common.Log;
-using ObreFen.Localization.Properties.CustomFormatters;
-using ObreFen.Localization.Properties.Localizers;
 using ObreFen.WPF.ViewModel;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using ObreFen.Service;
 using ObreFen.WPF.Common;
 using ObreFen.WPF.OfflineStatistic;
 using ObreFen.WPF.ViewModel;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;

@@ -4,7 +4,6 @@ using System.Security;
 using System.Threading.Tasks;
 using ObreFen.Common;
 using ObreFen.WPF.Common;
-using ObreFen.WPF.Common.Commands;
 
 namespace ObreFen.WPF
 {

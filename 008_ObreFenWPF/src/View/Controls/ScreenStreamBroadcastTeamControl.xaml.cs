@@ -3,7 +3,6 @@
  * behaviour of its own.
  */
 using ObreFen.WPF.Common;
-using ObreFen.WPF.Common.Localization;
 using ObreFen.WPF.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
