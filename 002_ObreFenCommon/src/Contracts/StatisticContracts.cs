@@ -9,7 +9,6 @@ namespace ObreFen.Common
     public interface IDeviceEvent
     {
         TimeSpan Time { get; }
-        string TimeDisplay { get; }
         DeviceEventType EventType { get; }
         string Description { get; }
         byte EventParam0 { get; }

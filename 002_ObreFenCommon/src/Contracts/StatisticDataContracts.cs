@@ -91,7 +91,6 @@ namespace ObreFen.Common
         IEnumerable<WeaponType> Weapons { get; }
         Dictionary<ushort, int> KillsStats { get; }
         IEnumerable<AchievementType> AchievementsList { get; }
-        bool IsVisibleInAnimatedItemsControl { get; set; }
     }
 
     public interface IGameSessionStatisticDataContract : IDbDataContract
