@@ -99,6 +99,7 @@ namespace ObreFen.Ble
 
         public event Action<DeviceStateEnum> DeviceStateChanged;
         public event Action<ISlotContract, bool> SlotStateChanged;
+        public event Action<IDeviceUpdateArguments> DeviceUpdated;
 
         public ILog DeviceLog => null;
         

@@ -23,18 +23,17 @@ namespace ObreFen.Common
 
     public interface IDevice : IDeviceContract, IDisposable
     {
+        event Action<IDeviceUpdateArguments> DeviceUpdated;
     }
 
     /// <summary>A device that takes part in games: slots, master slot, game preset state.</summary>
     public interface IPlayableDeviceContract : IDeviceContract
     {
-        event Action<IDeviceUpdateArguments> DeviceUpdated;
         IEnumerable<ISlotContract> Slots { get; }
         ISlotContract Master { get; }
         bool IsUnderServerControl { get; }
         ushort GetCurrentPlayerId();
         TeamValue GetCurrentTeam();
-        string GetFirmwareInfo();
     }
 
     /// <summary>A device a player (from the database or a bound mobile app) is assigned to.</summary>

@@ -30,12 +30,9 @@ namespace ObreFen.Common
         IParameterTypeDescription TypeDescr { get; }
         ParametersIdentity.ParametersGroupContainerType Group { get; }
         DeviceType DeviceType { get; }
-        bool IsValueSet { get; }
         byte[] ToBytes();
         string ToValueString();
         bool IsCompound();
-        IParameterContractBase CloneWithValue(IParameterContractBase valueSource);
-        IParameterContractBase CloneWithValue(byte[] newValue);
     }
 
     public interface IParameterContract<T> : IParameterContractBase
