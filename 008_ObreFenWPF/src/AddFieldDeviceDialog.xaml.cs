@@ -1,7 +1,6 @@
 /*
  * Declares the callback type that hands back a field device view model.
  */
-using ObreFen.WPF.ViewModelLayer;
 
 namespace ObreFen.WPF
 {

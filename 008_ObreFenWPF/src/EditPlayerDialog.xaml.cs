@@ -1,7 +1,6 @@
 /*
  * Declares a callback taking a player view model, plus three possible edit outcomes.
  */
-using ObreFen.WPF.ViewModelLayer;
 
 namespace ObreFen.WPF
 {

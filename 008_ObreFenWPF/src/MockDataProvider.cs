@@ -1,5 +1,5 @@
 using ObreFen.Common;
-using ObreFen.Common.ParametersIdentity;
+using static ObreFen.Common.ParametersIdentity;
 using ObreFen.Service;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ namespace ObreFen.WPF
 
     using ObreFen.Common;
     using ObreFen.Common.ExtensionMethods;
-    using ObreFen.Common.ParametersIdentity;
+    using static ObreFen.Common.ParametersIdentity;
 
     /// <summary>
     /// Shared base for sample parameters; byte conversion returns an empty array and value changes

@@ -5,7 +5,7 @@ namespace ObreFen.WPF
 
     using ObreFen.Common;
     using ObreFen.Common.ExtensionMethods;
-    using ObreFen.Common.ParametersIdentity;
+    using static ObreFen.Common.ParametersIdentity;
     using System.Linq;
 
     /// <summary>

@@ -7,7 +7,7 @@ namespace ObreFen.WPF
 
     using ObreFen.Common;
     using ObreFen.Common.ExtensionMethods;
-    using ObreFen.Common.ParametersIdentity;
+    using static ObreFen.Common.ParametersIdentity;
 
     /// <summary>
     /// Sample scenario holding roles, weapons and parameters that can be set after construction

@@ -6,7 +6,7 @@ namespace ObreFen.WPF
 
     using ObreFen.Common;
     using ObreFen.Common.ExtensionMethods;
-    using ObreFen.Common.ParametersIdentity;
+    using static ObreFen.Common.ParametersIdentity;
 
     /// <summary>
     /// Sample weapon tied to a scenario and a recommended role.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ObreFen.Common;
-using ObreFen.Common.ParametersIdentity;
+using static ObreFen.Common.ParametersIdentity;
 using ObreFen.WPF.Common;
 
 namespace ObreFen.WPF

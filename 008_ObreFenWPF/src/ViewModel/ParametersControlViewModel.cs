@@ -4,7 +4,7 @@
  */
 using System.Windows;
 using ObreFen.Common;
-using ObreFen.Common.ParametersIdentity;
+using static ObreFen.Common.ParametersIdentity;
 using ObreFen.WPF.Common;
 
 namespace ObreFen.WPF.ViewModel

@@ -5,7 +5,7 @@ using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using ObreFen.Common;
 using ObreFen.Common.Extensions;
-using ObreFen.Common.ParametersIdentity;
+using static ObreFen.Common.ParametersIdentity;
 using ObreFen.Service;
 using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
