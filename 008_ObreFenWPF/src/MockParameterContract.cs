@@ -3,7 +3,7 @@ namespace ObreFen.WPF
     using System;
 
     using ObreFen.Common;
-    using ObreFen.Common.ExtensionMethods;
+    using ObreFen.Common.Extensions;
     using static ObreFen.Common.ParametersIdentity;
 
     /// <summary>

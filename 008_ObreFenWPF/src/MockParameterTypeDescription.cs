@@ -2,7 +2,7 @@ namespace ObreFen.WPF
 {
     using System;
     using ObreFen.Common;
-    using ObreFen.Common.ExtensionMethods;
+    using ObreFen.Common.Extensions;
 
     /// <summary>
     /// Sample type description with zero lengths, always writable and always defined.

@@ -4,7 +4,7 @@ namespace ObreFen.WPF
     using System.Dynamic;
 
     using ObreFen.Common;
-    using ObreFen.Common.ExtensionMethods;
+    using ObreFen.Common.Extensions;
     using static ObreFen.Common.ParametersIdentity;
     using System.Linq;
 

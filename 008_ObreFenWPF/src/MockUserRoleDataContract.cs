@@ -3,7 +3,7 @@ namespace ObreFen.WPF
     using System.Collections.Generic;
 
     using ObreFen.Common;
-    using ObreFen.Common.ExtensionMethods;
+    using ObreFen.Common.Extensions;
 
     /// <summary>
     /// Sample user role whose name and id come from one shared counter.

@@ -5,7 +5,7 @@ namespace ObreFen.WPF
     using System.Linq;
 
     using ObreFen.Common;
-    using ObreFen.Common.ExtensionMethods;
+    using ObreFen.Common.Extensions;
     using static ObreFen.Common.ParametersIdentity;
 
     /// <summary>
