@@ -53,7 +53,7 @@ namespace ObreFen.Service
 
         public Task<IDeviceContract[]> GetConnectedDevices()
         {
-            return Task.Run(() =>
+            return Task.Run<IDeviceContract[]>(() =>
             {
                 return _server.GetDevices().ToArray();
             });
@@ -166,7 +166,7 @@ namespace ObreFen.Service
 
         public Task<IResult> DeviceSetServerControl(PhysicalAddress[] deviceIds, bool control)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -340,7 +340,7 @@ namespace ObreFen.Service
 
         public Task<IResult> DevicePause(PhysicalAddress[] deviceId)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -369,7 +369,7 @@ namespace ObreFen.Service
 
         public Task<IResult> DeviceResume(PhysicalAddress[] deviceId)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -398,7 +398,7 @@ namespace ObreFen.Service
 
         public Task<IScenarioDataContract> GetScenario(int id, string localizationCode)
         {
-            return Task.Run(() =>
+            return Task.Run<IScenarioDataContract>(() =>
             {
                 try
                 {
@@ -417,7 +417,7 @@ namespace ObreFen.Service
 
         public Task<IResult> ScenarioUpdate(IScenarioDataContract scenario)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -449,7 +449,7 @@ namespace ObreFen.Service
 
         public Task<IResult> ScenarioDelete(int id)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -493,7 +493,7 @@ namespace ObreFen.Service
 
         public Task<IScenarioDataContract> ScenarioCopy(IScenarioDataContract scenario)
         {
-            return Task.Run(() =>
+            return Task.Run<IScenarioDataContract>(() =>
             {
                 try
                 {
@@ -534,7 +534,7 @@ namespace ObreFen.Service
 
         public Task<IWeaponDataContract> GetSystemWeaponDataByType(WeaponType weaponType)
         {
-            return Task.Run(() =>
+            return Task.Run<IWeaponDataContract>(() =>
             {
                 var intWeaponType = (int)weaponType;
                 var dbSystemWeaponData = DbManager.Instance.WeaponDatas.Include(x => x.RecommendedRole).First(x => x.WeaponType == intWeaponType && x.IsSystem == true);
@@ -545,7 +545,7 @@ namespace ObreFen.Service
 
         public Task<IWeaponDataContract> GetCustomWeaponDataByType(WeaponType weaponType)
         {
-            return Task.Run(() =>
+            return Task.Run<IWeaponDataContract>(() =>
             {
                 var intWeaponType = (int)weaponType;
                 var dbCustomWeaponData = DbManager.Instance.WeaponDatas.Include(x => x.RecommendedRole).First(x => x.WeaponType == intWeaponType && x.IsSystem == false);
@@ -556,7 +556,7 @@ namespace ObreFen.Service
 
         public Task<IWeaponDataContract> ResetCustomWeaponDataByType(WeaponType weaponType)
         {
-            return Task.Run(() =>
+            return Task.Run<IWeaponDataContract>(() =>
             {
                 var intWeaponType = (int)weaponType;
                 var dbSystemWeaponData = DbManager.Instance.WeaponDatas.Include(x => x.RecommendedRole).First(x => x.WeaponType == intWeaponType && x.IsSystem == true);
@@ -594,7 +594,7 @@ namespace ObreFen.Service
 
         public Task<IWeaponDataContract> SaveCustomWeaponDataByType(WeaponType weaponType, Dictionary<uint, byte[]> values)
         {
-            return Task.Run(() =>
+            return Task.Run<IWeaponDataContract>(() =>
             {
                 var intWeaponType = (int)weaponType;
                 var dbCustomWeaponData = DbManager.Instance.WeaponDatas.Include(x => x.RecommendedRole).First(x => x.WeaponType == intWeaponType && x.IsSystem == false);
@@ -623,7 +623,7 @@ namespace ObreFen.Service
 
         public Task<IScenarioDataContract> ResetScenarioRoles(IScenarioDataContract scenario)
         {
-            return Task.Run(() =>
+            return Task.Run<IScenarioDataContract>(() =>
             {
                 _db.Database.BeginTrans();
                 try
@@ -648,7 +648,7 @@ namespace ObreFen.Service
                     }
                     _db.Database.Commit();
                     var sp = DbManager.Instance.ScenarioLocalizationDatas.Include(x => x.Scenario)
-                    .First(x => x.Scenario.Id == scenario.Id && x.LocalizationCode == editingScenario.LocalizationCode);
+                    .First(x => x.Scenario.Id == scenario.Id && x.LocalizationCode == scenario.LocalizationCode);
                     return new ScenarioDataContract(sp.Scenario, sp, _fileLog);
                 }
                 catch (Exception ex)
@@ -661,11 +661,11 @@ namespace ObreFen.Service
 
         public Task<IResult> PlayerRoleUpdate(IPlayerRoleDataContract role)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
-                    var dbRole = DbManager.Instance.PlayerRolesDatasLocalizations.Include(x => x.PlayerRole)
+                    var dbRole = DbManager.Instance.PlayerRoleLocalizationDatas.Include(x => x.PlayerRole)
                        .First(x => x.PlayerRole.Id == role.Id && x.LocalizationCode == role.LocalizationCode);
                     if(dbRole == null)
                     {
@@ -673,7 +673,7 @@ namespace ObreFen.Service
                     }
                     dbRole.Description = role.Description;
                     dbRole.DisplayName = role.DisplayName;
-                    DbManager.Instance.PlayerRolesDatasLocalizations.Update(dbRole);
+                    DbManager.Instance.PlayerRoleLocalizationDatas.Update(dbRole);
 
                     foreach (var param in dbRole.PlayerRole.Parameters)
                     {
@@ -697,7 +697,7 @@ namespace ObreFen.Service
 
         public Task<IResult> PlayerRoleDelete(int id)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -736,11 +736,11 @@ namespace ObreFen.Service
 
         public Task<IPlayerRoleDataContract> PlayerRoleCopy(IPlayerRoleDataContract role)
         {
-            return Task.Run(() =>
+            return Task.Run<IPlayerRoleDataContract>(() =>
             {
                 try
                 {
-                    var sp = DbManager.Instance.PlayerRolesDatasLocalizations.Include(x => x.PlayerRole)
+                    var sp = DbManager.Instance.PlayerRoleLocalizationDatas.Include(x => x.PlayerRole)
                         .First(x => x.PlayerRole.Id == role.Id && x.LocalizationCode == role.LocalizationCode);
                     return new PlayerRoleDataContract(sp.PlayerRole.CopyCustom(role.LocalizationCode), LanguageManager.ANY_LANGUAGE_CODE, _fileLog);
                 }
@@ -769,7 +769,7 @@ namespace ObreFen.Service
 
         public Task<IResult> AddUser(string login, string passwordHash, string phoneNumber, IUserRoleDataContract role)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 var dbRole = DbManager.Instance.UserRoleDatas.GetById(role.Id);
                 if (DbManager.Instance.UserDatas.Insert(new UserData()
@@ -907,7 +907,7 @@ namespace ObreFen.Service
 
         public Task<IResult> FinishCurrentGameSession(IFiscalStatisticDataContract fiscalStatistic)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 _sessionController.FinishCurrentSession();
                 if (fiscalStatistic != null)
@@ -1074,7 +1074,7 @@ namespace ObreFen.Service
 
         public Task<IResult> PlayerUpdate(IPlayerDataContract playerData)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1106,7 +1106,7 @@ namespace ObreFen.Service
 
         public Task<IResult> PlayerUpdate(PhysicalAddress deviceId, int? playerId, string fullName, string nickName, string phoneNumber, string imagePath, DateTime? lastVisitDate)
         {
-            return Task.Run(async () =>
+            return Task.Run<IResult>(async () =>
             {
                 try
                 {
@@ -1165,7 +1165,7 @@ namespace ObreFen.Service
 
         public Task<IResult> PlayerUpdate(int playerId, string fullName, string nickName, string phoneNumber)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1192,7 +1192,7 @@ namespace ObreFen.Service
 
         public Task<IResult> PlayerDelete(int id)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1209,7 +1209,7 @@ namespace ObreFen.Service
 
         public Task<IGameStatisticDataContract> GetGameStatistic(Guid gameId)
         {
-            return Task.Run(() =>
+            return Task.Run<IGameStatisticDataContract>(() =>
             {
                 GameStatisticData res = DbManager.Instance.GameStatistics.First(x => x.GameId == gameId);
                 if (res == null)
@@ -1270,7 +1270,7 @@ namespace ObreFen.Service
 
         public Task<IGameStatisticDataContract> GetDeviceLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds, Dictionary<GameEventType, int> eventPoints)
         {
-            return Task.Run(() =>
+            return Task.Run<IGameStatisticDataContract>(() =>
             {
                 try
                 {
@@ -1328,7 +1328,7 @@ namespace ObreFen.Service
 
         public Task<IResult> AddGameStatistic(IGameStatisticDataContract gameStatistic)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 DbManager.Instance.Database.BeginTrans();
                 try
@@ -1457,6 +1457,7 @@ namespace ObreFen.Service
                 }
                 catch (Exception ex)
                 {
+                    DbManager.Instance.Database.Rollback();
                     return Result.GenerateFail(string.Empty);
                 }
             });
@@ -1464,7 +1465,7 @@ namespace ObreFen.Service
 
         public Task<IResult> DeleteGameStatistic(Guid gameId)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1513,7 +1514,7 @@ namespace ObreFen.Service
 
         public Task<IGameStatisticDataContract> GetGameStatistic(int id)
         {
-            return Task.Run(() =>
+            return Task.Run<IGameStatisticDataContract>(() =>
             {
                 return new GameStatisticDataContract(
                     DbManager.Instance.GameStatistics.Include(x => x.GameSession).FindById(id),
@@ -1523,7 +1524,7 @@ namespace ObreFen.Service
 
         public Task<IGameSessionStatisticDataContract> GetGameSession(int id)
         {
-            return Task.Run(() =>
+            return Task.Run<IGameSessionStatisticDataContract>(() =>
             {
                 var session = DbManager.Instance.GameSessionStatistics.GetById(id);
                 var games = DbManager.Instance.GameStatistics.GetList(x => x.GameSession.Id == id);
@@ -1556,7 +1557,7 @@ namespace ObreFen.Service
 
         public Task<IResult> SaveFiscalStatistic(IFiscalStatisticDataContract fiscalStatisticData)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1589,7 +1590,7 @@ namespace ObreFen.Service
 
         public Task<IGameStatisticDataContract> GetLastGameStatistic()
         {
-            return Task.Run(() =>
+            return Task.Run<IGameStatisticDataContract>(() =>
             {
                 if (DbManager.Instance.GameStatistics.Count() == 0)
                 {
@@ -1608,7 +1609,7 @@ namespace ObreFen.Service
 
         public Task<IGameSessionStatisticDataContract> GetSessionStatistic(int id)
         {
-            return Task.Run(() =>
+            return Task.Run<IGameSessionStatisticDataContract>(() =>
             {
                 if (DbManager.Instance.GameSessionStatistics.Count() == 0)
                 {
@@ -1627,7 +1628,7 @@ namespace ObreFen.Service
 
         public Task<IDeviceGameStatisticDataContract> GetDeviceStatistic(int id)
         {
-            return Task.Run(() =>
+            return Task.Run<IDeviceGameStatisticDataContract>(() =>
             {
                 var res = DbManager.Instance.DeviceGameStatisticDatas.GetById(id);
                 if (res == null)
@@ -1640,7 +1641,7 @@ namespace ObreFen.Service
 
         public Task<IResult> SaveGameStatisticExportTime(Guid gameId, DateTime time)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 var res = DbManager.Instance.GameStatistics.First(x => x.GameId == gameId);
                 if (res == null)
@@ -1655,7 +1656,7 @@ namespace ObreFen.Service
 
         public Task<IScenarioDataContract> GetLastOrDefaultScenario(string localizationCode)
         {
-            return Task.Run(() =>
+            return Task.Run<IScenarioDataContract>(() =>
             {
                 var scenario = _server.GetLastGameScenario();
                 if (scenario != null)
@@ -1675,7 +1676,7 @@ namespace ObreFen.Service
 
         public Task<IResult> UpdateDeviceGameStatistic(int statsId, string nickName, string name, string phoneNumber, int? playerId)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 var res = DbManager.Instance.DeviceGameStatisticDatas.GetById(statsId);
                 if (res == null)
@@ -1700,7 +1701,7 @@ namespace ObreFen.Service
 
         public Task<IGameSessionStatisticDataContract> GetCurrentGameSessionStatistic()
         {
-            return Task.Run(() =>
+            return Task.Run<IGameSessionStatisticDataContract>(() =>
             {
                 if (_sessionController?.CurrentGameSession != null)
                 {
@@ -1745,7 +1746,7 @@ namespace ObreFen.Service
 
         public Task<IResult> AddTournament(ITournamentDataContract tournament)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1762,7 +1763,7 @@ namespace ObreFen.Service
 
         public Task<IResult> EditTournament(ITournamentDataContract tournament)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1780,7 +1781,7 @@ namespace ObreFen.Service
 
         public Task<IResult> DeleteTournament(ITournamentDataContract tournament)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1804,7 +1805,7 @@ namespace ObreFen.Service
 
         public Task<IResult> AddTeam(ITeamDataContract team)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1821,7 +1822,7 @@ namespace ObreFen.Service
 
         public Task<IResult> EditTeam(ITeamDataContract team)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1839,7 +1840,7 @@ namespace ObreFen.Service
 
         public Task<IResult> DeleteTeam(ITeamDataContract team)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1863,7 +1864,7 @@ namespace ObreFen.Service
 
         public Task<IResult> AddCategory(ICategoryDataContract category)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1880,7 +1881,7 @@ namespace ObreFen.Service
 
         public Task<IResult> EditCategory(ICategoryDataContract category)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1898,7 +1899,7 @@ namespace ObreFen.Service
 
         public Task<IResult> DeleteCategory(ICategoryDataContract category)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1923,7 +1924,7 @@ namespace ObreFen.Service
 
         public Task<IResult> AddTeamCard(ITeamCardContract teamCard)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1949,7 +1950,7 @@ namespace ObreFen.Service
 
         public Task<IResult> DeleteTeamCard(ITeamCardContract teamCard)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1964,6 +1965,7 @@ namespace ObreFen.Service
                 }
                 catch (Exception ex)
                 {
+                    _db.Database.Rollback();
                     return Result.GenerateFail("Error occured while deleting TeamCard: " + ex.Message);
                 }
             });
@@ -1971,7 +1973,7 @@ namespace ObreFen.Service
 
         public Task<IResult> AddPlayerToTeamCard(ITeamCardContract teamCard, IPlayerDataContract player)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {
@@ -1993,7 +1995,7 @@ namespace ObreFen.Service
 
         public Task<IResult> RemovePlayerFromTeamCard(ITeamCardContract teamCard, IPlayerDataContract player)
         {
-            return Task.Run(() =>
+            return Task.Run<IResult>(() =>
             {
                 try
                 {

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ObreFen.Common;
 using ObreFen.Data.Database.Enities;
+using ObreFen.Data;
 using ObreFen.Data.Database.LiteDb;
 using ObreFen.Server.Parameters;
 
@@ -44,7 +45,7 @@ namespace ObreFen.Service
             var localizations = roleData.Localizations.ToList();
             // The first entry in stored order that matches wins. For example, with entries
             // [any-language, "ru"] and a request for "ru", the any-language entry is picked.
-            var local = localizations.FirstOrDefault(x => x.LocalizationCode == localizationCode || x.LocalizationCode == LanguageManager.ANY_LANGUAGE_CODE);
+            var local = localizations.FirstOrDefault(x => string.Equals(x.LocalizationCode, localizationCode, StringComparison.OrdinalIgnoreCase) || x.LocalizationCode == LanguageManager.ANY_LANGUAGE_CODE);
 
             // An empty list always leaves local null, so this logs exactly when no localization
             // matched.

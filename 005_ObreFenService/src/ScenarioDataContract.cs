@@ -131,13 +131,13 @@ namespace ObreFen.Service
 			{
 				var par = ParameterBase.CreateParameter(new DbParameterTypeDescription(x), 0, ParametersIdentity.ParametersGroupContainerType.Undefined, DeviceType.Undefined);
 				par.SetValue(x.Value, x.Value.Length);
-				return par;
+				return (IParameterContractBase)par;
 			}).ToList();
 		}
 
 		private List<IPlayerRoleDataContract> GetRoles()
 		{
-			return _scenarioData.Roles.Select(x => new PlayerRoleDataContract(x, this, _log)).ToList();
+			return _scenarioData.Roles.Select(x => (IPlayerRoleDataContract)new PlayerRoleDataContract(x, this, _log)).ToList();
 		}
 
 		public static ScenarioDataContract CreateTest(string displayName, string imagePath)

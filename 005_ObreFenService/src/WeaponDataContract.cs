@@ -112,7 +112,7 @@ namespace ObreFen.Service
 			{
 				var par=ParameterBase.CreateParameter(new DbParameterTypeDescription(x), 0, ParametersIdentity.ParametersGroupContainerType.Undefined, DeviceType.Undefined);
 				par.SetValue(x.Value,x.Value.Length);
-				return par;
+				return (IParameterContractBase)par;
 			}).ToList();
 
 		}
