@@ -149,7 +149,7 @@ namespace ObreFen.WPF
 
     public class ObjectProcessingTaskList
     {
-        public ObjectProcessingTaskList(List<ObjectProcessingTask> tasks, bool useIndeterminateProgress, int parallelExecutionsCount, Action<List<object>> completedCallback)
+        public ObjectProcessingTaskList(List<ObjectProcessingTask> tasks, bool useIndeterminateProgress, int parallelExecutionsCount = 0, Action<List<object>> completedCallback = null)
         {
             Tasks = tasks;
             UseIndeterminateProgress = useIndeterminateProgress;

@@ -389,7 +389,7 @@ namespace ObreFen.WPF
                     }
 
                     var allTeamView = new AllTeamsPdfView(new AllTeamsPdfViewModel(gameStatisticDataContract, firstTeam, 
-                        secondTeam, showFullScore: teamsStatisticsCount == 1));
+                        secondTeam, isSingleTeam: teamsStatisticsCount == 1));
                     pages.Add(allTeamView);
                 }
             }

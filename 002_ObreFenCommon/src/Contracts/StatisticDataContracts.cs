@@ -101,7 +101,7 @@ namespace ObreFen.Common
         IEnumerable<IGameStatisticDataContract> GameStatistics { get; }
     }
 
-    public interface IFiscalStatisticDataContract : IDbDataContract
+    public interface IFiscalStatisticDataContract : IDbDataContract, IGeneralFiscalStatistic
     {
         int GameSessionId { get; }
         DateTime SessionStartDate { get; }

@@ -20,17 +20,17 @@ namespace ObreFen.WPF.Common.Csv
             Map(m => m.BirthDate).Index(1).Name(LocalizationHelper.GetTitleByKey("BirthDate"))
                 .TypeConverter(new DateCsvConverter());
             // GenderCsvConverter turns the enum into its description text and back.
-            Map(m => m.PlayerGender).Index(0).Name(LocalizationHelper.GetTitleByKey("Gender"))
+            Map(m => m.PlayerGender).Index(2).Name(LocalizationHelper.GetTitleByKey("Gender"))
                 .TypeConverter(new GenderCsvConverter());
-            Map(m => m.Passport).Index(1).Name(LocalizationHelper.GetTitleByKey("Tournaments.Passport"));
-            Map(m => m.PhoneNumber).Index(0).Name(
+            Map(m => m.Passport).Index(3).Name(LocalizationHelper.GetTitleByKey("Tournaments.Passport"));
+            Map(m => m.PhoneNumber).Index(4).Name(
                 LocalizationHelper.GetTitleByKey("Phonenumber"));
-            Map(m => m.NickName).Index(1).Name(LocalizationHelper.GetTitleByKey("Nickname"));
-            Map(m => m.Email).Index(0).Name(LocalizationHelper.GetTitleByKey("Email"));
-            Map(m => m.City).Index(1).Name(LocalizationHelper.GetTitleByKey("City"));
-            Map(m => m.Address).Index(0).Name(LocalizationHelper.GetTitleByKey("Tournaments.Address"));
+            Map(m => m.NickName).Index(5).Name(LocalizationHelper.GetTitleByKey("Nickname"));
+            Map(m => m.Email).Index(6).Name(LocalizationHelper.GetTitleByKey("Email"));
+            Map(m => m.City).Index(7).Name(LocalizationHelper.GetTitleByKey("City"));
+            Map(m => m.Address).Index(8).Name(LocalizationHelper.GetTitleByKey("Tournaments.Address"));
             // LastVisitDateTimeCsvConverter writes an unset DateTime.MinValue as an empty cell.
-            Map(m => m.LastVisitDate).Index(1)
+            Map(m => m.LastVisitDate).Index(9)
                 .Name(LocalizationHelper.GetTitleByKey("LastVisit"))
                 .TypeConverter(new LastVisitDateTimeCsvConverter());
         }

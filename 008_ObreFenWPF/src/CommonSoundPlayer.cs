@@ -1,0 +1,12 @@
+/*
+ * Short notification sounds of the app itself.
+ */
+using System.Media;
+
+namespace ObreFen.WPF
+{
+    public static class CommonSoundPlayer
+    {
+        public static void PlayNotificationParametersSavedSound() => SystemSounds.Asterisk.Play();
+    }
+}
