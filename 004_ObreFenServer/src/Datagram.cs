@@ -65,7 +65,7 @@ namespace ObreFen.Server
         /// <summary>
         /// The protocol version specific parameters
         /// </summary>
-        public ProtocolVersion Version { get; }
+        public ProtocolVersion Version { get; private set; }
         /// <summary>
         /// Magic header
         /// </summary>
@@ -201,7 +201,7 @@ namespace ObreFen.Server
                    this.Owner == otherV10.Owner &&
                    this.PackId == otherV10.PackId &&
                    this.CommandType == otherV10.CommandType &&
-                   this.EndPoint == otherV10.EndPoint;
+                   this.EndPoint.Equals(otherV10.EndPoint);
         }
 
         public object Clone() => new DatagramV10()
@@ -217,6 +217,7 @@ namespace ObreFen.Server
             SourceData = this.SourceData,
             Status = this.Status,
             Success = this.Success,
+            Version = this.Version,
         };
     }
 
@@ -275,7 +276,7 @@ namespace ObreFen.Server
         /// <summary>
         /// The protocol version specific parameters
         /// </summary>
-        public ProtocolVersion Version { get; }
+        public ProtocolVersion Version { get; private set; }
         /// <summary>
         /// Magic header
         /// </summary>
@@ -421,6 +422,7 @@ namespace ObreFen.Server
             SourceData = this.SourceData,
             Status = this.Status,
             Success = this.Success,
+            Version = this.Version,
         };
     }
 
@@ -479,7 +481,7 @@ namespace ObreFen.Server
         /// <summary>
         /// The protocol version specific parameters
         /// </summary>
-        public ProtocolVersion Version { get; }
+        public ProtocolVersion Version { get; private set; }
         /// <summary>
         /// Magic header
         /// </summary>
@@ -617,6 +619,7 @@ namespace ObreFen.Server
             SourceData = this.SourceData,
             Status = this.Status,
             Success = this.Success,
+            Version = this.Version,
         };
     }
 }

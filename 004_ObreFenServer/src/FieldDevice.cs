@@ -26,7 +26,7 @@ namespace ObreFen.Server
                     return false;
                 }
 
-                var slot = Slots.FirstOrDefault(x => x.SlotType == ParametersIdentity.ParametersGroupContainerType.Device);
+                var slot = Slots.FirstOrDefault(x => x.SlotType == ParametersIdentity.SlotContainerType.GpioSlot);
 
                 return !(slot?.IsFirmwareHigher("11.2.3.0") == true);
             }
@@ -151,7 +151,7 @@ namespace ObreFen.Server
 
         protected override ISlotContract GetMaster()
         {
-            return Slots.FirstOrDefault(s => s.SlotType == ParametersIdentity.ParametersGroupContainerType.Device);
+            return Slots.FirstOrDefault(s => s.SlotType == ParametersIdentity.SlotContainerType.GpioSlot);
         }
 
         public override int GetWeaponsBulletsCount() => 0;

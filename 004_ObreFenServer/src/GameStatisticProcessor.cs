@@ -149,7 +149,7 @@ namespace ObreFen.Server
                     DeviceStatisticUpdate updateLocal = DeviceStatisticUpdate.CreateComplexUpdate(
                             playerStats.DeviceId,
                             playerStats.DeviceType,
-                            deviceEvent.EventType,
+                            (GameEventType)deviceEvent.EventType,
                             GetEventTime(deviceEvent.Time),
                             playerStats.PlayerId,
                             playerTeamColor,
@@ -195,7 +195,7 @@ namespace ObreFen.Server
                     DeviceStatisticUpdate updateLocal = DeviceStatisticUpdate.CreateFieldDeviceUpdate(
                             deviceStats.DeviceId,
                             deviceStats.DeviceType,
-                            deviceEvent.EventType,
+                            (GameEventType)deviceEvent.EventType,
                             GetEventTime(deviceEvent.Time),
                             deviceStats.PlayerId,
                             playerTeamColor,
@@ -214,7 +214,7 @@ namespace ObreFen.Server
             DeviceStatisticUpdate updateLocal = DeviceStatisticUpdate.CreateComplexUpdate(
                 playerStats.DeviceId,
                 playerStats.DeviceType,
-                deviceEvent.EventType,
+                (GameEventType)deviceEvent.EventType,
                 GetEventTime(deviceEvent.Time),
                 playerStats.PlayerId,
                 playerTeamColor,
@@ -359,7 +359,7 @@ namespace ObreFen.Server
             DeviceStatisticUpdate updateLocal = DeviceStatisticUpdate.CreateComplexUpdate(
             playerStats.DeviceId,
             playerStats.DeviceType,
-            deviceEvent.EventType,
+            (GameEventType)deviceEvent.EventType,
             GetEventTime(deviceEvent.Time),
             playerStats.PlayerId,
             playerTeamColor,
@@ -483,7 +483,7 @@ namespace ObreFen.Server
             DeviceStatisticUpdate updateLocal = DeviceStatisticUpdate.CreateComplexUpdate(
                 playerStats.DeviceId, 
                 playerStats.DeviceType,
-                deviceEvent.EventType,
+                (GameEventType)deviceEvent.EventType,
                 GetEventTime(deviceEvent.Time),
                 playerStats.PlayerId,
                 playerTeamColor,
@@ -607,7 +607,7 @@ namespace ObreFen.Server
             DeviceStatisticUpdate updateLocal = DeviceStatisticUpdate.CreateComplexUpdate(
                 playerStats.DeviceId,
                 playerStats.DeviceType,
-                deviceEvent.EventType,
+                (GameEventType)deviceEvent.EventType,
                 GetEventTime(deviceEvent.Time),
                 playerStats.PlayerId,
                 playerStats.TeamColor,
@@ -653,7 +653,7 @@ namespace ObreFen.Server
             DeviceStatisticUpdate updateLocal = DeviceStatisticUpdate.CreateComplexUpdate(
                 playerStats.DeviceId,
                 playerStats.DeviceType,
-                deviceEvent.EventType, 
+                (GameEventType)deviceEvent.EventType, 
                 GetEventTime(deviceEvent.Time),
                 playerStats.PlayerId,
                 playerStats.TeamColor,

@@ -184,7 +184,7 @@ namespace ObreFen.Server
             if (datagram != null && datagram.Status != DatagramStatus.DatFinished)
                 throw new InvalidOperationException($"Invalid answer with status {datagram.Status}");
 
-            return Slot.ParseSlots(datagram.Data, _deviceLog, Version, Type);
+            return Slot.ParseSlots(new ByteBuffer(data), _deviceLog, Version, Type);
         }
 
 
@@ -249,7 +249,7 @@ namespace ObreFen.Server
 
 
         //UDP specific
-        public async Task<IResult> WriteFile(byte[] data, uint slotNumber, uint fileId, FileDataType fileDataType, IProgressNotifyModel progress)
+        public IResult WriteFile(byte[] data, uint slotNumber, uint fileId, FileDataType fileDataType, IProgressNotifyModel progress)
         {
             var source = new ByteBuffer(data);
 
@@ -326,5 +326,53 @@ namespace ObreFen.Server
         {
             return DeviceCurrentStateData.Empty();
         }
+
+        #region Members V1.0 devices do not support (no statistics, game control or parameter writes)
+
+        private const string NOT_SUPPORTED = "Not supported by protocol V1.0 devices";
+        private bool _maintaining;
+
+        public void Log(string message, ObreFen.Common.Log.LogMessageType type) => _deviceLog.Debug($"{type}: {message}");
+        public bool ReadParams(uint? handle = null) => Slots != null && ReadParams(Slots.Where(s => handle == null || s.SlotNumber == handle).SelectMany(s => s.Parameters.Cast<ParameterBase>()).ToList());
+        public ushort GetCurrentPlayerId() => 0;
+        public TeamValue GetCurrentTeam() => TeamValue.None;
+        public int GetWeaponsBulletsCount() => 0;
+        public void StartReadingStatistic(Guid gameId, DateTime gameStartTime) { }
+        public IList<IDeviceEvent> GetGameStatistic() => null;
+        public void StopReadingStatistic(Guid gameId) { }
+        public void SubmitGotEndGameEvent() { }
+        public GetStatResult ReadGameStatistic(Guid gameId, DateTime gameStartTime, uint? startRecNumber) => new GetStatResult(NOT_SUPPORTED);
+        public LocalGameStatisticResult GetLocalGamesStats() => new LocalGameStatisticResult(MacAddress, DeviceName);
+        public Dictionary<uint, DeviceFileInfoResult> GetSlotFiles(uint slotNumber, IProgressNotifyModel progressModel) => new Dictionary<uint, DeviceFileInfoResult>();
+        public IResult CleanStatistic() => Result.GenerateFail(NOT_SUPPORTED);
+        public IResult DeleteFile(uint slotNumber, uint fileId) => Result.GenerateFail(NOT_SUPPORTED);
+        public IResult ExecuteFile(uint slotNumber, uint fileId) => Result.GenerateFail(NOT_SUPPORTED);
+        public IResult WriteParams(IParameterContractBase[] parameters) => Result.GenerateFail(NOT_SUPPORTED);
+        public IResult SetServerControl(bool value) => Result.GenerateFail(NOT_SUPPORTED);
+        public IResult SetGamePreset(ushort playerId, TeamValue teamColor, IParameterContractBase[] parameters, bool forceReset) => Result.GenerateFail(NOT_SUPPORTED);
+        public IResult SetDeviceName(string deviceName) => Result.GenerateFail(NOT_SUPPORTED);
+        public IResult SetTeamMask(TeamMask teamMask) => Result.GenerateFail(NOT_SUPPORTED);
+        public IResult StartGame(Guid gameId, DateTime startTime, TimeSpan gameDuration) => Result.GenerateFail(NOT_SUPPORTED);
+        public IResult StopGame() => Result.GenerateFail(NOT_SUPPORTED);
+        public IResult SetPause(bool value) => Result.GenerateFail(NOT_SUPPORTED);
+        public void Reset(uint slotNumber) { }
+
+        /// <summary>Refreshes the parameter values every UPDATE_PERIOD while the device answers.</summary>
+        public void RunMaintainingTask()
+        {
+            if (_maintaining)
+                return;
+            _maintaining = true;
+            Task.Run(async () =>
+            {
+                while (DeviceState != DeviceStateEnum.Failed)
+                {
+                    await Task.Delay(UPDATE_PERIOD);
+                    ReadParams();
+                }
+            });
+        }
+
+        #endregion
     }
 }

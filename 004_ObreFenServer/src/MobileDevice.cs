@@ -13,6 +13,7 @@ using System.Net.NetworkInformation;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media;
+using LogMessageType = ObreFen.Common.Log.LogMessageType;
 
 namespace ObreFen.Server
 {
@@ -54,6 +55,7 @@ namespace ObreFen.Server
             _dataFactory = (V11MobileDataFactory)dataFactory;
             DeviceState = DeviceStateEnum.Connected;
             MobilePlayerId = mobilePlayerId;
+            MacAddress = new PhysicalAddress(BitConverter.GetBytes(mobilePlayerId));
             PlayerDbId = playerDbId;
             _readWriteBarrier = new SemaphoreSlim(1);
 
@@ -71,7 +73,7 @@ namespace ObreFen.Server
 
         public uint DeviceId { get; }
 
-        public string DeviceName { get; private set; }
+        public string DeviceName { get; internal set; }
 
         public PhysicalAddress MacAddress { get; private set; }
 

@@ -1,7 +1,6 @@
 #region Imports
 
 using ObreFen.Common;
-using ObreFen.Common.BluetoothLowEnergy;
 using ObreFen.Common.Enums;
 using ObreFen.Data;
 using ObreFen.Data.Database.Enities;

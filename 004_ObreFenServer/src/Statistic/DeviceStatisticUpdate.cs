@@ -87,15 +87,15 @@ namespace ObreFen.Server.Statistic
 		}
 
 		public static DeviceStatisticUpdate CreateComplexUpdate(PhysicalAddress deviceId, DeviceType deviceType, GameEventType eventType,
-			DateTime time, ushort playerId, TeamValue playerTeamColor, string playerName, int ammunitionCount, IDeviceEvent sourceEvent)
+			DateTime time, ushort playerId, TeamValue playerTeamColor, string playerName, int ammunitionCount, IDeviceEvent sourceEvent = null)
 		{
 			return new DeviceStatisticUpdate(deviceId, deviceType, eventType, time, playerId, playerTeamColor, playerName, ammunitionCount, null, sourceEvent);
 		}
 
 		public static DeviceStatisticUpdate CreateFieldDeviceUpdate(PhysicalAddress deviceId, DeviceType deviceType, GameEventType eventType,
-			DateTime time, ushort playerId, TeamValue playerTeamColor, string playerName, FieldDeviceState? state, IDeviceEvent sourceEvent)
+			DateTime time, ushort playerId, TeamValue playerTeamColor, string playerName, FieldDeviceState? state = null, IDeviceEvent deviceEvent = null)
 		{
-			return new DeviceStatisticUpdate(deviceId, deviceType, eventType, time, playerId, playerTeamColor, playerName, 0, state, sourceEvent);
+			return new DeviceStatisticUpdate(deviceId, deviceType, eventType, time, playerId, playerTeamColor, playerName, 0, state, deviceEvent);
 		}
 
 		public override string ToString()

@@ -9,7 +9,7 @@ namespace ObreFen.Server.Statistic
 
         public StateChangedEvent(
             string playerName, IDeviceCurrentStateData currentState) 
-            : base(DateTime.Now, playerName, new ByteBuffer(new byte[4]))
+            : base(DateTime.Now, playerName, new ByteBuffer(new byte[8]))
         {
             CurrentState = currentState;
             EventType = DeviceEventType.StateChanged;

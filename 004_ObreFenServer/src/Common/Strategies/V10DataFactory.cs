@@ -32,7 +32,7 @@ namespace ObreFen.Server.Common.Strategies
             ProtocolVersion version = ProtocolVersion.FindByCode(
                 BitConverterEx.GetUInt32(datagram.Data)) ?? ProtocolVersion.LastVersion;
 
-            byte[] deviceinfo = datagram.Data.ReadBytes(4);
+            byte[] deviceinfo = datagram.Data.GetBytes(4);
             DeviceType deviceType = (DeviceType)BitConverter.ToInt16(deviceinfo, 0);
             uint deviceSerialNumber = BitConverter.ToUInt32(deviceinfo, 0);
 
