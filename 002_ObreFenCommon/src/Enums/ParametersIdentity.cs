@@ -110,10 +110,11 @@ namespace ObreFen.Common
             DeviceInfo = 0xFE000002,
             Preset = 0xFE000003,
             IndividualConfiguratution = 0xFE000004,
-            Team = 0xFE000005,
             PhysicalDevices = 0xFE000006,
             LogicalDevice = 0xFE000007,
-            LogicalDevicesCollection = 0xFE000008
+            LogicalDevicesCollection = 0xFE000008,
+            /// <summary>The per-game-type groups of a field device, one per logical device.</summary>
+            Team = LogicalDevicesCollection
         }
 
         /// <summary>Whether the next u32 (not consumed) starts a slot record.</summary>
