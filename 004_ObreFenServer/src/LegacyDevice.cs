@@ -60,6 +60,7 @@ namespace ObreFen.Server
 
         public void Dispose()
         {
+            _disposed = true;
         }
 
         public event Action<IDeviceUpdateArguments> DeviceUpdated;
@@ -331,6 +332,7 @@ namespace ObreFen.Server
 
         private const string NOT_SUPPORTED = "Not supported by protocol V1.0 devices";
         private bool _maintaining;
+        private bool _disposed;
 
         public void Log(string message, ObreFen.Common.Log.LogMessageType type) => _deviceLog.Debug($"{type}: {message}");
         public bool ReadParams(uint? handle = null) => Slots != null && ReadParams(Slots.Where(s => handle == null || s.SlotNumber == handle).SelectMany(s => s.Parameters.Cast<ParameterBase>()).ToList());
@@ -363,14 +365,14 @@ namespace ObreFen.Server
             if (_maintaining)
                 return;
             _maintaining = true;
-            Task.Run(async () =>
+            Task.Factory.StartNew(() =>
             {
-                while (DeviceState != DeviceStateEnum.Failed)
+                while (!_disposed && DeviceState != DeviceStateEnum.Failed)
                 {
-                    await Task.Delay(UPDATE_PERIOD);
+                    Thread.Sleep(UPDATE_PERIOD);
                     ReadParams();
                 }
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         #endregion

@@ -514,7 +514,7 @@ namespace ObreFen.Server
             if (_maintaining)
                 return;
             _maintaining = true;
-            Task.Run(async () =>
+            Task.Factory.StartNew(() =>
             {
                 while (!_cancellation.IsCancellationRequested)
                 {
@@ -537,15 +537,9 @@ namespace ObreFen.Server
                         }
                     }
 
-                    try
-                    {
-                        await Task.Delay(UPDATE_PERIOD, _cancellation.Token);
-                    }
-                    catch (OperationCanceledException)
-                    {
-                    }
+                    _cancellation.Token.WaitHandle.WaitOne(UPDATE_PERIOD);
                 }
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         protected void RaiseDeviceUpdate(IDeviceUpdateArguments arguments) => DeviceUpdated?.Invoke(arguments);

@@ -46,7 +46,7 @@ namespace ObreFen.Server.Parameters
         #endregion
 
         #region Public Void
-        public event Action ValueChanged;
+        public event Action<IParameterContractBase> ValueChanged;
 
         public void SetValue(byte[] buff, int valueSize)
         {
@@ -58,7 +58,7 @@ namespace ObreFen.Server.Parameters
                 _originalValue.Max();
             }
             SetValueInner(_originalValue, valueSize);
-            ValueChanged?.Invoke();
+            ValueChanged?.Invoke(this);
         }
         #endregion
 
