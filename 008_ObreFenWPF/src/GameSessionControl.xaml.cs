@@ -1,0 +1,15 @@
+/*
+ * The game session hub (GameSessionViewModel).
+ */
+using System.Windows.Controls;
+
+namespace ObreFen.WPF
+{
+    public partial class GameSessionControl : UserControl
+    {
+        public GameSessionControl()
+        {
+            InitializeComponent();
+        }
+    }
+}
