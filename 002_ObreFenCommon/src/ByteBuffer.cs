@@ -71,6 +71,7 @@ namespace ObreFen.Common
         public static byte[] ToBytes(int value) => BitConverter.GetBytes(value);
         public static byte[] ToBytes(uint value) => BitConverter.GetBytes(value);
         public static byte[] ToBytes(long value) => BitConverter.GetBytes(value);
+        public static byte[] ToBytes(ulong value) => BitConverter.GetBytes(value);
         public static byte[] ToBytes(Guid value) => value.ToByteArray();
     }
 }

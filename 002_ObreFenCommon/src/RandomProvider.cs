@@ -24,7 +24,7 @@ namespace ObreFen.Common
 
         public static byte GetPercentByte() => (byte)GetInt(0, 101);
 
-        public static T GetRandomItemFromList<T>(IList<T> list) => list[GetInt(0, list.Count)];
+        public static T GetRandomItemFromList<T>(this IList<T> list) => list[GetInt(0, list.Count)];
 
         public static T GetEnum<T>() where T : struct, Enum => GetRandomItemFromList(Enum.GetValues<T>());
 

@@ -8,6 +8,7 @@ using ObreFen.Common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
@@ -24,6 +25,16 @@ namespace ObreFen.WPF
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             this.SyncNotify(propertyName, RaisePropertyChanged);
+        }
+
+        protected void OnPropertyChanged<T>(Expression<Func<T>> property)
+        {
+            OnPropertyChanged(((MemberExpression)property.Body).Member.Name);
+        }
+
+        protected bool SetField<T>(ref T field, T value, Expression<Func<T>> property)
+        {
+            return SetField(ref field, value, ((MemberExpression)property.Body).Member.Name);
         }
 
         protected void RaisePropertyChanged(PropertyChangedEventArgs e)

@@ -5,6 +5,7 @@ namespace ObreFen.WPF
 	using System.Collections.Generic;
 	using System.Linq;
 	using ObreFen.Common.Extensions;
+	using ObreFen.WPF.Common;
 
 	public class CompoundParameterPartViewModel<V> : ParameterViewModelBase<ulong, V>,
 		ICompoundParameterPartViewModel where V : IComparable

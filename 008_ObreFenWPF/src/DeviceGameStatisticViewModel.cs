@@ -8,7 +8,7 @@ using System.Windows.Media;
 
 namespace ObreFen.WPF
 {
-    public class DeviceGameStatisticViewModel : BaseViewModel, IDeviceGameStatisticDataContract, IAnimatedItemsControlVisibilityControllable
+    public class DeviceGameStatisticViewModel : BaseViewModel, IDeviceGameStatisticDataContract, IAnimatedItemsControlVisibilityControllable, IDeviceStatisticProvider
     {
         private ushort _fragSeries;
         private TeamValue _teamColor;

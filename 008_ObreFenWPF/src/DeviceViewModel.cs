@@ -630,7 +630,7 @@ namespace ObreFen.WPF
         private SlotViewModel CreateSlotViewModel(ISlotContract slot)
         {
             SlotViewModel slotViewModel = null;
-            switch (slot.SlotType)
+            switch (slot.GetLogicalSlotType())
             {
                 case LogicalSlotType.Master:
                     {

@@ -50,7 +50,7 @@ namespace ObreFen.WPF
 			this.IsOn = source.IsOn;
 			this.Order = source.PlayOrder;
 			this.Condition = source.Condition;
-			this.IsBackSound = source.ScenarioId != null && source.SoundType != ScenarioSoundType.StartSound;
+			this.IsBackSound = source.ScenarioId != null && source.SoundType != EnvironmentSoundType.Event;
 			var description = string.Empty;
 			if (!source.DescriptionKey.Empty())
 			{

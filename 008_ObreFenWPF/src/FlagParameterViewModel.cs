@@ -48,7 +48,7 @@ namespace ObreFen.WPF
             var alwaysSelectedValue = _editorParams.AlwaysSelectedValue;
             foreach (KeyValuePair<object, string> item in values)
             {
-                var alwaysSelected = alwaysSelectedValue.IsSet && alwaysSelectedValue.Value.GetHashCode() == item.Key.GetHashCode();
+                var alwaysSelected = Convert.ToInt64(alwaysSelectedValue) != 0 && alwaysSelectedValue.GetHashCode() == item.Key.GetHashCode();
                 var modelItem = new SelectedObjectViewModel(item.Key, item.Value, alwaysSelected);
                 modelItem.SelectedChanged += RangeItem_SelectedChanged;
                 model.Add(modelItem);

@@ -1,4 +1,5 @@
 using ObreFen.Common;
+using ObreFen.WPF.Common;
 using System;
 using System.Collections.Generic;
 using System.Windows;

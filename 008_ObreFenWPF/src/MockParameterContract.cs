@@ -12,7 +12,7 @@ namespace ObreFen.WPF
     /// </summary>
     public abstract class MockParameterContractBase : IParameterContractBase
     {
-        public event Action ValueChanged;
+        public event Action<IParameterContractBase> ValueChanged;
 
         public byte[] ToBytes()
         {
@@ -71,7 +71,7 @@ namespace ObreFen.WPF
         /// Declared apart from the base class event, so subscribers through the base type and
         /// through this type get different events.
         /// </summary>
-        public event Action ValueChanged;
+        public event Action<IParameterContractBase> ValueChanged;
 
         public byte[] ConvertValueToBytes(T value)
         {

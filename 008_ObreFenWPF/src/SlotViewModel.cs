@@ -50,7 +50,7 @@ namespace ObreFen.WPF
 
         public virtual void InitBaseSlotParameters(bool resetDictionaries = false)
         {
-            switch (_sourceSlot.SlotType)
+            switch (_sourceSlot.GetLogicalSlotType())
             {
                 case LogicalSlotType.Player:
                     _teamColor = (ParameterViewModel<byte, TeamValue>) GetParameterViewModel(_sourceSlot.IndexOfParam(ParameterIdentification.TeamColor, DeviceType));
@@ -90,7 +90,7 @@ namespace ObreFen.WPF
 
         public bool IsPhysicalSlot => SlotType != LogicalSlotType.Player;
 
-        public LogicalSlotType SlotType => SourceSlot?.SlotType ?? RandomProvider.GetEnum<LogicalSlotType>();
+        public LogicalSlotType SlotType => SourceSlot?.GetLogicalSlotType() ?? RandomProvider.GetEnum<LogicalSlotType>();
 
         public virtual string SlotName => GetSlotTypeName();
 

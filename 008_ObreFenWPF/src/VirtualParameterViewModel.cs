@@ -108,7 +108,7 @@ namespace ObreFen.WPF
             return new byte[0];
         }
 
-        public override bool SetValue(IParameterContractBase newSource)
+        public override bool SetValueFromSource(IParameterContractBase newSource)
         {
             // Any device source is rejected, so the value stays client-only.
             return false;
@@ -137,7 +137,7 @@ namespace ObreFen.WPF
             return false;
         }
 
-        protected override void SetSource(IParameterContractBase parameterSource)
+        public override void SetSource(IParameterContractBase parameterSource)
         {
         }
 
@@ -154,7 +154,7 @@ namespace ObreFen.WPF
           
             // The 'as' cast gives null if the editor range is not a KeyValuePair<object,
             // string>[].
-            _range = (paremeterEditor as IComboBoxEditorParameters).GetEditorRange() as KeyValuePair<object, string>[];
+            _range = (paremeterEditor as IComboBoxEditorParameters).GetEditorRange(reset) as KeyValuePair<object, string>[];
         }
 
         protected override void HandleLocalizationChanged()

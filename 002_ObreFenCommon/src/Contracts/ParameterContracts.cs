@@ -24,7 +24,7 @@ namespace ObreFen.Common
 
     public interface IParameterContractBase
     {
-        event Action ValueChanged;
+        event Action<IParameterContractBase> ValueChanged;
         byte Index { get; }
         ParametersIdentity.Parameters ParameterType { get; }
         IParameterTypeDescription TypeDescr { get; }

@@ -49,8 +49,9 @@ namespace ObreFen.Common
     }
 
     /// <summary>One change to a device's statistics, produced from a device event.</summary>
-    public interface IDeviceStatisticUpdateContract
+    public interface IDeviceStatisticUpdateContract : IStatisticUpdateContract
     {
+        bool IStatisticUpdateContract.IsDeviceUpdate => true;
         PhysicalAddress DeviceId { get; }
         DeviceType DeviceType { get; }
         GameEventType EventType { get; }

@@ -46,27 +46,20 @@ namespace ObreFen.Common
         IEnumerable<ITeamStatisticDataContract> TeamsStatistic { get; }
     }
 
-    public interface ITeamStatisticDataContract : IDbDataContract
+    public interface ITeamStatisticDataContract : IDbDataContract, IGameItemStatisticDataContract
     {
         TeamValue Color { get; }
         string Name { get; }
         int TeamAvatarIndex { get; }
         bool IsWinner { get; }
-        int RatePoints { get; }
-        decimal Accuracy { get; }
-        ushort DeathsCount { get; }
         ushort DeviceCapturingsCount { get; }
-        ushort FragsCount { get; }
-        int HitsCount { get; }
         ushort RevivalsCount { get; }
         int ShotsCount { get; }
         ushort TeammateKillsCount { get; }
-        ushort TreatmentsCount { get; }
-        int WoundsCount { get; }
         IEnumerable<IDeviceGameStatisticDataContract> DevicesStatistic { get; }
     }
 
-    public interface IDeviceGameStatisticDataContract : IDbDataContract
+    public interface IDeviceGameStatisticDataContract : IDbDataContract, IGameItemStatisticDataContract
     {
         ushort GamePlayerId { get; }
         IPlayerDataContract Player { get; }
@@ -76,18 +69,11 @@ namespace ObreFen.Common
         string PlayerPhoneNumber { get; }
         string PlayerGameImagePath { get; }
         TeamValue TeamColor { get; }
-        int RatePoints { get; }
-        decimal Accuracy { get; }
-        ushort DeathsCount { get; }
         ushort DeviceCapturingsCount { get; }
-        ushort FragsCount { get; }
-        int HitsCount { get; }
         ushort MaxFragSeries { get; }
         ushort RevivalsCount { get; }
         int ShotsCount { get; }
         ushort TeammateKillsCount { get; }
-        ushort TreatmentsCount { get; }
-        int WoundsCount { get; }
         IEnumerable<WeaponType> Weapons { get; }
         Dictionary<ushort, int> KillsStats { get; }
         IEnumerable<AchievementType> AchievementsList { get; }

@@ -42,6 +42,7 @@ namespace ObreFen.Common
             RestoreCartridgesOnRevive = 0x0402000C,
             StartXP = 0x0402000D,
             LivesCount = 0x0402000E,
+            TeamMask = 0x0402000F,
 
             // weapon
             CartridgesCount = 0x04030001,
@@ -55,6 +56,8 @@ namespace ObreFen.Common
             GrenadeReloadDuration = 0x0403000C,
             GrenadeDamage = 0x0403000D,
             GrenadeFlyDuration = 0x0403000E,
+            IRPowerClosedSpace = 0x04030010,
+            IRPowerOpenedSpace = 0x04030011,
             IRSensorMode = 0x04030107,
             ReloadWeaponMode = 0x04030108,
             BreakageDuration = 0x04030109,
@@ -67,12 +70,23 @@ namespace ObreFen.Common
             BackgroundBrightness = 0x04040102,
             DamagedGlowColor = 0x04040103,
 
+            // network bonuses
+            ArmorBonus = 0x04050001,
+            ReloadWeaponBonus = 0x04050002,
+            DamageBonus = 0x04050003,
+            BulletsBonus = 0x04050004,
+            HealthBonus = 0x04050005,
+
             // field device
             GameType = 0x05000002,
             DevicePlayerId = 0x05020001,
             GamePlayerTeam = 0x05020002,
             GameId = 0x05020003,
             FlagsCount = 0x05020004,
+            DisruptionCount = 0x05020005,
+            OwnedTime = 0x05020006,
+            CaptureTime = 0x05020007,
+            BombTimer = 0x05020008,
 
             // kept by the server only, never written to a device (ids from 0x81000001)
             StatisticRefreshDelay = 0x81000001,
@@ -87,7 +101,10 @@ namespace ObreFen.Common
             DeviceCapturingPoints = 0x8100000A,
             DeviceDestroyPoints = 0x8100000B,
             DeviceKeepingPoints = 0x8100000C,
-            DeviceExplosionPoints = 0x8100000D
+            DeviceExplosionPoints = 0x8100000D,
+            FragsPlayerCount = 0x81000010,
+            FragsTeamCount = 0x81000011,
+            GameFinishConditionType = 0x81000012
         }
 
         public enum SlotContainerType : uint

@@ -21,7 +21,7 @@ namespace ObreFen.WPF.ViewModel
             // The index and slot type are cached because every later lookup and save uses them as
             // part of the key.
             _deviceTypeIndex = slotItem.DeviceType.GetNearestPhysicalParent().Index;
-            _slotType = slotItem.SlotType;
+            _slotType = slotItem.GetLogicalSlotType();
             _firmwareFilePath = FirmwarePathFinder.FindForSlot(Version, _slotType, _deviceTypeIndex, _sourceSlot.GetSlotDeviceId());
             FirmwarePathFinder.ModelChanged += () =>
             {

@@ -130,7 +130,7 @@ namespace ObreFen.WPF.ViewModel
             }
             // A slot that is not a weapon, or is disconnected, shows an empty list without
             // querying the device.
-            if (_slotModel.SlotType != SlotContainerType.Weapon || _slotModel.SlotState == SlotState.Disconnected)
+            if (_slotModel.SlotType != LogicalSlotType.Weapon || _slotModel.SlotState == SlotState.Disconnected)
             {
                 SoundsFileList = new WpfObservableRangeCollection<SoundFileInfo>();
                 return;

@@ -246,7 +246,7 @@ namespace ObreFen.WPF.ViewModel
             var weaponType = (param as IParameterViewModelBase<WeaponType>).Value;
 
             if ((byte)weaponType > 19)
-                weaponType = WeaponType.Unknown;
+                weaponType = ObreFen.Common.WeaponType.Unknown;
 
             var serverResult = Task.Run(async () => await this._service.GetCustomWeaponDataByType(weaponType)).Result;
 

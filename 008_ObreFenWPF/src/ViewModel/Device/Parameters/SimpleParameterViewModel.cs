@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ObreFen.Common;
+using ObreFen.WPF.Common;
 
 namespace ObreFen.WPF.ViewModel.Device.Parameters
 {
