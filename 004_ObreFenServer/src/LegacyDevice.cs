@@ -13,7 +13,7 @@ using ObreFen.Server.Statistic;
 
 namespace ObreFen.Server
 {
-    internal class LegacyDevice : IPlayableDevice
+    internal class LegacyDevice : IPlayableDevice, IPlayerAssignedDevice
     {
         public static readonly TimeSpan UPDATE_PERIOD = TimeSpan.FromSeconds(2);
         public static readonly UInt16 FILE_BUFFER_SIZE = 1000;
@@ -331,6 +331,17 @@ namespace ObreFen.Server
         #region Members V1.0 devices do not support (no statistics, game control or parameter writes)
 
         private const string NOT_SUPPORTED = "Not supported by protocol V1.0 devices";
+
+        public IPlayerAssignment Player { get; private set; } = new PlayerAssignment(null);
+        public bool HasAssignment => Player.PlayerDbId.HasValue || Player.AssignedToMobilePlayer;
+        public bool HasAssignmentToMobilePlayer => Player.AssignedToMobilePlayer;
+
+        public bool AssignPlayer(IPlayerAssignment player)
+        {
+            Player = player;
+            PlayerDataChanged?.Invoke(player);
+            return true;
+        }
         private bool _maintaining;
         private bool _disposed;
 

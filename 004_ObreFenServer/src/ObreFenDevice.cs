@@ -63,6 +63,7 @@ namespace ObreFen.Server
             DeviceState = DeviceStateEnum.Connected;
             _blocks.Add(new UpdateParametersMaintainingBlock(this));
             _blocks.Add(new CheckGameStateMaintainingBlock(this));
+            AssignPlayer(new PlayerAssignment(null));
         }
 
         public event Action<IDeviceUpdateArguments> DeviceUpdated;
@@ -85,8 +86,8 @@ namespace ObreFen.Server
         public ISlotContract Master => GetMaster();
         public bool IsUnderServerControl { get; private set; }
         public IPlayerAssignment Player { get; private set; }
-        public bool HasAssignment => Player != null;
-        public bool HasAssignmentToMobilePlayer => Player?.AssignedToMobilePlayer == true;
+        public bool HasAssignment => Player.PlayerDbId.HasValue || Player.AssignedToMobilePlayer;
+        public bool HasAssignmentToMobilePlayer => Player.AssignedToMobilePlayer;
 
         #region Device values
 
@@ -232,8 +233,10 @@ namespace ObreFen.Server
             return result;
         }
 
-        /// <summary>V1.1 devices take the teams from the game preset; the mask is not sent.</summary>
-        public IResult SetTeamMask(TeamMask teamMask) => Result.GenerateSuccess();
+        /// <summary>Writes the teams of the game to a device that has the team mask parameter.</summary>
+        public IResult SetTeamMask(TeamMask teamMask) => Master?[ParametersIdentity.Parameters.TeamMask] is ParameterBase parameter
+            ? WriteParamsToDevice(new[] { parameter.CloneWithValue(BitConverter.GetBytes((uint)teamMask).Take(parameter.TypeDescr.ByteLength).ToArray()) })
+            : Result.GenerateSuccess();
 
         protected virtual ISlotContract GetMaster() => _slots.FirstOrDefault(s => s.SlotType == SlotType.Master) ?? _slots.FirstOrDefault();
 
@@ -544,13 +547,13 @@ namespace ObreFen.Server
 
         protected void RaiseDeviceUpdate(IDeviceUpdateArguments arguments) => DeviceUpdated?.Invoke(arguments);
 
+        /// <summary>Every device has a player: a database player, a bound phone's or (by default) none, shown by the device name.</summary>
         public bool AssignPlayer(IPlayerAssignment player)
         {
             if (Player != null)
                 Player.PlayerDataChanged -= OnPlayerDataChanged;
             Player = player;
-            if (Player != null)
-                Player.PlayerDataChanged += OnPlayerDataChanged;
+            Player.PlayerDataChanged += OnPlayerDataChanged;
             OnPlayerDataChanged();
             return true;
         }

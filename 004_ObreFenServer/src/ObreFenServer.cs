@@ -68,7 +68,7 @@ namespace ObreFen.Server
             StartPipelines();
         }
 
-        public IEnumerable<IDevice> GetDevices() => _devices.Values.Concat(_bleDevices.Values).ToList();
+        public IEnumerable<IDevice> GetDevices() => _devices.Values.ToList();
 
         public IDevice GetDevice(PhysicalAddress macAddress) => macAddress != null && _devices.TryGetValue(macAddress, out var device) ? device : null;
 
@@ -211,7 +211,7 @@ namespace ObreFen.Server
             if (requestType == MobilePlayerBindingRequestType.Bind)
                 return device.AssignPlayer(new PlayerAssignment(PlayerData.GetById(mobilePlayer.PlayerDbId), mobilePlayer)) ? DatagramStatus.Ok : DatagramStatus.Fail;
             if ((device.Player as PlayerAssignment)?.MobilePlayer == mobilePlayer)
-                device.AssignPlayer(null);
+                device.AssignPlayer(new PlayerAssignment(null));
             return DatagramStatus.Ok;
         }
 
