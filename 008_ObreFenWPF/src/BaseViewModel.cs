@@ -32,7 +32,7 @@ namespace ObreFen.WPF
             OnPropertyChanged(((MemberExpression)property.Body).Member.Name);
         }
 
-        protected bool SetField<T>(ref T field, T value, Expression<Func<T>> property)
+        protected bool SetField<T, TProperty>(ref T field, T value, Expression<Func<TProperty>> property)
         {
             return SetField(ref field, value, ((MemberExpression)property.Body).Member.Name);
         }

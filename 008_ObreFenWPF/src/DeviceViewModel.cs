@@ -1,12 +1,9 @@
 using ObreFen.Ble;
 using ObreFen.Common;
 using ObreFen.Common.Extensions;
-using ObreFen.Common.Helpers;
 using ObreFen.Common.Interfaces;
-using ObreFen.Common.Helpers.Protocol;
 using ObreFen.Service;
 using ObreFen.WPF.Common;
-using ObreFen.WPF.OfflineStatistic;
 using ObreFen.WPF.ViewModel;
 using Newtonsoft.Json.Linq;
 using System;
@@ -585,14 +582,14 @@ namespace ObreFen.WPF
         {
             Task.Factory.StartNew(async () =>
             {
-                await ((_device as BLEDeviceBase).Initialize(progress, true));
-                WifiSsid = (_device as BLEDeviceBase).WifiSsid;
+                await ((_device as BluetoothLEDeviceDisplay).Initialize(progress));
+                WifiSsid = (_device as BluetoothLEDeviceDisplay).WifiSsid;
             });
         }
 
         public async Task<bool> InitBleDeviceAsync()
         {
-            return await (_device as BLEDeviceBase).Initialize(EmptyProgressNotifyModel.Instance, true);
+            return await (_device as BluetoothLEDeviceDisplay).Initialize(EmptyProgressNotifyModel.Instance);
         }
 
         private void FillModel()
@@ -752,7 +749,7 @@ namespace ObreFen.WPF
                 return;
             foreach (var slot in GetSlots())
             {
-                slot.InitBaseSlotParameters(runtimeInit: true);
+                slot.InitBaseSlotParameters(resetDictionaries: true);
                 slot.NotifyPublicPropertiesChanged();
             }
 
@@ -773,7 +770,7 @@ namespace ObreFen.WPF
                 return Result.GenerateFail("Network name and password are required to be non empty");
 
             WifiSsid = ssid;
-            var bleDevice = _device as BLEDeviceBase;
+            var bleDevice = _device as BluetoothLEDeviceDisplay;
 
             var res = await _service.DeviceWriteWifiSettings(bleDevice.DeviceUniqueId, WifiSsid, password, progress);
             if (!res.Ok)
@@ -785,7 +782,7 @@ namespace ObreFen.WPF
 
         public void DisposeBleConnection()
         {
-            var bleDevice = _device as BLEDeviceBase;
+            var bleDevice = _device as BluetoothLEDeviceDisplay;
             bleDevice?.DisposeBleDevice();
         }
 
@@ -1260,7 +1257,7 @@ namespace ObreFen.WPF
             return ScenarioRoles.FirstOrDefault(x => x.IsScenarioDefaultRole);
         }
 
-        public byte IndexOfParam(ParameterIdentification parameter, uint slotNumber, DeviceType deviceType)
+        public byte IndexOfParam(ParameterIdentification parameter, uint slotNumber, DeviceType deviceType = null)
         {
             return _playableDevice?.IndexOfParam(parameter, slotNumber, deviceType) ?? 0;
         }

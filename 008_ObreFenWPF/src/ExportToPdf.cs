@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Threading;
 using ObreFen.Common;
 using ObreFen.Common.Extensions;
-using ObreFen.Common.GameAction;
 using ObreFen.WPF.Views.GameReport.Team;
 using Microsoft.Win32;
 using VisualToPdf.Wpf;

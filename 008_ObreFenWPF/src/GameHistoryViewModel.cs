@@ -1,6 +1,5 @@
 using ObreFen.Common;
 using ObreFen.Common.Extensions;
-using ObreFen.Common.Util;
 using ObreFen.Service;
 using ObreFen.WPF.Common;
 using System;

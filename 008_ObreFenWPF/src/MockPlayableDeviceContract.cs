@@ -1,6 +1,5 @@
 using ObreFen.Common;
 using ObreFen.Common.Log;
-using ObreFen.Common.Parameters;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 

@@ -6,7 +6,6 @@ namespace ObreFen.WPF
     using ObreFen.Common;
     using ObreFen.Common.Extensions;
     using static ObreFen.Common.ParametersIdentity;
-    using ObreFen.Services.PlatformSpecRoutines;
 
     /// <summary>
     /// Sample slot built from a fixed parameter list, looked up by type-description id or by group;

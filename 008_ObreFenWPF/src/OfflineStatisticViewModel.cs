@@ -1,6 +1,5 @@
 using ObreFen.Common;
 using ObreFen.Common.Extensions;
-using ObreFen.Common.Tournaments.Contracts;
 using ObreFen.Service;
 using ObreFen.WPF.Common;
 using ObreFen.WPF.ViewModel;
@@ -348,7 +347,7 @@ public class OfflineStatisticViewModel : NavigationViewModel
                 return;
             }
 
-            var disconnectedDevices = deviceList.Where(x => x.DeviceState == DeviceState.Disconnected && (DateTime.Now - x.LastStateChangedTime).TotalMilliseconds > DEVICELIST_REMOVE_INTERVAL_MS)
+            var disconnectedDevices = deviceList.Where(x => x.DeviceState == DeviceStateEnum.Disconnected && (DateTime.Now - x.LastStateChangedTime).TotalMilliseconds > DEVICELIST_REMOVE_INTERVAL_MS)
                                                 .ToList();
             if (!disconnectedDevices.Any())
             {

@@ -16,7 +16,6 @@ using SharpCompress.Common;
 using SharpCompress.Archives;
 using ObreFen.WPF.ViewModel;
 using Windows.Foundation;
-using ObreFen.WPF.Resources.Communications;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows.Controls.Primitives;
@@ -882,7 +881,7 @@ namespace ObreFen.WPF
 				return;
 			}
 
-			var disconnectedDevices = devices.Where(x => x.DeviceState == AlphaDeviceState.Disconnected && (DateTime.Now - x.LastStateChangedTime).TotalMilliseconds > DEVICELIST_REMOVE_INTERVAL_MS).ToList();
+			var disconnectedDevices = devices.Where(x => x.DeviceState == DeviceStateEnum.Disconnected && (DateTime.Now - x.LastStateChangedTime).TotalMilliseconds > DEVICELIST_REMOVE_INTERVAL_MS).ToList();
 			if (!disconnectedDevices.Any())
 			{
 				return;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using ObreFen.Common;
 using ObreFen.Service;
-using ObreFen.Service.DTO.GameEntities;
-using ObreFen.WPF.Utils;
 
 namespace ObreFen.WPF
 {

@@ -3,10 +3,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using ObreFen.Common;
 using ObreFen.Service;
-using ObreFen.Service.DTO.GameEntities;
-using ObreFen.Service.DTO.StatsEntities;
-using ObreFen.Service.Enums.GameEntities;
-using ObreFen.WPF.Interface;
 using ObreFen.WPF.Common;
 
 namespace ObreFen.WPF

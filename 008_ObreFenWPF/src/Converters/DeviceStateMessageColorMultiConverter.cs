@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media;
+using ObreFen.Common;
 
 namespace ObreFen.WPF.Converters
 {

@@ -255,7 +255,7 @@ namespace ObreFen.WPF.ViewModel
                     {
                         // idx counts skipped files too, so the text shows the position in the
                         // whole array.
-                        progress.ProgressBarText = string.Format(progressTemplate, idx, files.Length);
+                        progress.SetProgressBarText(string.Format(progressTemplate, idx, files.Length));
                         result = await
                             _service.DeviceWriteFile(_deviceId, file.FileData, _slotModel.SlotNumber, file.Id, FileDataType.Wav, progress
                                 );
@@ -277,16 +277,16 @@ namespace ObreFen.WPF.ViewModel
                 var cnt = filesByWeaponType.Count();
                 foreach (var f in filesByWeaponType)
                 {
-                    progress.ProgressBarText = string.Format(progressTemplate, ++idx, cnt);
+                    progress.SetProgressBarText(string.Format(progressTemplate, ++idx, cnt));
                     var gen2SoundFileType = f.Key;
                     // Each file is packed as a 2-byte Id, a 2-byte length and the data. Both
                     // fields are cut to 16 bits, so Id 0x10005 is sent as 0x0005.
                     var fileData =
                         f.SelectMany(
                             x =>
-                                new byte[][]
-                                {BitConverterEx.ToBytes((ushort) x.Id), BitConverterEx.ToBytes((ushort) x.FileData.Length),
-                                 x.FileData}.ConcatArrays()).ToArray();
+                                DeviceExtension.ConcatArrays(
+                                BitConverterEx.ToBytes((ushort) x.Id), BitConverterEx.ToBytes((ushort) x.FileData.Length),
+                                 x.FileData)).ToArray();
                     result = await
                         _service.DeviceWriteFile(_deviceId, fileData, _slotModel.SlotNumber,
                             (uint) gen2SoundFileType, FileDataType.Wav, progress

@@ -1,7 +1,5 @@
-using ObreFen.BLE.Command;
 using ObreFen.Common;
 using ObreFen.Service;
-using ObreFen.WPF.Event;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -59,6 +57,8 @@ namespace ObreFen.WPF.ViewModel
         }
 
         public override WeaponType? WeaponType => (WeaponType?)this.SourceSlot.GetSlotSubType();
+
+        public int HardwareGeneration => this.SourceSlot.HardwareGeneration;
 
         public bool SoundsTabSelected
         {
