@@ -1,7 +1,8 @@
 /*
  * Device types form a tree. Physical types are what a device announces (the low 16 bits of its
  * serial number, DeviceTypeIndex); a physical type may carry logical devices, the game types it
- * can run, whose Index is the game type + 1. IsOfPhysicalType looks up the physical part of the
+ * can run, whose Index is the game type + 1 (a logical type may have kinds of its own, such as
+ * the battle base's team base and outpost). IsOfPhysicalType looks up the physical part of the
  * tree, IsOfLogicalType the whole chain.
  */
 using System.Collections.Generic;
@@ -16,6 +17,7 @@ namespace ObreFen.Common
         FieldDevice = 0x0020,
         DigitalFlag = 0x0021,
         NuclearCase = 0x0022,
+        Colibri = 0x0023,
         MobilePlayer = 0x0030
     }
 
@@ -32,6 +34,13 @@ namespace ObreFen.Common
         public static readonly DeviceType NuclearCase = Physical(DeviceTypeIndex.NuclearCase, FieldDevice);
         public static readonly DeviceType CapturePoint = new DeviceType(nameof(CapturePoint), DigitalFlag);
         public static readonly DeviceType BattleBase = new DeviceType(nameof(BattleBase), DigitalFlag);
+        public static readonly DeviceType DF_DigitalFlag = new DeviceType(nameof(DF_DigitalFlag), DigitalFlag);
+        public static readonly DeviceType DF_TeamBase = new DeviceType(nameof(DF_TeamBase), BattleBase);
+        public static readonly DeviceType DF_Outpost = new DeviceType(nameof(DF_Outpost), BattleBase);
+        public static readonly DeviceType NC_DirtyBomb = new DeviceType(nameof(NC_DirtyBomb), NuclearCase);
+        public static readonly DeviceType NC_JudgmentDay = new DeviceType(nameof(NC_JudgmentDay), NuclearCase);
+        public static readonly DeviceType NC_SecretCode = new DeviceType(nameof(NC_SecretCode), NuclearCase);
+        public static readonly DeviceType Colibri = Physical(DeviceTypeIndex.Colibri, FieldDevice);
 
         private DeviceType(string name, DeviceType parent, short? index = null)
         {
@@ -55,6 +64,9 @@ namespace ObreFen.Common
         public DeviceType Parent { get; }
         public bool IsPhysical { get; }
         public IReadOnlyList<DeviceType> LogicalDevices => _logicalDevices;
+
+        /// <summary>Players and bases (which belong to a team) take a team colour; flags, capture points and bombs start neutral.</summary>
+        public bool SetTeamColorAvailable => !IsOfPhysicalType(FieldDevice) || IsOfLogicalType(BattleBase);
 
         public DeviceType GetNearestPhysicalParent()
         {

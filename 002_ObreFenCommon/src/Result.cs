@@ -22,6 +22,8 @@ namespace ObreFen.Common
 
         public static Result GenerateSuccess() => new Result(true, string.Empty);
 
+        public static Result GenerateSuccess(string message) => new Result(true, message);
+
         public static Result GenerateFail(string message) => new Result(false, message);
     }
 

@@ -645,7 +645,7 @@ namespace ObreFen.WPF
                         ISlotContract slot1 = slot;
                         uint deviceUniqueId = DeviceUniqueId;
                         IObreFenService service = _service;
-                        slotViewModel = new WeaponSlotViewModel(slot1, deviceUniqueId, service, ModalController.Instance ?? EmptyProgressNotifyModel.Instance);
+                        slotViewModel = new WeaponSlotViewModel(slot1, deviceUniqueId, service, (IProgressNotifyModel)ModalController.Instance ?? EmptyProgressNotifyModel.Instance);
                         break;
                     }
 

@@ -131,7 +131,7 @@ namespace ObreFen.WPF
         private static IResult Login(IResult sourceResult, ExportModel exportModel)
         {
             GameServerLoginCredentials loginCredentials = new GameServerLoginCredentials();
-            var loginResult = Result.GenerateFail(string.Empty);
+            IResult loginResult = Result.GenerateFail(string.Empty);
             while (loginCredentials != null && !loginResult.Ok)
             {
                 exportModel.ProgressNotifyModel.HideLoadingIndicator();
