@@ -82,6 +82,7 @@ namespace ObreFen.WPF
         }
 
         public string ScenarioName { get; private set; }
+        public string ScenarioTypeName => _historicalGameStatistic.ScenarioTypeName;
         public TeamValue LeaderTeamColor { get; private set; }
 
         public DateTime? LastGameServerExportTime { get; private set; }
