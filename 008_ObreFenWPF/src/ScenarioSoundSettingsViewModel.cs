@@ -108,7 +108,7 @@ namespace ObreFen.WPF
 
                             File.Copy(fileName, targetPath, overwrite: true);
 
-                            var model = new EnvironmentSoundEditViewModel(targetPath, Scenario.Id, enabled: true, maxOrder + 1, hasChanges: true, _playback);
+                            var model = new EnvironmentSoundEditViewModel(targetPath, Scenario.Id, isOn: true, maxOrder + 1, isBackground: true, _playback);
 
                             BackgroundSounds.Add(model);
                         }
