@@ -8,11 +8,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using ObreFen.Ble;
 using ObreFen.Common;
+using ObreFen.Service;
+using ObreFen.Tests.Service;
 using WindowsStandIn;
 using Xunit;
 
 namespace ObreFen.Tests.Ble
 {
+    [Collection("Database")]
     public class BleTests
     {
         private class ProgressRecorder : IProgressNotifyModel
@@ -27,6 +30,7 @@ namespace ObreFen.Tests.Ble
             public void SetProgressBarText(string value) => Calls.Add(value);
         }
 
+        // Advertises the V11 service; its manufacturer data (company 0x1B0A, then 2C 3D 4E id) is MAC 0A1B2C3D4E<id>.
         private static SimulatedPeripheral Peripheral(byte id, bool withWifiService = true)
         {
             var service = ProtocolVersion.V11.BleServiceUuid;
@@ -39,11 +43,23 @@ namespace ObreFen.Tests.Ble
                     Characteristic(BluetoothLEDeviceDisplay.WIFI_KEY_CHARACTERISTIC_ID), Characteristic(BluetoothLEDeviceDisplay.WIFI_ENABLE_CHARACTERISTIC_ID));
             }
 
-            BleRadio.Place(peripheral);
             return peripheral;
         }
 
         private static Guid Characteristic(string id) => new Guid(ProtocolVersion.V11.BleServiceUuid.ToString().Substring(0, 28) + id);
+
+        private static PhysicalAddress Mac(SimulatedPeripheral peripheral) => new PhysicalAddress(new byte[] { 0x0A, 0x1B, 0x2C, 0x3D, 0x4E, (byte)peripheral.BluetoothAddress });
+
+        // Places the peripheral and waits until the service's server has registered it.
+        private static async Task Register(ObreFenService service, SimulatedPeripheral peripheral)
+        {
+            var registered = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            Action<IDeviceContract> handler = d => { if (Mac(peripheral).Equals(d.MacAddress)) registered.TrySetResult(); };
+            service.DeviceRegistered += handler;
+            BleRadio.Place(peripheral);
+            await registered.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            service.DeviceRegistered -= handler;
+        }
 
         [Fact]
         public async Task ControllerFindsAdvertisingDeviceAndLosesItAfterAdvertsStop()
@@ -56,10 +72,11 @@ namespace ObreFen.Tests.Ble
             {
                 controller.OnBleDeviceFound += d => { if (d.DeviceName == peripheral.LocalName) found.TrySetResult(d); };
                 controller.OnBleDeviceLost += d => { if (d.BluetoothAddress == peripheral.BluetoothAddress) lost.TrySetResult(d); };
+                BleRadio.Place(peripheral);
                 controller.StartSearch();
 
                 var device = await found.Task.WaitAsync(TimeSpan.FromSeconds(5));
-                Assert.Equal(PhysicalAddress.Parse("0A1B2C3D4E5F"), device.MacAddress);
+                Assert.Equal(Mac(peripheral), device.MacAddress);
                 Assert.Equal(ProtocolVersion.V11, device.Version);
 
                 peripheral.Advertising = false;
@@ -77,39 +94,42 @@ namespace ObreFen.Tests.Ble
         [Fact]
         public async Task WifiSettingsAreWrittenToTheDevice()
         {
+            var service = ServiceFixture.Service;
             var peripheral = Peripheral(0x60);
-            var device = new BluetoothLEDeviceDisplay(peripheral.BluetoothAddress, ProtocolVersion.V11, peripheral.Rssi);
+            await Register(service, peripheral);
             var progress = new ProgressRecorder();
 
-            var result = await device.WriteWifiSettings("Arena Wi-Fi", "pa55word", progress);
+            var result = await service.DeviceWriteWifiSettings(Mac(peripheral), "Arena Wi-Fi", "pa55word", progress);
 
             Assert.True(result.Ok, result.Message);
-            var writes = peripheral.Writes.Select(w => $"{w.Key.ToString().Substring(28)}={Convert.ToHexString(w.Value)}");
             Assert.Equal(new[]
             {
                 "00000001=00",
                 "04010002=" + Convert.ToHexString(Encoding.UTF8.GetBytes("Arena Wi-Fi")),
                 "04010003=" + Convert.ToHexString(Encoding.UTF8.GetBytes("pa55word")),
                 "00000001=01"
-            }, writes);
-            Assert.Equal("Arena Wi-Fi", device.WifiSsid);
+            }, peripheral.Writes.Select(w => $"{w.Key.ToString().Substring(28)}={Convert.ToHexString(w.Value)}"));
             Assert.Equal(new[] { "Show", "Hide" }, progress.Calls);
-            device.Dispose();
             BleRadio.Remove(peripheral);
         }
 
-        [Fact]
-        public async Task DeviceWithoutTheWifiServiceIsAnsweredUnreachable()
+        [Theory]
+        [InlineData(false, "Device not found")]
+        [InlineData(true, "Unable to reach BLE service")] // found, but without the ObreFen GATT service
+        public async Task WifiSettingsAreRefused(bool found, string message)
         {
-            var peripheral = Peripheral(0x61, withWifiService: false);
-            var device = new BluetoothLEDeviceDisplay(peripheral.BluetoothAddress, ProtocolVersion.V11, peripheral.Rssi);
+            var service = ServiceFixture.Service;
+            var peripheral = Peripheral(found ? (byte)0x61 : (byte)0x62, withWifiService: false);
+            if (found)
+            {
+                await Register(service, peripheral);
+            }
 
-            var result = await device.WriteWifiSettings("Arena Wi-Fi", "pa55word", new ProgressRecorder());
+            var result = await service.DeviceWriteWifiSettings(Mac(peripheral), "Arena Wi-Fi", "pa55word", new ProgressRecorder());
 
             Assert.False(result.Ok);
-            Assert.Equal("Unable to reach BLE service", result.Message);
+            Assert.Equal(message, result.Message);
             Assert.Empty(peripheral.Writes);
-            device.Dispose();
             BleRadio.Remove(peripheral);
         }
     }
