@@ -148,7 +148,7 @@ namespace ObreFen.Server
             if (version == ProtocolVersion.V10)
                 device = new LegacyDevice(factory, pipeline, info.DeviceId, info.MacAddress, info.DeviceName, version, endPoint, _log, info.UniqueId);
             else if (version == ProtocolVersion.V11_Mobile)
-                device = new MobileDevice(factory, pipeline, info.DeviceId, _serverId, endPoint, version, info.UniqueId, player.Id, OnMobilePlayerBinding, _log) { DeviceName = info.DeviceName };
+                device = new MobileDevice(factory, pipeline, info.DeviceId, _serverId, endPoint, version, info.UniqueId, player.Id, OnMobilePlayerBinding, _log) { DeviceName = player.NickName };
             else if (info.DeviceType.IsOfPhysicalType(DeviceType.FieldDevice))
                 device = new FieldDevice(factory, pipeline, info.DeviceId, info.MacAddress, info.DeviceType, endPoint, version, _log, info.UniqueId);
             else
@@ -192,13 +192,13 @@ namespace ObreFen.Server
             }
         }
 
-        /// <summary>The player a phone plays as: the one with the phone's name as nickname, else a new one.</summary>
-        private static PlayerData GetMobilePlayer(string name)
+        /// <summary>The player a phone plays as, found by the phone number the app announces; a new player (with a random nickname) for a new number.</summary>
+        private static PlayerData GetMobilePlayer(string phoneNumber)
         {
-            var player = PlayerData.GetList(x => x.NickName == name).FirstOrDefault();
+            var player = PlayerData.GetList(x => x.PhoneNumber == phoneNumber).FirstOrDefault();
             if (player == null)
             {
-                player = new PlayerData { Name = name, NickName = name, LastVisitDate = DateTime.UtcNow };
+                player = new PlayerData { PhoneNumber = phoneNumber, NickName = PlayerAssignment.GetRandomNickName(), LastVisitDate = DateTime.UtcNow };
                 PlayerData.Insert(player);
             }
             return player;

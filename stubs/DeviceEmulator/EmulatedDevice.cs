@@ -4,7 +4,8 @@
  * the server's port on 127.0.0.1 until it is registered and answers every request from its own
  * state: slots and parameter values, server control, games with their statistic records, the
  * games list, pause, files (pulled from the server by offset). The phone pings the server once
- * registered and can ask it things (bind to a device, ...). Only loopback traffic.
+ * registered and can ask it things (bind to a device, ...); it announces its name as the
+ * player's phone number. Only loopback traffic.
  */
 using System;
 using System.Collections.Concurrent;
