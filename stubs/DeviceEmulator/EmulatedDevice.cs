@@ -337,6 +337,15 @@ namespace ObreFen.DeviceEmulator
                     }
                     reply = ConcatArrays(values.ToArray());
                     return DatagramStatus.DatFinished;
+                case CommandTypeLegacy.CreateFile:
+                    data.SkipBytes(4);
+                    var legacySlot = GetUInt32(data);
+                    var legacyFile = GetUInt32(data);
+                    data.SkipBytes(4);
+                    _upload = new FileUpload(0, legacySlot, legacyFile, new byte[GetUInt32(data)]);
+                    return DatagramStatus.Ok;
+                case CommandTypeLegacy.WriteFile:
+                    return ReceiveLegacyBlock(GetUInt32(data), data);
                 default:
                     return DatagramStatus.Fail;
             }
@@ -488,6 +497,28 @@ namespace ObreFen.DeviceEmulator
             Task.Run(PullFile);
         }
 
+        /// <summary>V1.0: the server pushes numbered blocks; each is acknowledged, a repeated one again.</summary>
+        private DatagramStatus ReceiveLegacyBlock(uint block, ByteBuffer data)
+        {
+            var upload = _upload;
+            if (upload == null || block > upload.Handle + 1)
+                return DatagramStatus.Fail;
+            data.SkipBytes(4);
+            var chunk = data.GetUnreadData();
+            if (block == upload.Handle + 1 && upload.Received + chunk.Length <= upload.Data.Length)
+            {
+                Array.Copy(chunk, 0, upload.Data, upload.Received, chunk.Length);
+                upload.Received += chunk.Length;
+                upload.Handle = block;
+            }
+            if (upload.Received >= upload.Data.Length)
+            {
+                _files[(upload.Slot, upload.File)] = upload.Data;
+                _upload = null;
+            }
+            return DatagramStatus.DatFinished;
+        }
+
         private static uint Crc32(byte[] data)
         {
             var crc = 0xFFFFFFFFu;
@@ -510,7 +541,7 @@ namespace ObreFen.DeviceEmulator
                 Data = data;
             }
 
-            public uint Handle { get; }
+            public uint Handle { get; set; }
             public uint Slot { get; }
             public uint File { get; }
             public byte[] Data { get; }
