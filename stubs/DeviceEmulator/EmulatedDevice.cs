@@ -1,11 +1,12 @@
 /*
  * Stand-in for a game device on the network: a V1.1 (or V1.1.1) weapon set (Complex) or field
  * device (DigitalFlag), a V1.0 device, or the players' phone app. It announces itself (Info) to
- * the server's port on 127.0.0.1 until it is registered and answers every request from its own
- * state: slots and parameter values, server control, games with their statistic records, the
- * games list, pause, files (pulled from the server by offset). The phone pings the server once
- * registered and can ask it things (bind to a device, ...); it announces its name as the
- * player's phone number. Only loopback traffic.
+ * the server's port on 127.0.0.1 until it is registered, and again when the server falls silent,
+ * and answers every request from its own state: slots and parameter values, server control,
+ * games with their statistic records, the games list, pause, files (V1.1 pulls them from the
+ * server by offset, V1.0 takes numbered blocks). The phone pings the server once registered and
+ * can ask it things (bind to a device, ...); it announces its name as the player's phone number.
+ * Only loopback traffic.
  */
 using System;
 using System.Collections.Concurrent;
@@ -41,6 +42,8 @@ namespace ObreFen.DeviceEmulator
         private const int RECORDS_PER_DATAGRAM = 64;
         private const int LEGACY_ENTRIES_PER_DATAGRAM = 16;
         private static readonly TimeSpan ANNOUNCE_PERIOD = TimeSpan.FromSeconds(1);
+        /// <summary>A registered device the server has not talked to for this long announces itself again.</summary>
+        private static readonly TimeSpan SERVER_SILENCE = TimeSpan.FromSeconds(8);
 
         private readonly object _lock = new object();
         private readonly UdpClient _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
@@ -52,6 +55,7 @@ namespace ObreFen.DeviceEmulator
         private readonly ConcurrentDictionary<MobileCommandType, TaskCompletionSource<IDatagram>> _responses = new ConcurrentDictionary<MobileCommandType, TaskCompletionSource<IDatagram>>();
         private EmulatedGame _game;
         private FileUpload _upload;
+        private DateTime _lastHeard;
 
         public EmulatedDevice(DeviceKind kind, PhysicalAddress macAddress, string name = "Emulated device", ProtocolVersion? version = null)
         {
@@ -119,6 +123,8 @@ namespace ObreFen.DeviceEmulator
         {
             while (!_cancellation.IsCancellationRequested)
             {
+                if (IsRegistered && DateTime.UtcNow - _lastHeard > SERVER_SILENCE)
+                    IsRegistered = false;
                 if (!IsRegistered)
                     Send(1, DatagramStatus.InProgress, InfoData());
                 else if (Kind == DeviceKind.Mobile)
@@ -200,6 +206,7 @@ namespace ObreFen.DeviceEmulator
                 : (IDatagram)new DatagramV11(Version, _server, source);
             if (!datagram.Success)
                 return;
+            _lastHeard = DateTime.UtcNow;
 
             var status = DatagramStatus.Ok;
             var reply = new byte[0];
