@@ -12,10 +12,14 @@ using System.Net.NetworkInformation;
 namespace ObreFen.Common
 {
     /// <summary>
-    /// Local statistics about one game
+    /// Local statistics about one game; not Ok when the device's games could not be read
     /// </summary>
-    public class LocalGameStatisticResult
+    public class LocalGameStatisticResult : IResult
     {
+        public bool Ok { get; set; } = true;
+
+        public string Message { get; set; } = string.Empty;
+
         /// <summary>
         /// List of game statistics
         /// </summary>

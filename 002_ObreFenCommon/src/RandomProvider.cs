@@ -26,6 +26,9 @@ namespace ObreFen.Common
 
         public static T GetRandomItemFromList<T>(this IList<T> list) => list[GetInt(0, list.Count)];
 
+        /// <summary>A random item, or the default when there is none.</summary>
+        public static T GetRandomItemFromList<T>(this IEnumerable<T> items) => items.ToList() is var list && list.Count > 0 ? list.GetRandomItemFromList() : default;
+
         public static T GetEnum<T>() where T : struct, Enum => GetRandomItemFromList(Enum.GetValues<T>());
 
         public static WeaponType GetNextWeapon() => GetEnum<WeaponType>();

@@ -35,10 +35,22 @@ namespace ObreFen.Common
             PlayerRole = playerRole;
         }
 
+        /// <summary>As above, with the device's type and its player's nickname as the lobby shows them.</summary>
+        public DeviceStartGameParameter(PhysicalAddress deviceId, ushort playerId, TeamValue teamColor, IPlayerRoleDataContract playerRole, DeviceType deviceType, string playerNickName)
+            : this(deviceId, playerId, teamColor, playerRole)
+        {
+            DeviceType = deviceType;
+            PlayerNickName = playerNickName;
+        }
+
         /// <summary>
         /// Identifier of the device that needs to be started
         /// </summary>
         public PhysicalAddress DeviceId { get; set; }
+
+        public DeviceType DeviceType { get; set; }
+
+        public string PlayerNickName { get; set; }
 
         /// <summary>
         /// Player identifier that associated with a device that will be started

@@ -59,6 +59,8 @@ namespace ObreFen.Data
         public LiteDbTable<CategoryData> CategoryDatas { get; } = new LiteDbTable<CategoryData>();
         public LiteDbTable<TeamCardData> TeamCardDatas { get; } = new LiteDbTable<TeamCardData>();
         public LiteDbTable<TeamCardPlayerData> TeamCardPlayerDatas { get; } = new LiteDbTable<TeamCardPlayerData>();
+        public LiteDbTable<SoundSettingsGeneralData> SoundSettingsGeneralDatas { get; } = new LiteDbTable<SoundSettingsGeneralData>();
+        public LiteDbTable<SoundsEnvironmentData> SoundsEnvironmentDatas { get; } = new LiteDbTable<SoundsEnvironmentData>();
 
         public DbManager()
         {

@@ -29,6 +29,7 @@ namespace ObreFen.Server
       CurrentLivesCount = currentLivesCount;
       CurrentArmor = currentArmor;
       CurrentBulletsCount = currentBulletsCount;
+      MaxLivesCount = maxLivesCount;
       InfiniteLives = maxLivesCount == 0;
       NoLivesLeft = !InfiniteLives && currentLivesCount == 0;
     }
@@ -42,6 +43,7 @@ namespace ObreFen.Server
      public ushort StartHP { get; }
      public ushort CurrentHP { get; }
      public byte CurrentLivesCount { get; }
+     public int MaxLivesCount { get; }
      public ushort CurrentArmor { get; }
      public ushort CurrentBulletsCount { get; }
      public bool NoLivesLeft { get; }

@@ -336,6 +336,8 @@ namespace ObreFen.Server
         public bool HasAssignment => Player.PlayerDbId.HasValue || Player.AssignedToMobilePlayer;
         public bool HasAssignmentToMobilePlayer => Player.AssignedToMobilePlayer;
 
+        public bool ResetPlayerAssignment(bool forced) => (forced || !HasAssignmentToMobilePlayer) && AssignPlayer(new PlayerAssignment(null));
+
         public bool AssignPlayer(IPlayerAssignment player)
         {
             Player = player;

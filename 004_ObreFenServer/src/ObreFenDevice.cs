@@ -361,6 +361,8 @@ namespace ObreFen.Server
         {
             var result = new LocalGameStatisticResult(MacAddress, DeviceName);
             var games = ReadGamesList();
+            result.Ok = games.Ok;
+            result.Message = games.Message ?? string.Empty;
             foreach (var game in games.Ok ? games.Games : new List<GameStatistic>())
             {
                 var events = new List<IDeviceEvent>();
@@ -548,6 +550,8 @@ namespace ObreFen.Server
         protected void RaiseDeviceUpdate(IDeviceUpdateArguments arguments) => DeviceUpdated?.Invoke(arguments);
 
         /// <summary>Every device has a player: a database player, a bound phone's or (by default) none, shown by the device name.</summary>
+        public bool ResetPlayerAssignment(bool forced) => (forced || !HasAssignmentToMobilePlayer) && AssignPlayer(new PlayerAssignment(null));
+
         public bool AssignPlayer(IPlayerAssignment player)
         {
             if (Player != null)

@@ -144,6 +144,13 @@ namespace ObreFen.Server
       PlayerDataChanged?.Invoke();
     }
 
+    public void SetNickName(string nickName)
+    {
+      PlayerNickName = nickName;
+
+      PlayerDataChanged?.Invoke();
+    }
+
     public static string GetRandomNickName()
     {
       return RandomPlayerNameProvider.Instance.GetPlayerName();

@@ -44,6 +44,7 @@ namespace ObreFen.Service
 		public int Id => _deviceStatistic.Id;
 
 		public ushort GamePlayerId => _deviceStatistic.GamePlayerId;
+		public short DeviceTypeIndex => _deviceStatistic.DeviceTypeIndex;
 		public decimal Accuracy => _deviceStatistic.Accuracy;
 		public ushort DeathsCount => _deviceStatistic.DeathsCount;
 		public ushort DeviceCapturingsCount => _deviceStatistic.DeviceCapturingsCount;

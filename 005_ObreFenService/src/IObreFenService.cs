@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using ObreFen.Common;
+using ObreFen.Common.Interfaces;
 
 namespace ObreFen.Service
 {
-    public interface IObreFenService
+    public interface IObreFenService : IDisposable
     {
         IResult InitDbAndApplyMigrations(FileLog log);
 
@@ -113,5 +114,21 @@ namespace ObreFen.Service
         Task<IResult> RemovePlayerFromTeamCard(ITeamCardContract teamCard, IPlayerDataContract player);
 
         void Restart();
+
+        bool IsMock { get; }
+        Task<bool> CheckScenarioUpdated(int id, DateTime updatedAt);
+        Task<IResult> DeleteGameSession(int id);
+        Task<IResult> ClearGameStatistic();
+        Task<IResult> BuildOfflineGamesStatistic(IList<LocalGameStatisticResult> statistics, Dictionary<GameEventType, int> eventPoints);
+        Task<IResult> DeviceCheckFileCompatibility(PhysicalAddress deviceId, byte[] fileHeader, long fileSize, uint slotNumber, uint fileId, FileDataType fileDataType);
+        Task<IResult> DeviceApplyWeaponType(PhysicalAddress deviceId, uint slotNumber, WeaponType weaponType, ISoundFileData[] soundFiles, IProgressNotifyModel progress);
+        Task<IResult> DeviceWriteSoundFiles(PhysicalAddress deviceId, uint slotNumber, ISoundFileData[] soundFiles, IProgressNotifyModel progress);
+        Task<IResult> GetNetworkBonusParameters(PhysicalAddress deviceId);
+        Task<IResult> SaveScenarioShuffleSettings(Dictionary<int, bool> shuffleByScenarioId);
+        Task<ISoundSettingsGeneralDataContract> GetGeneralSoundSettings();
+        Task<List<ISoundsEnvironmentDataContract>> GetEnvironmentSoundsAll();
+        Task<IResult> SaveGeneralSoundSettings(decimal generalVolume, decimal backVolume, bool isOn, bool isEventsOn, bool isBackOn, string outputDevice);
+        Task<IResult> SaveEnvironmentSoundSettings(IList<IEnvironmentSoundEditViewModel> settings);
+        Task<IResult> DeleteBackgroundSoundSettings(int id);
     }
 }

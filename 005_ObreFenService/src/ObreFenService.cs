@@ -1411,6 +1411,7 @@ namespace ObreFen.Service
                             {
                                 TeamStatistic = dbTeamStat,
                                 GamePlayerId = deviceStat.GamePlayerId,
+                                DeviceTypeIndex = deviceStat.DeviceTypeIndex,
                                 Accuracy = deviceStat.Accuracy,
                                 DeathsCount = deviceStat.DeathsCount,
                                 DeviceCapturingsCount = deviceStat.DeviceCapturingsCount,
@@ -2020,5 +2021,192 @@ namespace ObreFen.Service
         }
 
         DateTime _cachedPlayersUpdateTime = DateTime.MinValue;
+
+        #region Jobs of the WPF app (scenario freshness, history clean-up, offline statistics, device files and bonuses, venue sounds)
+
+        public bool IsMock => false;
+
+        public void Dispose() => _server.Dispose();
+
+        public Task<bool> CheckScenarioUpdated(int id, DateTime updatedAt)
+        {
+            return Task.Run(() => DbManager.Instance.ScenarioDatas.GetById(id) is ScenarioData scenario && scenario.UpdateDatetime != updatedAt);
+        }
+
+        public Task<IResult> DeleteGameSession(int id)
+        {
+            return Task.Run<IResult>(() =>
+            {
+                if (DbManager.Instance.GameSessionStatistics.GetById(id) == null)
+                    return Result.GenerateFail("Unable to find the game session");
+                foreach (var game in DbManager.Instance.GameStatistics.GetList(x => x.GameSession.Id == id))
+                    DbManager.Instance.GameStatistics.Delete(game.Id);
+                return DbManager.Instance.GameSessionStatistics.Delete(id) ? Result.GenerateSuccess() : Result.GenerateFail("Unable to delete the game session");
+            });
+        }
+
+        /// <summary>Deletes every game's statistics and every session but the current one.</summary>
+        public Task<IResult> ClearGameStatistic()
+        {
+            return Task.Run<IResult>(() =>
+            {
+                var db = DbManager.Instance;
+                var cleared = db.DeviceGameStatisticKillsStatsDatas.DeleteAll() & db.DeviceGameStatisticDatas.DeleteAll() & db.TeamStatistics.DeleteAll() & db.GameStatistics.DeleteAll();
+                foreach (var session in db.GameSessionStatistics.GetList().Where(x => x.Id != _sessionController.GameSessionId))
+                    cleared &= db.GameSessionStatistics.Delete(session.Id);
+                return cleared ? Result.GenerateSuccess() : Result.GenerateFail("Unable to clear the game statistic");
+            });
+        }
+
+        /// <summary>Builds and saves one game from the local statistics already read from the devices.</summary>
+        public Task<IResult> BuildOfflineGamesStatistic(IList<LocalGameStatisticResult> statistics, Dictionary<GameEventType, int> eventPoints)
+        {
+            return Task.Run<IResult>(() =>
+            {
+                if (statistics == null || statistics.Count == 0)
+                    return Result.GenerateFail("No device statistic has been read");
+                var game = new OfflineStatisticBuilder().BuildAndSaveStats(statistics, eventPoints);
+                return game == null ? Result.GenerateFail("Unable to build the offline statistic") : ObjectResult.GenerateSuccess(new GameStatisticDataContract(game, _fileLog, null));
+            });
+        }
+
+        /// <summary>A file fits a slot the device has connected; an unreadable (all zero) file header fits none.</summary>
+        public Task<IResult> DeviceCheckFileCompatibility(PhysicalAddress deviceId, byte[] fileHeader, long fileSize, uint slotNumber, uint fileId, FileDataType fileDataType)
+        {
+            return Task.Run<IResult>(() =>
+            {
+                var slot = (_server.GetDevice(deviceId) as IPlayableDevice)?.Slots.FirstOrDefault(x => x.SlotNumber == slotNumber);
+                if (slot == null || slot.State == SlotState.Disconnected)
+                    return Result.GenerateFail("The device has no such slot connected");
+                return fileHeader == null || fileHeader.All(x => x == 0) ? Result.GenerateFail("The file can't be read") : Result.GenerateSuccess();
+            });
+        }
+
+        public Task<IResult> DeviceApplyWeaponType(PhysicalAddress deviceId, uint slotNumber, WeaponType weaponType, ObreFen.Common.Interfaces.ISoundFileData[] soundFiles, IProgressNotifyModel progress)
+        {
+            return Task.Run(() =>
+            {
+                var device = _server.GetDevice(deviceId) as IPlayableDevice;
+                if (!(device?.Slots.FirstOrDefault(x => x.SlotNumber == slotNumber)?[ParametersIdentity.Parameters.WeaponType] is ObreFen.Server.Parameters.ParameterBase parameter))
+                    return Result.GenerateFail("The slot has no weapon type");
+                var result = device.WriteParams(new[] { parameter.CloneWithValue(new[] { (byte)weaponType }) });
+                return result.Ok ? WriteSoundFiles(device, slotNumber, soundFiles, progress) : result;
+            });
+        }
+
+        public Task<IResult> DeviceWriteSoundFiles(PhysicalAddress deviceId, uint slotNumber, ObreFen.Common.Interfaces.ISoundFileData[] soundFiles, IProgressNotifyModel progress)
+        {
+            return Task.Run(() => soundFiles?.Any(x => x != null) == true
+                ? WriteSoundFiles(_server.GetDevice(deviceId) as IPlayableDevice, slotNumber, soundFiles, progress)
+                : Result.GenerateFail("No sound files to write"));
+        }
+
+        private static IResult WriteSoundFiles(IPlayableDevice device, uint slotNumber, IEnumerable<ObreFen.Common.Interfaces.ISoundFileData> soundFiles, IProgressNotifyModel progress)
+        {
+            if (device == null)
+                return Result.GenerateFail("Device not found");
+            foreach (var sound in (soundFiles ?? Enumerable.Empty<ObreFen.Common.Interfaces.ISoundFileData>()).Where(x => x != null))
+            {
+                var result = device.WriteFile(sound.FileData, slotNumber, sound.Id, FileDataType.Sound, progress);
+                if (!result.Ok)
+                    return result;
+            }
+            return Result.GenerateSuccess();
+        }
+
+        /// <summary>The device's network game bonus parameters (armor, reload, damage, bullets, health).</summary>
+        public Task<IResult> GetNetworkBonusParameters(PhysicalAddress deviceId)
+        {
+            return Task.Run<IResult>(() =>
+            {
+                var bonuses = new[] { ParametersIdentity.Parameters.ArmorBonus, ParametersIdentity.Parameters.ReloadWeaponBonus, ParametersIdentity.Parameters.DamageBonus, ParametersIdentity.Parameters.BulletsBonus, ParametersIdentity.Parameters.HealthBonus };
+                var parameters = (_server.GetDevice(deviceId) as IPlayableDevice)?.Slots.SelectMany(x => x.Parameters).Where(x => bonuses.Contains(x.ParameterType)).ToArray();
+                return parameters?.Length > 0 ? ObjectResult.GenerateSuccess(parameters) : Result.GenerateFail("The device has no network bonuses");
+            });
+        }
+
+        public Task<IResult> SaveScenarioShuffleSettings(Dictionary<int, bool> shuffleByScenarioId)
+        {
+            return Task.Run<IResult>(() =>
+            {
+                foreach (var pair in shuffleByScenarioId)
+                {
+                    var scenario = DbManager.Instance.ScenarioDatas.GetById(pair.Key);
+                    if (scenario == null)
+                        return Result.GenerateFail($"Scenario {pair.Key} not found");
+                    if (scenario.ShuffleSounds != pair.Value)
+                    {
+                        scenario.ShuffleSounds = pair.Value;
+                        DbManager.Instance.ScenarioDatas.Update(scenario);
+                    }
+                }
+                return Result.GenerateSuccess();
+            });
+        }
+
+        public Task<ISoundSettingsGeneralDataContract> GetGeneralSoundSettings()
+        {
+            return Task.Run<ISoundSettingsGeneralDataContract>(() => DbManager.Instance.SoundSettingsGeneralDatas.First(x => true) ?? new SoundSettingsGeneralData());
+        }
+
+        public Task<List<ISoundsEnvironmentDataContract>> GetEnvironmentSoundsAll()
+        {
+            return Task.Run(() => DbManager.Instance.SoundsEnvironmentDatas.GetList().OrderBy(x => x.PlayOrder).Cast<ISoundsEnvironmentDataContract>().ToList());
+        }
+
+        public Task<IResult> SaveGeneralSoundSettings(decimal generalVolume, decimal backVolume, bool isOn, bool isEventsOn, bool isBackOn, string outputDevice)
+        {
+            return Task.Run<IResult>(() =>
+            {
+                var settings = DbManager.Instance.SoundSettingsGeneralDatas.First(x => true) ?? new SoundSettingsGeneralData();
+                settings.VolumeGeneral = generalVolume;
+                settings.VolumeBackOnEvent = backVolume;
+                settings.SoundsOn = isOn;
+                settings.EventSoudsOn = isEventsOn;
+                settings.BackgroundSoundsOn = isBackOn;
+                settings.OutputDeviceId = outputDevice;
+                var saved = settings.Id == 0 ? DbManager.Instance.SoundSettingsGeneralDatas.Insert(settings) : DbManager.Instance.SoundSettingsGeneralDatas.Update(settings);
+                return saved ? Result.GenerateSuccess() : Result.GenerateFail("Unable to save the sound settings");
+            });
+        }
+
+        /// <summary>New sounds (no id) are a scenario's background sounds, kept by file name under the environment sounds folder; the UI sets the time of a scenario's start sound only.</summary>
+        public Task<IResult> SaveEnvironmentSoundSettings(IList<IEnvironmentSoundEditViewModel> settings)
+        {
+            return Task.Run<IResult>(() =>
+            {
+                foreach (var setting in settings)
+                {
+                    var sound = setting.Id.HasValue ? DbManager.Instance.SoundsEnvironmentDatas.GetById(setting.Id.Value) : new SoundsEnvironmentData
+                    {
+                        ScenarioId = setting.ScenarioId,
+                        FilePath = System.IO.Path.GetFileName(setting.FilePath),
+                        SoundType = setting.IsBackSound ? EnvironmentSoundType.Background : EnvironmentSoundType.Event
+                    };
+                    if (sound == null)
+                        return Result.GenerateFail($"Sound {setting.Id} not found");
+                    sound.IsOn = setting.IsOn;
+                    sound.PlayOrder = setting.Order;
+                    if (sound.ScenarioId != null && sound.SoundType == EnvironmentSoundType.Event)
+                        sound.ConditionTimeSeconds = setting.ConditionTimeValueSeconds;
+                    if (!(sound.Id == 0 ? DbManager.Instance.SoundsEnvironmentDatas.Insert(sound) : DbManager.Instance.SoundsEnvironmentDatas.Update(sound)))
+                        return Result.GenerateFail($"Unable to save the sound {setting.FilePath}");
+                }
+                return Result.GenerateSuccess();
+            });
+        }
+
+        public Task<IResult> DeleteBackgroundSoundSettings(int id)
+        {
+            return Task.Run<IResult>(() =>
+            {
+                var sound = DbManager.Instance.SoundsEnvironmentDatas.GetById(id);
+                if (sound == null || sound.SoundType != EnvironmentSoundType.Background)
+                    return Result.GenerateFail("No such background sound");
+                return DbManager.Instance.SoundsEnvironmentDatas.Delete(id) ? Result.GenerateSuccess() : Result.GenerateFail("Unable to delete the sound");
+            });
+        }
+
+        #endregion
     }
 }

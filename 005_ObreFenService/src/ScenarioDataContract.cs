@@ -66,6 +66,10 @@ namespace ObreFen.Service
 				return _scenarioData.IsSystem;
 			}
 		}
+
+		public System.DateTime UpdatedAt => _scenarioData.UpdateDatetime;
+
+		public bool ShuffleSounds => _scenarioData.ShuffleSounds;
 		#endregion
 		#region Implementation of IDbDataContract
 

@@ -1,3 +1,4 @@
+using System.Net.NetworkInformation;
 using System;
 
 using ObreFen.Service;
@@ -8,10 +9,10 @@ namespace ObreFen.WPF
     public class BonusesViewModel : BaseModalViewModel
     {
         private readonly IObreFenService _service;
-        private readonly UInt32 _deviceUniqueId;
+        private readonly PhysicalAddress _deviceUniqueId;
         private readonly ProtocolVersion _version;
 
-        public BonusesViewModel(UInt32 deviceUniqueId, ProtocolVersion version, IObreFenService service)
+        public BonusesViewModel(PhysicalAddress deviceUniqueId, ProtocolVersion version, IObreFenService service)
         {
             _deviceUniqueId = deviceUniqueId;
             _version = version;
@@ -128,7 +129,7 @@ namespace ObreFen.WPF
         private async void SaveBonuses()
         {
             var toSave = new IParameterContractBase[] { ArmorBonus, ReloadBonus, DamageBonus, BulletsBonus, HealthBonus };
-            await _service.DeviceWriteParameters(_deviceUniqueId, toSave, ParametersSourceType.Network);
+            await _service.DeviceWriteParameters(_deviceUniqueId, toSave);
         }
     }
 }

@@ -3,6 +3,7 @@
  * replace a device, a team's name, colour or avatar change, the scenario chosen on the scenario
  * screen, and the rule that keeps one parameter consistent with others.
  */
+using System.Net.NetworkInformation;
 using ObreFen.Common;
 
 namespace ObreFen.WPF
@@ -23,13 +24,13 @@ namespace ObreFen.WPF
 
     public class DeviceStatisticReadingModel
     {
-        public DeviceStatisticReadingModel(uint deviceUniqueId, DeviceStatisticReadingStatus status)
+        public DeviceStatisticReadingModel(PhysicalAddress deviceUniqueId, DeviceStatisticReadingStatus status)
         {
             DeviceUniqueId = deviceUniqueId;
             Status = status;
         }
 
-        public uint DeviceUniqueId { get; }
+        public PhysicalAddress DeviceUniqueId { get; }
         public DeviceStatisticReadingStatus Status { get; }
     }
 

@@ -1,3 +1,4 @@
+using System.Net.NetworkInformation;
 using ObreFen.Common;
 using ObreFen.Common.Log;
 using ObreFen.WPF.ViewModel;
@@ -88,7 +89,7 @@ namespace ObreFen.WPF
             }
         }
 
-        public uint DeviceId { get; private set; }
+        public PhysicalAddress DeviceId { get; private set; }
 
         public TeamValue TeamColor
         {

@@ -1,6 +1,8 @@
+using System.Net.NetworkInformation;
 using System;
 using ObreFen.Common;
 using ObreFen.Service;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -8,7 +10,7 @@ namespace ObreFen.WPF
 {
     public class DeviceReadingLocalStatsViewModel : BaseViewModel, IProgressNotifyModel
     {
-        private readonly uint _deviceUniqueId;
+        private readonly PhysicalAddress _deviceUniqueId;
         private readonly IObreFenService _service;
 
         private ObjectBatchProcessingState _state;
@@ -20,7 +22,7 @@ namespace ObreFen.WPF
 
         private bool _isReadButtonVisible = true;
 
-        public DeviceReadingLocalStatsViewModel(uint deviceUniqueId, IObreFenService service)
+        public DeviceReadingLocalStatsViewModel(PhysicalAddress deviceUniqueId, IObreFenService service)
         {
             _deviceUniqueId = deviceUniqueId;
             _service = service;
@@ -176,8 +178,8 @@ namespace ObreFen.WPF
             CancellationTokenSource m_Cts = new CancellationTokenSource();
 
             State = ObjectBatchProcessingState.InProgress;
-            var localResult = await _service.GetDeviceLocalGamesStatistic(_deviceUniqueId, this, m_Cts.Token);
-            SetReadingResult(localResult);
+            var localResult = (await _service.GetDeviceRawLocalGamesStatistic(new[] { _deviceUniqueId })).FirstOrDefault();
+            SetReadingResult((IResult)localResult ?? Result.GenerateFail(LocalizationHelper.GetMessageByKey("ErrDeviceNotSuitable")));
 
         }
 

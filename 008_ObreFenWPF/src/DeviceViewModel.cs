@@ -1,3 +1,4 @@
+using System.Net.NetworkInformation;
 using ObreFen.Ble;
 using ObreFen.Common;
 using ObreFen.Common.Extensions;
@@ -46,7 +47,7 @@ namespace ObreFen.WPF
         private IPlayerAssignment _playerAssignment;
         private IDeviceStatisticProvider _deviceStatisticProvider;
         private readonly IGameStateController _gameStateController;
-        private IComplexDeviceDataProvider _playableDevice => _device as IComplexDeviceDataProvider;
+        private IPlayableDeviceContract _playableDevice => _device as IPlayableDeviceContract;
         private readonly DeviceReadingLocalStatsViewModel _localStatisticModel;
         private StatisticReadingStateCallback _statisticReadingStateCallback;
         private bool _isAllocated;
@@ -153,7 +154,7 @@ namespace ObreFen.WPF
         {
             get
             {
-                return (_device as IPlayableDeviceDataProvider)?.IsUnderServerControl ?? false;
+                return (_device as IPlayableDeviceContract)?.IsUnderServerControl ?? false;
             }
         }
 
@@ -314,7 +315,7 @@ namespace ObreFen.WPF
         public bool IsLegacy => Version == ProtocolVersion.V10;
         public bool IsBluetooth => ConnectionType == DeviceConnectionType.Bluetooth;
 
-        public bool IsPlayableDevice => _device is IPlayableDeviceDataProvider;
+        public bool IsPlayableDevice => _device is IPlayableDeviceContract;
 
         public bool IsAlpha => _device.IsObrefenDevice();
 
@@ -390,7 +391,7 @@ namespace ObreFen.WPF
 
         public DeviceConnectionType ConnectionType => _device.ConnectionType;
 
-        public uint DeviceUniqueId => _device.DeviceUniqueId;
+        public PhysicalAddress DeviceUniqueId => _device.MacAddress;
 
         public ProtocolVersion Version => _device.Version;
 
@@ -516,13 +517,13 @@ namespace ObreFen.WPF
         #endregion
 
         public DeviceReadingLocalStatsViewModel LocalStatisticModel => _localStatisticModel;
-        public DeviceViewModel(IDevice device, ParametersSourceType deviceModelSourceType, 
+        public DeviceViewModel(IDeviceContract device, ParametersSourceType deviceModelSourceType, 
             IObreFenService service, NavigationController navigationController, 
-            IGameStateController gameStateController, StatisticReadingStateCallback statisticReadingStateCallback = null, ReplaceDeviceCallback replaceDeviceCallback = null)
+            IGameStateController gameStateController = null, StatisticReadingStateCallback statisticReadingStateCallback = null, ReplaceDeviceCallback replaceDeviceCallback = null)
         {
             _navigationController = navigationController;
             _gameStateController = gameStateController;
-            _device = device;
+            _device = (IDevice)device;
             _device.DeviceUpdated += OnDeviceUpdated;
             _service = service;
             _deviceModelSourceType = deviceModelSourceType;
@@ -556,7 +557,7 @@ namespace ObreFen.WPF
             {
                 if (device.Type.IsOfPhysicalType(DeviceType.Complex))
                 {
-                    NetworkBonuses = new BonusesViewModel(device.DeviceUniqueId, device.Version, service);
+                    NetworkBonuses = new BonusesViewModel(device.MacAddress, device.Version, service);
                 }
             }
         }
@@ -599,11 +600,11 @@ namespace ObreFen.WPF
                 return;
             }
 
-            var complexDevice = _device as IComplexDeviceDataProvider;
+            var complexDevice = _device as IPlayableDeviceContract;
             _slots = new Dictionary<uint, SlotViewModel>();
             Weapons = new List<WeaponSlotViewModel>();
 
-            foreach (var slot in complexDevice.GetSlots())
+            foreach (var slot in complexDevice.Slots)
             {
                 var slotViewModel = CreateSlotViewModel(slot);
                 if (slotViewModel != null)
@@ -643,7 +644,7 @@ namespace ObreFen.WPF
                 case LogicalSlotType.Weapon:
                     {
                         ISlotContract slot1 = slot;
-                        uint deviceUniqueId = DeviceUniqueId;
+                        PhysicalAddress deviceUniqueId = DeviceUniqueId;
                         IObreFenService service = _service;
                         slotViewModel = new WeaponSlotViewModel(slot1, deviceUniqueId, service, (IProgressNotifyModel)ModalController.Instance ?? EmptyProgressNotifyModel.Instance);
                         break;
@@ -714,10 +715,10 @@ namespace ObreFen.WPF
 
         public void RefreshCurrentValues()
         {
-            if (!(_device is ILocalPlayableDeviceDataProvider complexDevice))
+            if (!(_device is IPlayableDeviceContract complexDevice))
                 return;
 
-            TeamColor = complexDevice.GetCurrentTeamColor();
+            TeamColor = complexDevice.GetCurrentTeam();
             PlayerId = complexDevice.GetCurrentPlayerId();
             OnPropertyChanged(nameof(Role));
             OnPropertyChanged(nameof(DeviceName));
@@ -725,16 +726,16 @@ namespace ObreFen.WPF
 
         public void RefreshCurrentTeamColor1()
         {
-            if (!(_device is ILocalPlayableDeviceDataProvider complexDevice))
+            if (!(_device is IPlayableDeviceContract complexDevice))
                 return;
 
-            var teamColor = complexDevice.GetCurrentTeamColor();
+            var teamColor = complexDevice.GetCurrentTeam();
             TeamColor = teamColor;
         }
 
         public void RefreshCurrentPlayerId()
         {
-            if (!(_device is ILocalPlayableDeviceDataProvider complexDevice))
+            if (!(_device is IPlayableDeviceContract complexDevice))
                 return;
 
             PlayerId = complexDevice.GetCurrentPlayerId();
@@ -772,7 +773,7 @@ namespace ObreFen.WPF
             WifiSsid = ssid;
             var bleDevice = _device as BluetoothLEDeviceDisplay;
 
-            var res = await _service.DeviceWriteWifiSettings(bleDevice.DeviceUniqueId, WifiSsid, password, progress);
+            var res = await _service.DeviceWriteWifiSettings(bleDevice.MacAddress, WifiSsid, password, progress);
             if (!res.Ok)
                 return Result.GenerateFail(res.Message);
 
@@ -800,7 +801,7 @@ namespace ObreFen.WPF
 
         public async Task<IResult> UpdateFirmware(IProgressNotifyModel progress, PhysicalSlotViewModel slot, string firmwareFilePath)
         {
-            if (!(_device is ISettingApplicableDevice settingsDevice))
+            if (!(_device is IPlayableDeviceContract settingsDevice))
             {
                 return Result.GenerateFail(GetMessage("ErrDeviceNotSuitable"));
             }
@@ -934,7 +935,7 @@ namespace ObreFen.WPF
 
         public async Task<IResult> WriteParametersValuesInner()
         {
-            if (!(_device is ISettingApplicableDevice device))
+            if (!(_device is IPlayableDeviceContract device))
                 return Result.GenerateFail("Unable to write parameters to this device");
 
             if (IsInLocalGame)
@@ -947,7 +948,7 @@ namespace ObreFen.WPF
 
             var applyMessageError = "";
 
-            var commandResult = await _service.DeviceWriteParameters(device.DeviceUniqueId, parametersUpdate.ToArray(), _deviceModelSourceType);
+            var commandResult = await _service.DeviceWriteParameters(device.MacAddress, parametersUpdate.ToArray());
             if (commandResult.Ok)
             {
                 foreach (var slot in slots)
@@ -997,7 +998,7 @@ namespace ObreFen.WPF
             _parametersDisplay = new WpfObservableRangeCollection<ParametersGroupViewModel>();
             if (!slot.DisplayParametersFilled)
             {
-                var parameters = (_device as IComplexDeviceDataProvider).GetSlotParametersDisplay(slot.SlotNumber, _deviceModelSourceType);
+                var parameters = (_device as IPlayableDeviceContract).GetSlotParametersDisplay(slot.SlotNumber, _deviceModelSourceType);
                 slot.FillParameters(parameters);
             }
             _parametersDisplay = new WpfObservableRangeCollection<ParametersGroupViewModel>(slot.GetDisplayParameters());
@@ -1073,7 +1074,7 @@ namespace ObreFen.WPF
             if (deviceSlot == null || _slots == null)
                 return;
 
-            if (deviceSlot.SlotType == LogicalSlotType.Player)
+            if (deviceSlot.GetLogicalSlotType() == LogicalSlotType.Player)
                 return;
 
             var slot = GetSlots().FirstOrDefault(x => x.SlotNumber == deviceSlot.SlotNumber);
@@ -1130,10 +1131,11 @@ namespace ObreFen.WPF
             if (slots == null)
                 return;
 
-            foreach (var updateParameter in paramsArgs.UpdatedParameters)
+            foreach (var (slotNumber, parameterType) in paramsArgs.UpdatedParameters)
             {
-                slots.TryGetValue(updateParameter.SlotNumber, out SlotViewModel slot);
-                var g = updateParameter.TypeDescr.Id;
+                var updateParameter = _playableDevice?.Slots.FirstOrDefault(x => x.SlotNumber == slotNumber)?[parameterType];
+                slots.TryGetValue(slotNumber, out SlotViewModel slot);
+                var g = (uint)parameterType;
                 if (g == TEAM_COLOR_PARAMETER_ID)
                     RefreshCurrentTeamColor1();
 
@@ -1154,7 +1156,8 @@ namespace ObreFen.WPF
                 if (paramsArgs.SourceType == ParametersSourceType.None ||
                     paramsArgs.SourceType == _deviceModelSourceType)
                 {
-                    slot?.UpdateParameterSource(updateParameter);
+                    if (updateParameter != null)
+                        slot?.UpdateParameterSource(updateParameter);
                     slot?.NotifyPublicPropertiesChanged();
                 }
             }
@@ -1613,15 +1616,15 @@ namespace ObreFen.WPF
 
         internal ushort GetLocalPlayerId()
         {
-            return (_playableDevice as IPlayableDeviceDataProvider).GetLocalPlayerId();
+            return _playableDevice.GetCurrentPlayerId();
         }
 
         public async Task GetLocalGameStatistic(CancellationToken cancellationToken)
         {
             _localStatisticModel.State = ObjectBatchProcessingState.InProgress;
 
-            var result = await _service.GetDeviceLocalGamesStatistic(DeviceUniqueId, _localStatisticModel, cancellationToken);
-            _localStatisticModel.SetReadingResult(result);
+            var result = (await _service.GetDeviceRawLocalGamesStatistic(new[] { DeviceUniqueId })).FirstOrDefault();
+            _localStatisticModel.SetReadingResult((IResult)result ?? Result.GenerateFail(LocalizationHelper.GetMessageByKey("ErrDeviceNotSuitable")));
         }
 
     }

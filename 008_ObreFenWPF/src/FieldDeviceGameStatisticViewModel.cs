@@ -8,6 +8,7 @@
  * re-raises each timer's display properties so running clocks refresh, and a dispatcher timer
  * clears the field state after ten quiet seconds.
  */
+using System.Net.NetworkInformation;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -93,7 +94,7 @@ namespace ObreFen.WPF
             TeamName = teamName;
         }
 
-        public uint DeviceId { get; private set; }
+        public PhysicalAddress DeviceId { get; private set; }
 
         public TeamValue TeamColor {
             get => _teamColor;

@@ -1,3 +1,4 @@
+using System.Net.NetworkInformation;
 using ObreFen.Common;
 using ObreFen.Common.Extensions;
 using ObreFen.WPF.ViewModel;
@@ -10,7 +11,7 @@ namespace ObreFen.WPF {
         public IList<DeviceGameStatisticViewModel> AlivePlayers { get; }
         public DeviceGameStatisticViewModel FirstAlivePlayer { get; }
         public DeviceType UpdatedDeviceType { get; }
-        public uint UpdatedDeviceId { get; }
+        public PhysicalAddress UpdatedDeviceId { get; }
         public DeviceGameStatisticViewModel CurrentComplexStats { get; }
         public int TeamsCount { get; }
         public bool HasFieldDevices => this.CurrentStats.HasFieldDevices;
@@ -99,10 +100,10 @@ namespace ObreFen.WPF {
     }
 
     public class GameFinishConditionController {
-        private List<uint> _finishGameOnDevices = new List<uint>();
-        private List<uint> _exclusivelyFinishGameDevices = new List<uint>();
+        private List<PhysicalAddress> _finishGameOnDevices = new List<PhysicalAddress>();
+        private List<PhysicalAddress> _exclusivelyFinishGameDevices = new List<PhysicalAddress>();
         private List<DeviceType> _waitForAllDevicesOfType = new List<DeviceType>();
-        private Dictionary<DeviceType, Dictionary<uint, bool>> _isFinishedGameByDeviceIdByDeviceType;
+        private Dictionary<DeviceType, Dictionary<PhysicalAddress, bool>> _isFinishedGameByDeviceIdByDeviceType;
         private Dictionary<TeamValue, int> _targetCountByTeam;
         private Dictionary<TeamValue, int> _deadTargetCountByTeam;
         private int _playerFragsCondition;
@@ -128,7 +129,7 @@ namespace ObreFen.WPF {
             this.Reset();
         }
         public void Reset() {
-            _isFinishedGameByDeviceIdByDeviceType = new Dictionary<DeviceType, Dictionary<uint, bool>>();
+            _isFinishedGameByDeviceIdByDeviceType = new Dictionary<DeviceType, Dictionary<PhysicalAddress, bool>>();
             _targetCountByTeam = new Dictionary<TeamValue, int>();
             _deadTargetCountByTeam = new Dictionary<TeamValue, int>();
             _bombState = null;
@@ -156,7 +157,7 @@ namespace ObreFen.WPF {
                 if (fieldDeviceConditionIncluded && !_isFinishedGameByDeviceIdByDeviceType.Any()) {
                     foreach (var device in currentStats.GetFieldDevices()) {
                         if (!_isFinishedGameByDeviceIdByDeviceType.ContainsKey(device.DeviceType)) {
-                            _isFinishedGameByDeviceIdByDeviceType.Add(device.DeviceType, new Dictionary<uint, bool>());
+                            _isFinishedGameByDeviceIdByDeviceType.Add(device.DeviceType, new Dictionary<PhysicalAddress, bool>());
                         }
                         _isFinishedGameByDeviceIdByDeviceType[device.DeviceType].Add(device.DeviceId, false);
                     }
@@ -352,7 +353,7 @@ namespace ObreFen.WPF {
             return teamWin ? FinishGameResult.Finished(reason) : FinishGameResult.NotFinished();
         }
 
-        public DeviceFinishGameFlags GetFinishGameDeviceEventFlag(uint deviceId, DeviceType deviceType) {
+        public DeviceFinishGameFlags GetFinishGameDeviceEventFlag(PhysicalAddress deviceId, DeviceType deviceType) {
             if (FinishCondition.HasFlag(GameFinishConditionType.FieldDeviceConditionAll)) {
                 return new DeviceFinishGameFlags(true, true, true, true, true, true);
             }
@@ -361,7 +362,7 @@ namespace ObreFen.WPF {
             bool waitForAll = this._waitForAllDevicesOfType.Contains(deviceType);
             return new DeviceFinishGameFlags(finishOnDevice, exclusiveFinish, exclusiveFinish, waitForAll, waitForAll, false);
         }
-        public void SetFinishGameDeviceEventFlag(uint deviceId, DeviceType deviceType, bool finishOnDevice, bool exclusiveFinish, bool waitForAll) {
+        public void SetFinishGameDeviceEventFlag(PhysicalAddress deviceId, DeviceType deviceType, bool finishOnDevice, bool exclusiveFinish, bool waitForAll) {
             if (waitForAll) {
                 if (!this._waitForAllDevicesOfType.Contains(deviceType)) {
                     this._waitForAllDevicesOfType.Add(deviceType);
@@ -408,7 +409,7 @@ namespace ObreFen.WPF {
                 if (!this._isFinishedGameByDeviceIdByDeviceType.ContainsKey(stats.DeviceType)) {
                     this._isFinishedGameByDeviceIdByDeviceType.Add(
                         stats.DeviceType,
-                        new Dictionary<uint, bool>());
+                        new Dictionary<PhysicalAddress, bool>());
                 }
                 this._isFinishedGameByDeviceIdByDeviceType[stats.DeviceType].Add(stats.DeviceId, false);
             }

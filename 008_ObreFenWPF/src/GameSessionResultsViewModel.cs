@@ -144,7 +144,7 @@ namespace ObreFen.WPF
             Dispatcher resultDispatcher = Dispatcher.CurrentDispatcher;
             WpfObservableRangeCollection<DeviceSummaryStatisticViewModel> deviceStats = SessionStatsModel.DeviceSummaryStatistics;
             PdfSheets mainSheet = ExportToPdf.GetSheets(SessionStatsModel.GameStatistics, deviceStats, this);
-            PdfSheets firstSheets = ExportToPdf.GetFirstSheets(SessionStatsModel.GameStatistics);
+            PdfSheets firstSheets = ExportToPdf.GetFirstSheets(SessionStatsModel.GameStatistics, null);
 
             Task.Run(async () =>
             {
@@ -206,7 +206,7 @@ namespace ObreFen.WPF
             Dispatcher resultDispatcher = Dispatcher.CurrentDispatcher;
             WpfObservableRangeCollection<DeviceSummaryStatisticViewModel> deviceStats = SessionStatsModel.DeviceSummaryStatistics;
             PdfSheets mainSheet = ExportToPdf.GetSheets(SessionStatsModel.GameStatistics, deviceStats, this);
-            PdfSheets firstSheets = ExportToPdf.GetFirstSheets(SessionStatsModel.GameStatistics);
+            PdfSheets firstSheets = ExportToPdf.GetFirstSheets(SessionStatsModel.GameStatistics, null);
 
             Task.Run(async () =>
             {
@@ -229,7 +229,7 @@ namespace ObreFen.WPF
 
                     SocialPublishResponse result = await vkontaktePublisher.PublishAsync(() =>
                     {
-                        string file = ExportToPdf.RenderToFile(mainSheet, resultDispatcher, mvm, tempDirectory, adminEquipment: false);
+                        string file = ExportToPdf.RenderToFile(mainSheet, resultDispatcher, mvm, tempDirectory, openAfterGenerated: false);
                         if (!File.Exists(file))
                         {
                             string pubishToVKontakteTitleInner = LocalizationHelper.GetTitleByKey("Social.PubishToVkontakte");
@@ -299,7 +299,7 @@ namespace ObreFen.WPF
                     mvm.ShowModalOverlay();
                     mvm.ShowLoadingIndicator();
 
-                    string file = ExportToPdf.RenderToFile(mainSheet, resultDispatcher, mvm, tempDirectory, adminEquipment: false);
+                    string file = ExportToPdf.RenderToFile(mainSheet, resultDispatcher, mvm, tempDirectory, openAfterGenerated: false);
                     if (!File.Exists(file))
                     {
                         string msgCannotGenerateFile = LocalizationHelper.GetTitleByKey("Social.CannotGenerateFile");

@@ -1,3 +1,4 @@
+using System.Net.NetworkInformation;
 using ObreFen.Common;
 using ObreFen.Common.Extensions;
 using ObreFen.WPF.Common;
@@ -22,8 +23,8 @@ namespace ObreFen.WPF
 		#region Constructors and functions
 		int _maxTeamRatePoints { get { return TeamsStatistic.Max(x => x.RatePoints); } }
 
-		Dictionary<uint, DeviceGameStatisticViewModel> _devicesNamesByDeviceId = new Dictionary<uint, DeviceGameStatisticViewModel>();
-		Dictionary<uint, FieldDeviceGameStatisticViewModel> _fieldDevicesByDeviceId = new Dictionary<uint, FieldDeviceGameStatisticViewModel>();
+		Dictionary<PhysicalAddress, DeviceGameStatisticViewModel> _devicesNamesByDeviceId = new Dictionary<PhysicalAddress, DeviceGameStatisticViewModel>();
+		Dictionary<PhysicalAddress, FieldDeviceGameStatisticViewModel> _fieldDevicesByDeviceId = new Dictionary<PhysicalAddress, FieldDeviceGameStatisticViewModel>();
 
 		const int PULL_ACHIEVEMENTS_COUNT = 10;
 
@@ -537,7 +538,7 @@ namespace ObreFen.WPF
 		{
 			_teamColors = teams.Select(x => x.TeamColor).ToArray();
 			_fieldDevicesByDeviceId = fieldDevices.ToDictionary(k => k.DeviceUniqueId, v => new FieldDeviceGameStatisticViewModel(v, _teamColors));
-			_devicesNamesByDeviceId = new Dictionary<uint, DeviceGameStatisticViewModel>();
+			_devicesNamesByDeviceId = new Dictionary<PhysicalAddress, DeviceGameStatisticViewModel>();
 
 			foreach (var team in teams)
 			{
@@ -590,7 +591,7 @@ namespace ObreFen.WPF
 			teamData.RemoveDevice(device);
 		}
 
-		public DeviceGameStatisticViewModel ReplaceDevice(uint previousDeviceId, DeviceViewModel device)
+		public DeviceGameStatisticViewModel ReplaceDevice(PhysicalAddress previousDeviceId, DeviceViewModel device)
 		{
 			var teamData = TeamsStatisticList.FirstOrDefault(t => t.HasDevice(previousDeviceId));
 
@@ -912,7 +913,7 @@ namespace ObreFen.WPF
 			}
 		}
 
-		internal void ApplyPreviousDeviceStatistic(Dictionary<uint, IDeviceGameStatisticDataContract> previousGamesDeviceStats)
+		internal void ApplyPreviousDeviceStatistic(Dictionary<PhysicalAddress, IDeviceGameStatisticDataContract> previousGamesDeviceStats)
 		{
 			foreach (var device in TeamsStatisticList.SelectMany(x => x.TeamsStatisticList).ToArray())
 			{

@@ -3,6 +3,7 @@
  * conditions read them (DeviceGameStatisticViewModel for players, FieldDeviceGameStatisticViewModel
  * for field devices); the device view model follows their changes.
  */
+using System.Net.NetworkInformation;
 using System.ComponentModel;
 using ObreFen.Common;
 
@@ -10,7 +11,7 @@ namespace ObreFen.WPF
 {
     public interface IDeviceStatisticProvider : INotifyPropertyChanged
     {
-        uint DeviceId { get; }
+        PhysicalAddress DeviceId { get; }
         DeviceType DeviceType { get; }
         TeamValue TeamColor { get; }
         WeaponType? WeaponType { get; }

@@ -178,7 +178,7 @@ namespace ObreFen.WPF
             }
         }
 
-        private void OnServerDeviceRegistered(IDevice device)
+        private void OnServerDeviceRegistered(IDeviceContract device)
         {
             if (device.ConnectionType == DeviceConnectionType.Bluetooth)
             {
@@ -187,7 +187,7 @@ namespace ObreFen.WPF
 
             lock (_devicesLock)
             {
-                if (UnallocatedDevices.Concat(AllocatedDevices).Any(d => d.DeviceUniqueId == device.DeviceUniqueId))
+                if (UnallocatedDevices.Concat(AllocatedDevices).Any(d => d.DeviceUniqueId.Equals(device.MacAddress)))
                 {
                     return;
                 }
@@ -198,11 +198,11 @@ namespace ObreFen.WPF
             }
         }
 
-        private void OnServerDeviceRemoved(IDevice device)
+        private void OnServerDeviceRemoved(IDeviceContract device)
         {
             lock (_devicesLock)
             {
-                var model = UnallocatedDevices.FirstOrDefault(d => d.DeviceUniqueId == device.DeviceUniqueId);
+                var model = UnallocatedDevices.FirstOrDefault(d => d.DeviceUniqueId.Equals(device.MacAddress));
                 if (model != null)
                 {
                     SyncNotifyExtension.InvokeInUIThread(() => UnallocatedDevices.Remove(model));

@@ -152,7 +152,7 @@ namespace ObreFen.WPF
                 gameController.StopGame();
                 await gameController.FinishGameExternal();
             }
-            await _service.FinishCurrentGameSession();
+            await _service.FinishCurrentGameSession(null);
             gameController.FinishGameSession();
             ModalController.Instance.HideLoadingIndicator();
             if (!gameController.CheckAllDevicesStoppedAndReleased())

@@ -84,6 +84,8 @@ namespace ObreFen.WPF
 
         public ushort GamePlayerId { get; set; }
 
+        public short DeviceTypeIndex => DeviceType.Complex.Index;
+
         public Dictionary<ushort, int> KillsStats { get; set; }
 
         public TeamValue TeamColor { get; set; }

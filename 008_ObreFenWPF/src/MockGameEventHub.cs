@@ -65,7 +65,7 @@ namespace ObreFen.WPF
 
         public IScenarioDataContract Scenario { get; set; }
 
-        public event Action<IStatisticUpdateContract> EventNotification;
+        public event Action<IDeviceStatisticUpdateContract> EventNotification;
 
         private void Start()
         {
@@ -271,12 +271,12 @@ namespace ObreFen.WPF
         /// constructor.
         /// </summary>
         public StartGameDetailParameter(PhysicalAddress deviceId, ushort playerId, TeamValue teamColor, IPlayableDeviceContract device, ObreFen.Service.IObreFenService service, IPlayerRoleDataContract role)
-            : base(deviceId, playerId, teamColor, role, device.Type, device.Name)
+            : base(deviceId, playerId, teamColor, role, device.Type, device.DeviceName)
         {
             Device = device;
             // Only the device and the service are passed; every other view-model dependency is
             // null.
-            DeviceViewModel = new DeviceViewModel(device, service, null,null,null, null);
+            DeviceViewModel = new DeviceViewModel(device, ParametersSourceType.Network, service, null, null, null);
         }
 
         public IPlayableDeviceContract Device { get; set; }

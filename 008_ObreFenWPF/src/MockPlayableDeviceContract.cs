@@ -5,7 +5,7 @@ using System.Net.NetworkInformation;
 
 namespace ObreFen.WPF
 {
-    public class MockPlayableDeviceContract : IPlayableDeviceContract
+    public class MockPlayableDeviceContract : IPlayableDeviceContract, IDevice
     {
         public MockPlayableDeviceContract(IEnumerable<ISlotContract> slots, string deviceName, PhysicalAddress macAddress,
             DeviceConnectionType connectionType, ProtocolVersion version, DeviceType type, bool isInitialized)
@@ -71,6 +71,8 @@ namespace ObreFen.WPF
 
         public bool IsUnderServerControl => false;
 
+        public ISlotContract Master => System.Linq.Enumerable.FirstOrDefault(Slots);
+
 
         /// <summary>
         /// Builds head master, vest sensor, player and weapon slots, plus an optional second weapon
@@ -82,15 +84,15 @@ namespace ObreFen.WPF
             var slots = new List<ISlotContract>();
             // Every slot draws from the shared _index, so slot indices keep increasing across all
             // mock devices created in the process.
-            slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.Master, true, ref _index, deviceType, WeaponType.Phoenix, MasterType.Head, TeamValue.Blue, 0));
-            slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.Sensor, true, ref _index, deviceType, WeaponType.Phoenix, MasterType.Vest, TeamValue.Blue, 0));
+            slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.RepeaterSlot, true, ref _index, deviceType, WeaponType.Phoenix, MasterType.Head, TeamValue.Blue, 0));
+            slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.GpioSlot, true, ref _index, deviceType, WeaponType.Phoenix, MasterType.Vest, TeamValue.Blue, 0));
             // Only the player slot carries the requested team and player id; the other slots use
             // Blue and 0.
-            slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.Player, false, ref _index, deviceType, WeaponType.Phoenix, MasterType.Head, teamColor, playerId));
-            slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.Weapon, true, ref _index, deviceType, firstWeaponType, MasterType.Head, TeamValue.Blue, 0));
+            slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.OtherSlot, false, ref _index, deviceType, WeaponType.Phoenix, MasterType.Head, teamColor, playerId));
+            slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.ClientSlot, true, ref _index, deviceType, firstWeaponType, MasterType.Head, TeamValue.Blue, 0));
             if (secondWeaponType != null)
             {
-                slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.Weapon, true, ref _index, deviceType, secondWeaponType.Value, MasterType.Head, TeamValue.Blue, 0));
+                slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.ClientSlot, true, ref _index, deviceType, secondWeaponType.Value, MasterType.Head, TeamValue.Blue, 0));
             }
             // The device type is always Complex here; the passed deviceType only reaches the
             // slots.
@@ -104,7 +106,7 @@ namespace ObreFen.WPF
         public static IPlayableDeviceContract CreateFieldDevice(DeviceType deviceType)
         {
             var slots = new List<ISlotContract>();
-            slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.Master, true, ref _index, deviceType, WeaponType.Phoenix, MasterType.Head, TeamValue.Blue, 0, true));
+            slots.Add(MockSlotContract.Create(ParametersIdentity.SlotContainerType.RepeaterSlot, true, ref _index, deviceType, WeaponType.Phoenix, MasterType.Head, TeamValue.Blue, 0, true));
             return new MockPlayableDeviceContract(slots, $"Field device #{_counter++}", RandomProvider.GetRandomWifiMacAddress(),
                 DeviceConnectionType.Wifi, ProtocolVersion.LastVersion, deviceType, true);
         }

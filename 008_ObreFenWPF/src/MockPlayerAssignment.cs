@@ -26,9 +26,7 @@ namespace ObreFen.WPF
         /// </summary>
         public void SetRandomNickName()
         {
-            // The nickname is the description text of a random player name enum value, not the
-            // value's own name.
-            PlayerNickName = RandomProvider.GetRandomPlayerName().GetEnumDescription();
+            PlayerNickName = RandomProvider.GetNickName();
             PlayerDataChanged?.Invoke();
         }
 

@@ -100,6 +100,10 @@ namespace ObreFen.WPF
         public string DisplayName { get; }
         public string Description { get; }
         public bool IsSystem { get; }
+
+        public System.DateTime UpdatedAt { get; }
+
+        public bool ShuffleSounds { get; set; }
         public IEnumerable<IParameterContractBase> Parameters { get; private set; }
         public int Id { get; }
         public string LocalizationCode => "en-US";

@@ -72,18 +72,18 @@ namespace ObreFen.WPF
             // Weapon slots take the weapon type as device id, Master and Sensor slots the master
             // type, and any other slot keeps 1.
             var deviceId = (byte)1;
-            if (slotType == SlotContainerType.Weapon)
+            if (slotType == SlotContainerType.ClientSlot)
             {
                 deviceId = (byte)weaponType;    
             }
-            if (slotType == SlotContainerType.Master || slotType == SlotContainerType.Sensor)
+            if (slotType == SlotContainerType.RepeaterSlot || slotType == SlotContainerType.GpioSlot)
             {
                 deviceId = (byte)masterType;    
             }
 
             // Only Player slots carry a PlayerId parameter, added first so it takes the lowest
             // index.
-            if (slotType == SlotContainerType.Player)
+            if (slotType == SlotContainerType.OtherSlot)
             {
                 parameters.Add(MockParameterContract<ushort>.Create(ref index, deviceType, ObreFen.Common.ParametersIdentity.Parameters.PlayerId, playerId, ParametersGroupContainerType.Preset));
             }
@@ -91,7 +91,7 @@ namespace ObreFen.WPF
             parameters.Add(MockParameterContract<byte>.Create(ref index, deviceType, ObreFen.Common.ParametersIdentity.Parameters.TeamColor, (byte)teamColor, ParametersGroupContainerType.Preset));
             
             // Only a DigitalFlag master gets the game type and flag count parameters.
-            if (slotType == SlotContainerType.Master && deviceType == DeviceType.DigitalFlag)
+            if (slotType == SlotContainerType.RepeaterSlot && deviceType == DeviceType.DigitalFlag)
             {
                 parameters.Add(MockParameterContract<byte>.Create(ref index, deviceType, ObreFen.Common.ParametersIdentity.Parameters.GameType, (byte)1, ParametersGroupContainerType.None));
                 parameters.Add(MockParameterContract<byte>.Create(ref index, deviceType, ObreFen.Common.ParametersIdentity.Parameters.FlagsCount, (byte)1, ParametersGroupContainerType.None));
@@ -191,6 +191,9 @@ namespace ObreFen.WPF
         /// Always reports the firmware as higher, whatever version is passed.
         /// </summary>
         public bool IsFirmwareHigher(string ddd) => true;
+        public bool IsFirmwareHigher(uint minRequiredVersion) => true;
+        public void SetSlotState() { }
+        public void ResetConnectionState() { }
 
         public SlotContainerType SlotType { get; }
         public IEnumerable<IParameterContractBase> Parameters { get; }

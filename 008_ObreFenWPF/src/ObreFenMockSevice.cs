@@ -580,15 +580,15 @@ namespace ObreFen.WPF
         {
             // Builds one result per device id passed in, with the same fixed values for each. An
             // empty sequence gives an empty array.
-            return await Task.Run(() => deviceIds.Select(d => new LocalGameStatisticResult(d, "", 100, false)).ToArray());
+            return await Task.Run(() => deviceIds.Select(d => new LocalGameStatisticResult(d, "")).ToArray());
         }
 
-        public async Task<IResult> GetDeviceLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds,
+        public async Task<IGameStatisticDataContract> GetDeviceLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds,
             Dictionary<GameEventType, int> eventPoints)
         {
             // Always builds statistics from the first sample session, whatever devices or event
             // points are given.
-            return await Task.Run(() => ObjectResult.GenerateSuccess(MockGameStatisticDataContract.CreateRandom(MockDataProvider.GameSessions[0])));
+            return await Task.Run(() => (IGameStatisticDataContract)MockGameStatisticDataContract.CreateRandom(MockDataProvider.GameSessions[0]));
         }
 
         public async Task<IResult> DevicePause(PhysicalAddress[] deviceId)
@@ -902,5 +902,31 @@ namespace ObreFen.WPF
         {
             throw new NotImplementedException();
         }
+
+        public bool IsMock => true;
+
+        public Task<bool> CheckScenarioUpdated(int id, DateTime updatedAt) => Task.FromResult(false);
+
+        public Task<IResult> DeleteGameSession(int id) => Task.FromResult<IResult>(Result.GenerateSuccess());
+
+        public Task<IResult> ClearGameStatistic() => Task.FromResult<IResult>(Result.GenerateSuccess());
+
+        public Task<IResult> BuildOfflineGamesStatistic(IList<LocalGameStatisticResult> statistics, Dictionary<GameEventType, int> eventPoints)
+        {
+            return Task.Run<IResult>(() => ObjectResult.GenerateSuccess(MockGameStatisticDataContract.CreateRandom(MockDataProvider.GameSessions[0])));
+        }
+
+        public Task<IResult> DeviceCheckFileCompatibility(PhysicalAddress deviceId, byte[] fileHeader, long fileSize, uint slotNumber, uint fileId, FileDataType fileDataType)
+            => Task.FromResult<IResult>(Result.GenerateSuccess());
+
+        public Task<IResult> DeviceApplyWeaponType(PhysicalAddress deviceId, uint slotNumber, WeaponType weaponType, ObreFen.Common.Interfaces.ISoundFileData[] soundFiles, IProgressNotifyModel progress)
+            => Task.FromResult<IResult>(Result.GenerateSuccess());
+
+        public Task<IResult> DeviceWriteSoundFiles(PhysicalAddress deviceId, uint slotNumber, ObreFen.Common.Interfaces.ISoundFileData[] soundFiles, IProgressNotifyModel progress)
+            => Task.FromResult<IResult>(Result.GenerateSuccess());
+
+        public Task<IResult> GetNetworkBonusParameters(PhysicalAddress deviceId) => Task.FromResult<IResult>(Result.GenerateFail("The demo devices have no network bonuses"));
+
+        public Task<IResult> SaveScenarioShuffleSettings(Dictionary<int, bool> shuffleByScenarioId) => Task.FromResult<IResult>(Result.GenerateSuccess());
     }
 }

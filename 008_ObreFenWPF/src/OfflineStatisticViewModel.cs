@@ -1,3 +1,4 @@
+using System.Net.NetworkInformation;
 using ObreFen.Common;
 using ObreFen.Common.Extensions;
 using ObreFen.Service;
@@ -34,7 +35,7 @@ public class OfflineStatisticViewModel : NavigationViewModel
 
     private object _listLock = new object();
 
-    private Dictionary<uint, DeviceViewModel> _deviceListById = new Dictionary<uint, DeviceViewModel>();
+    private Dictionary<PhysicalAddress, DeviceViewModel> _deviceListById = new Dictionary<PhysicalAddress, DeviceViewModel>();
 
     private WpfObservableRangeCollection<DeviceViewModel> _deviceList = new WpfObservableRangeCollection<DeviceViewModel>(true);
 
@@ -231,7 +232,7 @@ public class OfflineStatisticViewModel : NavigationViewModel
             {
                 var selectedIds = SelectedDeviceList.Select(x => x.DeviceUniqueId).ToList();
 
-                var devices = GetDeviceList().OfType<IComplexDeviceDataProvider>().Where(d => (!d.Type.IsOfPhysicalType(DeviceType.FieldDevice) || d.Type.IsOfPhysicalType(DeviceType.Colibri)) && !selectedIds.Contains(d.DeviceUniqueId))
+                var devices = GetDeviceList().OfType<IPlayableDeviceContract>().Where(d => (!d.Type.IsOfPhysicalType(DeviceType.FieldDevice) || d.Type.IsOfPhysicalType(DeviceType.Colibri)) && !selectedIds.Contains(d.MacAddress))
                     .Select(x => new DeviceViewModel(x, ParametersSourceType.Local, _service, _navigationController)).ToList();
 
                 lock (_listLock)
@@ -246,7 +247,7 @@ public class OfflineStatisticViewModel : NavigationViewModel
             });
         }
 
-        private IDevice[] GetDeviceList()
+        private IDeviceContract[] GetDeviceList()
         {
             return Task.Run(async () =>
             {
@@ -273,7 +274,7 @@ public class OfflineStatisticViewModel : NavigationViewModel
         /// Обработчик события, срабатывающего в случае обнаружения устройства шлюзом.
         /// </summary>
         /// <param name="device"></param>
-        private void OnServerDeviceRegistered(IDevice device)
+        private void OnServerDeviceRegistered(IDeviceContract device)
         {
             if (device.ConnectionType == DeviceConnectionType.Bluetooth)
             {
@@ -282,14 +283,14 @@ public class OfflineStatisticViewModel : NavigationViewModel
 
             lock (_listLock)
             {
-                if (_deviceListById.ContainsKey(device.DeviceUniqueId))
+                if (_deviceListById.ContainsKey(device.MacAddress))
                 {
-                    _deviceListById[device.DeviceUniqueId].RefreshSlotValues();
+                    _deviceListById[device.MacAddress].RefreshSlotValues();
                     return;
                 }
 
                 DeviceViewModel model = new DeviceViewModel(device, ParametersSourceType.Local, _service, _navigationController);
-                _deviceListById.Add(device.DeviceUniqueId, model);
+                _deviceListById.Add(device.MacAddress, model);
 
                 SyncNotifyExtension.InvokeInUIThread(() =>
                 {
@@ -303,13 +304,13 @@ public class OfflineStatisticViewModel : NavigationViewModel
         /// Обработчик события, срабатывающего в случае, если устройство было удалено шлюзом.
         /// </summary>
         /// <param name="device"></param>
-        private void OnServerDeviceRemoved(IDevice device)
+        private void OnServerDeviceRemoved(IDeviceContract device)
         {
             lock (_listLock)
             {
                 var model = DeviceList.FirstOrDefault(x => x.Version == device.Version &&
                                  x.ConnectionType == device.ConnectionType &&
-                                 x.DeviceUniqueId == device.DeviceUniqueId);
+                                 x.DeviceUniqueId.Equals(device.MacAddress));
                 if (model == null)
                 {
                     return;
@@ -360,7 +361,7 @@ public class OfflineStatisticViewModel : NavigationViewModel
                 {
                     foreach (var device in disconnectedDevices)
                     {
-                        if (device.DeviceUniqueId != SelectedDevice?.DeviceUniqueId)
+                        if (!device.DeviceUniqueId.Equals(SelectedDevice?.DeviceUniqueId))
                         {
                             _deviceListById.Remove(device.DeviceUniqueId);
                             DeviceList.Remove(device);

@@ -1,3 +1,4 @@
+using System.Net.NetworkInformation;
 using ObreFen.Common;
 using ObreFen.Service;
 using System;
@@ -35,7 +36,7 @@ namespace ObreFen.WPF
 
         private System.Timers.Timer _deviceListUpdateTimer;
 
-		private Dictionary<uint, DeviceViewModel> _deviceListById = new Dictionary<uint, DeviceViewModel>();
+		private Dictionary<PhysicalAddress, DeviceViewModel> _deviceListById = new Dictionary<PhysicalAddress, DeviceViewModel>();
 
 		private WpfObservableRangeCollection<DeviceViewModel> _deviceList = new WpfObservableRangeCollection<DeviceViewModel>();
 
@@ -336,9 +337,9 @@ namespace ObreFen.WPF
 			_navigationController.MainViewModel.RestartService();
 		}
 
-		private IDevice[] GetDeviceList()
+		private IDeviceContract[] GetDeviceList()
 		{
-			Task<IDevice[]> task = Task.Run(async () => await _service.GetConnectedDevices());
+			Task<IDeviceContract[]> task = Task.Run(async () => await _service.GetConnectedDevices());
 			return task.Result;
 		}
 
@@ -349,16 +350,16 @@ namespace ObreFen.WPF
 			CleanDevicesLists();
 		}
 
-		private void OnServerDeviceRegistered(IDevice device)
+		private void OnServerDeviceRegistered(IDeviceContract device)
 		{
             lock (_listLock)
 			{
-				if (_deviceListById.ContainsKey(device.DeviceUniqueId))
+				if (_deviceListById.ContainsKey(device.MacAddress))
 				{
-					DeviceViewModel existingDevice = _deviceListById[device.DeviceUniqueId];
+					DeviceViewModel existingDevice = _deviceListById[device.MacAddress];
 					if (device.ConnectionType == existingDevice.ConnectionType)
 					{
-						_deviceListById[device.DeviceUniqueId].RefreshSlotValues();
+						_deviceListById[device.MacAddress].RefreshSlotValues();
 						return;
 					}
 
@@ -366,7 +367,7 @@ namespace ObreFen.WPF
 				}
 
 				DeviceViewModel model = new DeviceViewModel(device, ParametersSourceType.Local, _service, _navigationController);
-				_deviceListById.Add(device.DeviceUniqueId, model);
+				_deviceListById.Add(device.MacAddress, model);
 
 				SyncNotifyExtension.InvokeInUIThread(delegate
 				{
@@ -375,16 +376,16 @@ namespace ObreFen.WPF
 			}
 		}
 
-		private void OnServerDeviceRemoved(IDevice device)
+		private void OnServerDeviceRemoved(IDeviceContract device)
 		{
-			RemoveDeviceFromLists(device.Version, device.ConnectionType, device.DeviceUniqueId);
+			RemoveDeviceFromLists(device.Version, device.ConnectionType, device.MacAddress);
 		}
 
-		private void RemoveDeviceFromLists(ProtocolVersion version, DeviceConnectionType connectionType, uint deviceId)
+		private void RemoveDeviceFromLists(ProtocolVersion version, DeviceConnectionType connectionType, PhysicalAddress deviceId)
 		{
 			lock (_listLock)
 			{
-				DeviceViewModel device = _deviceListById.Values.FirstOrDefault((DeviceViewModel x) => x.Version == version && x.ConnectionType == connectionType && x.DeviceUniqueId == deviceId);
+				DeviceViewModel device = _deviceListById.Values.FirstOrDefault((DeviceViewModel x) => x.Version == version && x.ConnectionType == connectionType && x.DeviceUniqueId.Equals(deviceId));
 				if (device == null)
 				{
 					return;
@@ -655,7 +656,7 @@ namespace ObreFen.WPF
 				}
 			}
 
-			IResult result = await _service.SaveCustomWeaponDataByType(weaponType, collection);
+			var result = await _service.SaveCustomWeaponDataByType(weaponType, collection);
 			if (result != null)
 			{
 				SelectedDevice.AppliedChangesMessage = LocalizationHelper.GetMessageByKey("ChangesSuccessfullyApplied");
@@ -891,7 +892,7 @@ namespace ObreFen.WPF
 			{
 				foreach (var disconnected in disconnectedDevices)
 				{
-					if (disconnected.DeviceUniqueId != SelectedDevice?.DeviceUniqueId)
+					if (!disconnected.DeviceUniqueId.Equals(SelectedDevice?.DeviceUniqueId))
 					{
 						lock (_listLock)
 						{

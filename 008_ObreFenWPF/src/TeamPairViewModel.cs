@@ -1,3 +1,4 @@
+using System.Net.NetworkInformation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,7 +71,7 @@ namespace ObreFen.WPF
 
         #region Methods
 
-        public uint[] GetDevicesIds()
+        public PhysicalAddress[] GetDevicesIds()
         {
             return
                 _leftTeam.DeviceList.Union(_rightTeam?.DeviceList ?? new WpfObservableRangeCollection<DeviceViewModel>(true))

@@ -4,6 +4,7 @@
  * a copy with one slice of the team's devices; the second slice of one team on a page is marked
  * as a continuation.
  */
+using System.Net.NetworkInformation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -86,7 +87,7 @@ namespace ObreFen.WPF
         public int WoundsCount => _historical?.WoundsCount ?? TeamsStatisticList.Sum(x => x.WoundsCount);
         public int AlivePlayersCount => TeamsStatisticList.Count(x => x.IsPlayerAlive);
 
-        public bool HasDevice(uint deviceId) => TeamsStatisticList.Any(x => x.DeviceId == deviceId);
+        public bool HasDevice(PhysicalAddress deviceId) => TeamsStatisticList.Any(x => x.DeviceId.Equals(deviceId));
 
         public DeviceGameStatisticViewModel AddDevice(DeviceViewModel device) => AddDevice(new DeviceGameStatisticViewModel(device));
 
@@ -98,25 +99,25 @@ namespace ObreFen.WPF
 
         public void RemoveDevice(DeviceViewModel device) => RemoveDevice(device.DeviceUniqueId);
 
-        public void RemoveDevice(uint deviceId)
+        public void RemoveDevice(PhysicalAddress deviceId)
         {
-            var deviceStatistic = TeamsStatisticList.FirstOrDefault(x => x.DeviceId == deviceId);
+            var deviceStatistic = TeamsStatisticList.FirstOrDefault(x => x.DeviceId.Equals(deviceId));
             if (deviceStatistic != null)
             {
                 TeamsStatisticList.Remove(deviceStatistic);
             }
         }
 
-        public DeviceGameStatisticViewModel ReplaceDevice(uint previousDeviceId, DeviceViewModel device)
+        public DeviceGameStatisticViewModel ReplaceDevice(PhysicalAddress previousDeviceId, DeviceViewModel device)
         {
-            var deviceStatistic = TeamsStatisticList.FirstOrDefault(x => x.DeviceId == previousDeviceId);
+            var deviceStatistic = TeamsStatisticList.FirstOrDefault(x => x.DeviceId.Equals(previousDeviceId));
             deviceStatistic?.ReplaceDeviceModel(device);
             return deviceStatistic;
         }
 
         public DeviceGameStatisticViewModel SubmitEventUpdate(IDeviceStatisticUpdateContract update)
         {
-            var deviceStatistic = TeamsStatisticList.FirstOrDefault(x => x.DeviceId == update.DeviceId);
+            var deviceStatistic = TeamsStatisticList.FirstOrDefault(x => x.DeviceId.Equals(update.DeviceId));
             deviceStatistic?.SubmitEventUpdate(update);
             NotifyCounts();
             return deviceStatistic;

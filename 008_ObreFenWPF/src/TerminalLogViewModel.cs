@@ -56,11 +56,11 @@ namespace ObreFen.WPF
             CopyLogCommand = new RelayCommand(x => CopyLog());
         }
 
-        private void OnServerDeviceRemoved(IDevice device)
+        private void OnServerDeviceRemoved(IDeviceContract device)
         {
         }
 
-        private void OnServerDeviceRegistered(IDevice device)
+        private void OnServerDeviceRegistered(IDeviceContract device)
         {
             // Service events may arrive off the UI thread, so additions are locked and the notice
             // is posted to the UI thread; the dictionary changes in place, so the notice is raised
@@ -68,13 +68,16 @@ namespace ObreFen.WPF
             lock (_listLock)
             {
                 // A repeated registration of a known id keeps the existing name.
-                if (DeviceFilterList.ContainsKey(device.DeviceUniqueId)==false)
+                if (DeviceFilterList.ContainsKey(LogId(device))==false)
                 {
-                    DeviceFilterList.Add(device.DeviceUniqueId, device.DeviceName);
+                    DeviceFilterList.Add(LogId(device), device.DeviceName);
                     SyncNotifyExtension.InvokeInUIThread(() => OnPropertyChanged("DeviceFilterList"));
                 }
             }
         }
+
+        // The terminal log keys a device's messages by its address's hash.
+        private static uint LogId(IDeviceContract device) => (uint)ServerPhysicalAddressComparer.Default.GetHashCode(device.MacAddress);
 
         public void ApplyFilter()
         {
@@ -86,7 +89,7 @@ namespace ObreFen.WPF
             var connectedDevices = await _service.GetConnectedDevices();
             // ToDictionary throws on duplicate ids, and the Add below throws if a connected device
             // already uses id 0.
-            var devices = connectedDevices.ToDictionary(k => k.DeviceUniqueId, v => v.DeviceName);
+            var devices = connectedDevices.ToDictionary(LogId, v => v.DeviceName);
             devices.Add(0u, "Server");
             // The new dictionary replaces any names added by registration events while the request
             // was running.

@@ -181,7 +181,7 @@ namespace ObreFen.WPF
             Task.Run(async () =>
             {
                 TeamCardViewModel newTeamCard = new TeamCardViewModel(-1, SelectedTournament, SelectedCategory,
-                    SelectedTeam);
+                    SelectedTeam, new IPlayerDataContract[0]);
                 var result = await _service.AddTeamCard(newTeamCard);
                 if (result.Ok)
                 {

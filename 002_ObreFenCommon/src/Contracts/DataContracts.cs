@@ -51,6 +51,9 @@ namespace ObreFen.Common
         IEnumerable<IParameterContractBase> Parameters { get; }
         IParameterContractBase this[uint identity] { get; }
         IEnumerable<IPlayerRoleDataContract> Roles { get; }
+        DateTime UpdatedAt { get; }
+        bool ShuffleSounds { get; }
+        bool IsRoyalBattle => Code == "RoyalBattle";
     }
 
     public interface IPlayerRoleDataContract : IDbDataContract
@@ -64,6 +67,7 @@ namespace ObreFen.Common
         string LocalizationCode { get; }
         IEnumerable<IParameterContractBase> Parameters { get; }
         IParameterContractBase this[uint identity] { get; }
+        bool IsScenarioDefaultRole => Code == PlayerRoleType.Default.ToString();
     }
 
     public interface IWeaponDataContract : IDbDataContract

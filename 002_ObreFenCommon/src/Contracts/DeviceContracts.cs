@@ -18,7 +18,7 @@ namespace ObreFen.Common
         bool IsEmulated { get; }
         bool IsInitialized { get; }
         ILog DeviceLog { get; }
-        void Log(string message, LogMessageType type);
+        void Log(string message, LogMessageType type = LogMessageType.Info);
     }
 
     public interface IDevice : IDeviceContract, IDisposable
@@ -44,6 +44,8 @@ namespace ObreFen.Common
         bool HasAssignment { get; }
         bool HasAssignmentToMobilePlayer { get; }
         bool AssignPlayer(IPlayerAssignment player);
+        /// <summary>Back to no player; a phone's binding stays unless forced.</summary>
+        bool ResetPlayerAssignment(bool forced);
     }
 
     public interface IPlayerAssignment
@@ -58,6 +60,7 @@ namespace ObreFen.Common
         void UpdatePlayerData(string fullName, string imagePath, DateTime? lastVisitDate);
         void UpdatePlayerData(string fullName, string nickName, string phoneNumber, string imagePath, DateTime? lastVisitDate);
         void SetRandomNickName();
+        void SetNickName(string nickName);
     }
 
     public enum DeviceUpdateType
@@ -75,17 +78,64 @@ namespace ObreFen.Common
         DeviceUpdateType UpdateType { get; }
     }
 
-    /// <summary>Parameters whose values changed, as (slot number, parameter) pairs.</summary>
+    /// <summary>Parameters whose values changed, as (slot number, parameter) pairs; source None concerns every view of them.</summary>
     public class DeviceParametersValueUpdateArguments : IDeviceUpdateArguments
     {
-        public DeviceParametersValueUpdateArguments(List<(uint SlotNumber, ParametersIdentity.Parameters Parameter)> updatedParameters)
+        public DeviceParametersValueUpdateArguments(List<(uint SlotNumber, ParametersIdentity.Parameters Parameter)> updatedParameters, ParametersSourceType sourceType = ParametersSourceType.None)
         {
             UpdatedParameters = updatedParameters;
+            SourceType = sourceType;
         }
 
         public DeviceUpdateType UpdateType => DeviceUpdateType.ParameterValue;
 
+        public ParametersSourceType SourceType { get; }
+
         public List<(uint SlotNumber, ParametersIdentity.Parameters Parameter)> UpdatedParameters { get; }
+    }
+
+    /// <summary>A change without details: the device's state or its server control.</summary>
+    public class DeviceUpdateArguments : IDeviceUpdateArguments
+    {
+        public DeviceUpdateArguments(DeviceUpdateType updateType) => UpdateType = updateType;
+
+        public DeviceUpdateType UpdateType { get; }
+    }
+
+    /// <summary>A slot's state changed; ForceUpdate asks views to reload its parameters.</summary>
+    public class DeviceSlotStateUpdateArguments : IDeviceUpdateArguments
+    {
+        public DeviceSlotStateUpdateArguments(ISlotContract slot, bool forceUpdate)
+        {
+            Slot = slot;
+            ForceUpdate = forceUpdate;
+        }
+
+        public DeviceUpdateType UpdateType => DeviceUpdateType.SlotState;
+        public ISlotContract Slot { get; }
+        public bool ForceUpdate { get; }
+    }
+
+    /// <summary>The outcome of an operation the device ran on its own (a failure becomes a device message).</summary>
+    public class DeviceUpdateResultArguments : IDeviceUpdateArguments
+    {
+        public DeviceUpdateResultArguments(IResult result)
+        {
+            Ok = result.Ok;
+            Message = result.Message;
+        }
+
+        public DeviceUpdateType UpdateType => DeviceUpdateType.UpdateResult;
+        public bool Ok { get; }
+        public string Message { get; }
+    }
+
+    public class DeviceSetGamePresetUpdateArguments : IDeviceUpdateArguments
+    {
+        public DeviceSetGamePresetUpdateArguments(IResult setPresetResult) => SetPresetResult = setPresetResult;
+
+        public DeviceUpdateType UpdateType => DeviceUpdateType.SetGamePreset;
+        public IResult SetPresetResult { get; }
     }
 
     /// <summary>Live state of a player's device during a game.</summary>
@@ -96,6 +146,7 @@ namespace ObreFen.Common
         ushort StartHP { get; }
         ushort CurrentHP { get; }
         byte CurrentLivesCount { get; }
+        int MaxLivesCount { get; }
         ushort CurrentArmor { get; }
         ushort CurrentBulletsCount { get; }
         bool NoLivesLeft { get; }

@@ -73,6 +73,7 @@ namespace ObreFen.Common
         int AmmunitionCount { get; }
         short HealthPointsChanged { get; }
         ushort DeviceCapturingCount { get; }
+        ushort TreatmentsCount => (ushort)(EventType == GameEventType.TREATMENT || EventType == GameEventType.OPPONENT_TREATMENT ? 1 : 0);
         IDeviceCurrentStateData CurrentState { get; }
         IEnumerable<AchievementType> Achievements { get; }
         string GetDebugData();

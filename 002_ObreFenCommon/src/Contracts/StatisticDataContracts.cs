@@ -62,6 +62,7 @@ namespace ObreFen.Common
     public interface IDeviceGameStatisticDataContract : IDbDataContract, IGameItemStatisticDataContract
     {
         ushort GamePlayerId { get; }
+        short DeviceTypeIndex { get; }
         IPlayerDataContract Player { get; }
         IPlayerRoleDataContract PlayerRole { get; }
         string PlayerGameName { get; }

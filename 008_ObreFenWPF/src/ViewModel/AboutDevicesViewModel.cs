@@ -1,5 +1,5 @@
 /*
- * Lists the virtual alpha devices for display. Each navigation fetches the devices from the
+ * Lists the connected alpha devices for display. Each navigation fetches the devices from the
  * service, wraps each one in a DeviceViewModel with no parameter source, and replaces DeviceList
  * as a whole. Changing the selected device keeps the slot number that was chosen on the previous
  * device. Leaving the view does nothing.
@@ -47,7 +47,7 @@ namespace ObreFen.WPF.ViewModel
         /// </summary>
         public async override void Navigated(INavigationArguments navigationArgs)
         {
-            var virtualDevices = await _service.GetVirtualAlphaDevices();
+            var virtualDevices = await _service.GetConnectedAlphaDevices();
 
             var deviceViewModels = virtualDevices.Select(x => new DeviceViewModel(x, ParametersSourceType.None, _service, _navigationController)).ToList();
 

@@ -1,3 +1,4 @@
+using System.Net.NetworkInformation;
 using ObreFen.Common;
 using ObreFen.Service;
 using System.Collections.Generic;
@@ -11,7 +12,7 @@ namespace ObreFen.WPF.ViewModel
     {
         private readonly WeaponSoundViewModel _soundsModel;
         private readonly IObreFenService _service;
-        private readonly uint _deviceId;
+        private readonly PhysicalAddress _deviceId;
 
         private ParameterViewModel<byte, WeaponType> _weaponTypeParam;
         private bool _soundsTabSelected;
@@ -21,7 +22,7 @@ namespace ObreFen.WPF.ViewModel
         public RelayCommand FindDeviceCommand { get; set; }
 
         public WeaponSlotViewModel(ISlotContract slotItem,
-                                   uint deviceId,
+                                   PhysicalAddress deviceId,
                                    IObreFenService service,
                                    IProgressNotifyModel progressModel) : base(slotItem)
         {

@@ -15,6 +15,7 @@ namespace ObreFen.Data.Database.Enities
         public PlayerRoleData PlayerRole { get; set; }
 
         public ushort GamePlayerId { get; set; }
+        public short DeviceTypeIndex { get; set; }
         public decimal Accuracy { get; set; }
         public ushort DeathsCount { get; set; }
         public ushort DeviceCapturingsCount { get; set; }

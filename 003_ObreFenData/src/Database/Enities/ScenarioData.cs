@@ -15,6 +15,7 @@ namespace ObreFen.Data.Database.Enities
         public bool IsSystem { get; set; }
         public bool IsReadOnly { get; set; }
         public string LocalizationCode { get; set; }
+        public bool ShuffleSounds { get; set; }
 
         [BsonIgnore]
         public List<ScenarioParameterData> Parameters => _parameters ?? (_parameters = ScenarioParameterData.GetList(Query.EQ("Scenario.$id", Id)));
