@@ -549,9 +549,9 @@ namespace ObreFen.Server
 
         protected void RaiseDeviceUpdate(IDeviceUpdateArguments arguments) => DeviceUpdated?.Invoke(arguments);
 
-        /// <summary>Every device has a player: a database player, a bound phone's or (by default) none, shown by the device name.</summary>
         public bool ResetPlayerAssignment(bool forced) => (forced || !HasAssignmentToMobilePlayer) && AssignPlayer(new PlayerAssignment(null));
 
+        /// <summary>Every device has a player: a database player, a bound phone's or (by default) none, shown by the device name.</summary>
         public bool AssignPlayer(IPlayerAssignment player)
         {
             if (Player != null)
