@@ -2028,9 +2028,11 @@ namespace ObreFen.Service
 
         public void Dispose() => _server.Dispose();
 
+        /// <summary>Whether the stored scenario changed after the given time (the database keeps whole milliseconds).</summary>
         public Task<bool> CheckScenarioUpdated(int id, DateTime updatedAt)
         {
-            return Task.Run(() => DbManager.Instance.ScenarioDatas.GetById(id) is ScenarioData scenario && scenario.UpdateDatetime != updatedAt);
+            return Task.Run(() => DbManager.Instance.ScenarioDatas.GetById(id) is ScenarioData scenario
+                && (scenario.UpdateDatetime.ToUniversalTime() - updatedAt.ToUniversalTime()).TotalMilliseconds >= 1);
         }
 
         public Task<IResult> DeleteGameSession(int id)
