@@ -146,6 +146,7 @@ namespace ObreFen.Server
                 rst = WriteParamsToDevice(parameters);
             }
 
+            RaiseDeviceUpdate(new DeviceSetGamePresetUpdateArguments(rst));
             return rst;
         }
 

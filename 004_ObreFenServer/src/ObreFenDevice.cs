@@ -6,6 +6,7 @@
  * Parameter values travel as (id u32, length byte, value) records after the slot number;
  * the write answer gives one (position in the request, status) pair per parameter.
  * RunMaintainingTask runs the maintaining blocks (statistics, parameters, game state) by priority.
+ * Views follow the device through DeviceUpdated: its state, slot states, server control, game preset and parameter values.
  */
 using System;
 using System.Collections.Generic;
@@ -47,6 +48,7 @@ namespace ObreFen.Server
         private DateTime _gameEndTime;
         private bool _maintaining;
         private static uint _fileHandle;
+        private DeviceStateEnum _deviceState;
 
         public ObreFenDevice(ICommunicationDataFactory dataFactory, UdpPipeline udpPipeline, uint deviceID, PhysicalAddress macAddress, DeviceType deviceType, IPEndPoint endPoint, ProtocolVersion version, FileLog serverLog, ulong uniqueId)
         {
@@ -74,7 +76,17 @@ namespace ObreFen.Server
         public string DeviceName { get; private set; }
         public string Name => DeviceName;
         public DeviceConnectionType ConnectionType => DeviceConnectionType.Udp;
-        public DeviceStateEnum DeviceState { get; protected set; }
+        public DeviceStateEnum DeviceState
+        {
+            get => _deviceState;
+            protected set
+            {
+                if (_deviceState == value)
+                    return;
+                _deviceState = value;
+                RaiseDeviceUpdate(new DeviceUpdateArguments(DeviceUpdateType.DeviceState));
+            }
+        }
         public ProtocolVersion Version { get; }
         public DeviceType Type { get; protected set; }
         public virtual bool IsLegacyDevice => false;
@@ -140,7 +152,10 @@ namespace ObreFen.Server
                             updated.Add((slot.SlotNumber, parameter.ParameterType));
                         }
                     }
+                    var slotState = slot.State;
                     slot.SetSlotState();
+                    if (slot.State != slotState)
+                        RaiseDeviceUpdate(new DeviceSlotStateUpdateArguments(slot, false));
                 }
 
                 ReadParamsPostAction();
@@ -211,7 +226,9 @@ namespace ObreFen.Server
                 SetPreset(_slots.Select(s => s[prm.TypeDescr.Id]).FirstOrDefault(x => x != null), prm.ToBytes());
 
             var result = IsUnderServerControl ? Result.GenerateSuccess() : SetServerControl(true);
-            return result.Ok ? WriteParamsToDevice(_gamePreset.Values.ToArray()) : result;
+            result = result.Ok ? WriteParamsToDevice(_gamePreset.Values.ToArray()) : result;
+            RaiseDeviceUpdate(new DeviceSetGamePresetUpdateArguments(result));
+            return result;
         }
 
         private void SetPreset(IParameterContractBase deviceParameter, byte[] value)
@@ -278,7 +295,10 @@ namespace ObreFen.Server
         {
             var result = Execute(_dataFactory.CreateSetSetverControlRequest(EndPoint, 0, value), "Error while setting server control");
             if (result.Ok)
+            {
                 IsUnderServerControl = value;
+                RaiseDeviceUpdate(new DeviceUpdateArguments(DeviceUpdateType.ServerControl));
+            }
             return result;
         }
 

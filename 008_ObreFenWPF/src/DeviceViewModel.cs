@@ -595,7 +595,8 @@ namespace ObreFen.WPF
 
         private void FillModel()
         {
-            if (_device.ConnectionType == DeviceConnectionType.Bluetooth)
+            // A Bluetooth device or a phone has no slots.
+            if (_device.ConnectionType == DeviceConnectionType.Bluetooth || !(_device is IPlayableDeviceContract))
             {
                 return;
             }

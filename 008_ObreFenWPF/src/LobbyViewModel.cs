@@ -180,7 +180,7 @@ namespace ObreFen.WPF
 
         private void OnServerDeviceRegistered(IDeviceContract device)
         {
-            if (device.ConnectionType == DeviceConnectionType.Bluetooth)
+            if (device.ConnectionType == DeviceConnectionType.Bluetooth || !(device is IPlayableDeviceContract))
             {
                 return;
             }
