@@ -181,10 +181,8 @@ namespace ObreFen.WPF
         {
             if (LastGameStatistic == null) return;
 
-            var any = LastGameStatistic.TeamsStatistic.Any(x => x.DevicesStatistic.Any(y => y.DeviceCapturingsCount > 0));
-
             _navigationController.NavigateGameStatsResults(
-                new GameStatsResultsNavigationArguments(new GameStatisticViewModel(LastGameStatistic, null), any));
+                new GameStatsResultsNavigationArguments(new GameStatisticViewModel(LastGameStatistic, null)));
         }
 
         private void NavigateLobby()
