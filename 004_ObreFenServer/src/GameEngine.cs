@@ -154,9 +154,9 @@ namespace ObreFen.Server
 
 		public IResult StopReadGameStatistic()
 		{
-			if (CurrentGame.IsGameFinished == false)
+			if (CurrentGame?.IsGameFinished == false)
 				CurrentGame.SetEndGame();
-			CurrentGame.StopReadGameStatistic();
+			CurrentGame?.StopReadGameStatistic();
 			return Result.GenerateSuccess();
 		}
 	}

@@ -244,8 +244,8 @@ namespace ObreFen.Server
 
         private void OnBleDeviceFound(BluetoothLEDeviceDisplay device)
         {
-            _bleDevices[device.BluetoothAddress] = device;
-            DeviceRegistered?.Invoke(device);
+            if (_bleDevices.TryAdd(device.BluetoothAddress, device))
+                DeviceRegistered?.Invoke(device);
         }
 
         private void OnBleDeviceLost(BluetoothLEDeviceDisplay device)

@@ -26,11 +26,10 @@ namespace ObreFen.Server
 
       mobilePlayer.ChangePlayerNameRequestReceived += OnMobilePlayerChangePlayerNameRequestReceived;
 
-      _dbPlayer.LastVisitDate = DateTime.UtcNow;
-      BaseModel<PlayerData>.Update(_dbPlayer);
-
       if (_dbPlayer != null)
       {
+        _dbPlayer.LastVisitDate = DateTime.UtcNow;
+        BaseModel<PlayerData>.Update(_dbPlayer);
         PlayerDbId = _dbPlayer.Id;
         PlayerName = _dbPlayer.Name;
         PlayerNickName = _dbPlayer.NickName;

@@ -855,7 +855,7 @@ namespace ObreFen.Service
             {
                 IResult res = _server.StartGame(parameters);
                 GameSessionStatisticData session =  _sessionController.SubmitStartGame(res, parameters);
-                (res as GameStartResult).Session = new GameSessionStatisticDataContract(session, new List<GameStatisticData>(), _fileLog);
+                (res as GameStartResult)?.Session = new GameSessionStatisticDataContract(session, new List<GameStatisticData>(), _fileLog);
                 return res;
             });
         }
@@ -885,7 +885,7 @@ namespace ObreFen.Service
             {
                 IResult res = _server.StopGame();
                 _sessionController.SubmitFinishGame((res as GameStopResult).DevicesInGame);
-                return _server.StopGame();
+                return res;
             });
         }
 

@@ -69,12 +69,13 @@ namespace ObreFen.Common
         BombActivated = 29,
         BombDeactivated = 30,
         DeathFromExplosion = 31,
-        HitTarget = 32,
-        TargetHit = 33,
-        TargetRevived = 34,
+        /// <summary>The offline statistic screen's names of the points events.</summary>
+        HitTarget = EnemiesCountChanged,
+        TargetHit = Deaths,
+        TargetRevived = RevivalsCountChanged,
         Revives = 35,
-        Penalty = 36,
-        PenaltyForTarget = 37,
+        Penalty = HitsCountChanged,
+        PenaltyForTarget = FragsCountChanged,
         UpdateFieldDeviceState = 38,
         Unknown_Player = 39
     }
