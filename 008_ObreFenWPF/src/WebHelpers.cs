@@ -1,7 +1,8 @@
 /*
- * Web helpers of the app: the update server's default address (on this machine), a file
+ * Web helpers of the app: the update server picked by the app's language (PathManagerVariables), a file
  * download with progress in percent, and the full text of an exception chain for the event log.
  */
+using ObreFen.Common;
 using System;
 using System.IO;
 using System.Net.Http;
@@ -13,9 +14,9 @@ namespace ObreFen.WPF
 {
     public static class WebPathManager
     {
-        public static string BaseUpdateUrl { get; set; } = "http://127.0.0.1:5080/";
-
-        public static string GetBaseUpdateUrl() => BaseUpdateUrl;
+        public static string GetBaseUpdateUrl() => LanguageManager.Instance.CurrentLanguage.TwoLetterISOLanguageName == "ru"
+            ? PathManagerVariables.UpdateBaseUrlRu
+            : PathManagerVariables.UpdateBaseUrlOther;
     }
 
     public class DownloadFileResult
