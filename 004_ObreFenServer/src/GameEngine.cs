@@ -15,6 +15,8 @@ namespace ObreFen.Server
 		private readonly FileLog _serverLog;
 		private bool _gamestateProcessInProgress;
 		private ConcurrentDictionary<System.Net.NetworkInformation.PhysicalAddress, IPlayableDevice> _devicesInGame = new ConcurrentDictionary<System.Net.NetworkInformation.PhysicalAddress, IPlayableDevice>();
+		// The devices' starts still on their way: a stop or a replacement waits for them, so that it reaches every device in the game.
+		private Task _devicesStarting = Task.CompletedTask;
 
 		public GameEngine(FileLog serverLog)
 		{
@@ -39,7 +41,7 @@ namespace ObreFen.Server
 				_currentGame = new GameStatistic(startTime, parameters, availableDevices, _serverLog);
 				_devicesInGame = new ConcurrentDictionary<System.Net.NetworkInformation.PhysicalAddress, IPlayableDevice>(new ServerPhysicalAddressComparer());
 
-				availableDevices
+				_devicesStarting = Task.WhenAll(availableDevices
 					.Select(x => Task.Run(() =>
 					{
 						try
@@ -57,7 +59,7 @@ namespace ObreFen.Server
 							x.Log("Unable to start game on device " + x.DeviceName + ": " + exception.Message, Log.LogMessageType.Error);
 						}
 					}
-					)).ToArray();
+					)).ToArray());
 				return GameStartResult.GenerateSuccess(_currentGame);
 			}
 			finally
@@ -76,7 +78,7 @@ namespace ObreFen.Server
 
 			var availableDevices = devices.Where(x => x.AvailableForGame()).Cast<IPlayableDevice>().ToList();
 
-			availableDevices
+			_devicesStarting = Task.WhenAll(availableDevices
 				.Select(x => Task.Run(() =>
 				{
 					x.SetTeamMask(_currentGame.TeamMask);
@@ -84,7 +86,7 @@ namespace ObreFen.Server
 					_devicesInGame.TryAdd(x.MacAddress, x);
 					CurrentGame.AddDevice(x);
 				}
-				)).ToArray();
+				)).Append(_devicesStarting).ToArray());
 			return GameStartResult.GenerateSuccess(_currentGame);
 		}
 
@@ -95,6 +97,7 @@ namespace ObreFen.Server
 			if (CurrentGame == null || CurrentGame.IsGameFinished)
 				return Result.GenerateFail("Game is finished");
 
+			Task.WaitAny(_devicesStarting);
 			oldDevice.StopGame();
 			IPlayableDevice removedDevice;
 			_devicesInGame.TryRemove(oldDevice.MacAddress, out removedDevice);
@@ -119,6 +122,7 @@ namespace ObreFen.Server
 			try
 			{
 				_gamestateProcessInProgress = true;
+				Task.WaitAny(_devicesStarting);
 				var devicesToStop = _devicesInGame.Values.ToList();
 				devicesToStop
 					.Select(x => Task.Run(() =>

@@ -210,6 +210,7 @@ namespace ObreFen.DeviceEmulator
 
             var status = DatagramStatus.Ok;
             var reply = new byte[0];
+            var upload = _upload;
             byte command;
             lock (_lock)
             {
@@ -240,7 +241,7 @@ namespace ObreFen.DeviceEmulator
 
             Log?.Invoke($"{datagram.GetDatagramTypeDescription()} -> {status}");
             Send(command, status, reply, datagram);
-            if (datagram is DatagramV11 created && created.CommandType == CommandType.CreateFile && status == DatagramStatus.Ok)
+            if (datagram is DatagramV11 created && created.CommandType == CommandType.CreateFile && status == DatagramStatus.Ok && _upload != upload)
                 PullFile();
         }
 
@@ -295,7 +296,10 @@ namespace ObreFen.DeviceEmulator
                     _games.RemoveAll(g => g != _game);
                     break;
                 case CommandType.CreateFile:
-                    _upload = new FileUpload(GetUInt32(data), GetUInt32(data), GetUInt32(data), new byte[GetUInt32(data)]);
+                    // A repeated request (the server's retry of a late answer) keeps the upload under way.
+                    var handle = GetUInt32(data);
+                    if (_upload?.Handle != handle)
+                        _upload = new FileUpload(handle, GetUInt32(data), GetUInt32(data), new byte[GetUInt32(data)]);
                     break;
                 case CommandType.GetFileInfo:
                     if (!_files.TryGetValue((GetUInt32(data), GetUInt32(data)), out var file))
@@ -412,8 +416,11 @@ namespace ObreFen.DeviceEmulator
             return (id?.Length == 2 ? BitConverter.ToUInt16(id, 0) : (ushort)0, team?.Length == 1 ? (TeamValue)team[0] : TeamValue.None);
         }
 
+        /// <summary>A repeated start of the running game (the server's retry of a late answer) keeps it.</summary>
         private void StartGame(Guid gameId, int start, uint duration)
         {
+            if (_game?.Id == gameId)
+                return;
             FinishGame(EndGameReasonType.ServerCommand);
             _game = new EmulatedGame(gameId, start, duration);
             _games.Add(_game);
