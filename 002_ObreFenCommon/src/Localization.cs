@@ -26,7 +26,7 @@ namespace ObreFen.Common
     public class LanguageManager
     {
         public const string ANY_LANGUAGE_CODE = "*";
-        private static readonly string[] SupportedLanguages = { "en-US", "ru-RU" };
+        public static readonly string[] SupportedLanguages = { "en-US", "ru-RU" };
         private CultureInfo _currentLanguage;
 
         public static LanguageManager Instance { get; } = new LanguageManager();

@@ -14,7 +14,7 @@ namespace ObreFen.Common
         private static readonly string[] Names = { "Ivan Petrov", "Anna Smirnova", "John Smith", "Maria Garcia", "Oleg Ivanov", "Emma Brown" };
         private static readonly string[] Cities = { "Moscow", "Smolensk", "London", "Berlin", "Riga", "Kazan" };
         private static readonly string[] Streets = { "Lenina", "Main", "Park", "Sadovaya", "Station" };
-        private static readonly string[] Teams = { "Wolves", "Eagles", "Bears", "Foxes", "Sharks", "Hawks" };
+        public static readonly string[] Teams = { "Wolves", "Eagles", "Bears", "Foxes", "Sharks", "Hawks", "Tigers", "Cobras", "Falcons", "Rhinos", "Panthers", "Vipers" };
 
         public static int GetInt() => Random.Shared.Next();
 

@@ -182,8 +182,9 @@ namespace ObreFen.Server
             try
             {
                 var updated = new List<(uint, ParametersIdentity.Parameters)>();
+                // Each parameter goes to the slot whose description it carries; one built elsewhere, to the first slot that has its id.
                 foreach (var slotParameters in parameters.Where(x => x != null && (uint)x.ParameterType < SERVER_ONLY_PARAMETERS)
-                             .GroupBy(x => _slots.FirstOrDefault(s => s[x.TypeDescr.Id] != null)).Where(x => x.Key != null))
+                             .GroupBy(x => _slots.FirstOrDefault(s => s[x.TypeDescr.Id]?.TypeDescr == x.TypeDescr) ?? _slots.FirstOrDefault(s => s[x.TypeDescr.Id] != null)).Where(x => x.Key != null))
                 {
                     var list = slotParameters.ToList();
                     var data = new CommunicationDataParameters();

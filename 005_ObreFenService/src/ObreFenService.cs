@@ -2107,7 +2107,7 @@ namespace ObreFen.Service
         {
             if (device == null)
                 return Result.GenerateFail("Device not found");
-            foreach (var sound in (soundFiles ?? Enumerable.Empty<ObreFen.Common.Interfaces.ISoundFileData>()).Where(x => x != null))
+            foreach (var sound in soundFiles.Where(x => x != null))
             {
                 var result = device.WriteFile(sound.FileData, slotNumber, sound.Id, FileDataType.Sound, progress);
                 if (!result.Ok)
@@ -2172,7 +2172,7 @@ namespace ObreFen.Service
             });
         }
 
-        /// <summary>New sounds (no id) are a scenario's background sounds, kept by file name under the environment sounds folder; the UI sets the time of a scenario's start sound only.</summary>
+        /// <summary>New sounds (no id) are a scenario's background or event sounds as the setting says, kept by file name under the environment sounds folder; the UI sets the time of a scenario's start sound only.</summary>
         public Task<IResult> SaveEnvironmentSoundSettings(IList<IEnvironmentSoundEditViewModel> settings)
         {
             return Task.Run<IResult>(() =>

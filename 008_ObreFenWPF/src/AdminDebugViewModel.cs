@@ -9,11 +9,8 @@ namespace ObreFen.WPF
 {
     public class AdminDebugViewModel : NavigationViewModel
     {
-        private readonly IObreFenService _service;
-
         public AdminDebugViewModel(NavigationController navigationController, IObreFenService service) : base(navigationController)
         {
-            _service = service;
             RestartServiceCommand = new RelayCommand(o => _navigationController.MainViewModel.RestartService());
             ShowTerminalLogCommand = new RelayCommand(o => _navigationController.ShowTerminalLogWindow());
         }

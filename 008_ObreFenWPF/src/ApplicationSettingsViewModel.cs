@@ -5,6 +5,7 @@
  */
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ObreFen.Common;
@@ -33,7 +34,7 @@ namespace ObreFen.WPF
 
         public SettingsModel Settings => SettingsModel.Instance;
 
-        public IEnumerable<CultureInfo> Languages { get; } = new[] { CultureInfo.GetCultureInfo("en-US"), CultureInfo.GetCultureInfo("ru-RU") };
+        public IEnumerable<CultureInfo> Languages { get; } = LanguageManager.SupportedLanguages.Select(CultureInfo.GetCultureInfo).ToArray();
 
         public CultureInfo SelectedLanguage
         {

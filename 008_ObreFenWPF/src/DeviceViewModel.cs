@@ -590,7 +590,7 @@ namespace ObreFen.WPF
 
         public async Task<bool> InitBleDeviceAsync()
         {
-            return await (_device as BluetoothLEDeviceDisplay).Initialize(EmptyProgressNotifyModel.Instance);
+            return await (_device as BluetoothLEDeviceDisplay).Initialize(new SilentProgressNotifyModel());
         }
 
         private void FillModel()
@@ -647,7 +647,7 @@ namespace ObreFen.WPF
                         ISlotContract slot1 = slot;
                         PhysicalAddress deviceUniqueId = DeviceUniqueId;
                         IObreFenService service = _service;
-                        slotViewModel = new WeaponSlotViewModel(slot1, deviceUniqueId, service, (IProgressNotifyModel)ModalController.Instance ?? EmptyProgressNotifyModel.Instance);
+                        slotViewModel = new WeaponSlotViewModel(slot1, deviceUniqueId, service, (IProgressNotifyModel)ModalController.Instance ?? new SilentProgressNotifyModel());
                         break;
                     }
 

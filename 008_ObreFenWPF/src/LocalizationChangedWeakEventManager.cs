@@ -14,10 +14,5 @@ namespace ObreFen.WPF
         {
             WeakEventManager<LanguageManager, LocalizationEventArgs>.AddHandler(source, nameof(LanguageManager.LocalizationChanged), handler);
         }
-
-        public static void RemoveHandler(LanguageManager source, EventHandler<LocalizationEventArgs> handler)
-        {
-            WeakEventManager<LanguageManager, LocalizationEventArgs>.RemoveHandler(source, nameof(LanguageManager.LocalizationChanged), handler);
-        }
     }
 }

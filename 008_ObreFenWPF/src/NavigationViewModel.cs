@@ -12,10 +12,6 @@ namespace ObreFen.WPF
     {
         protected NavigationController _navigationController;
 
-        protected NavigationViewModel()
-        {
-        }
-
         protected NavigationViewModel(NavigationController navigationController)
         {
             _navigationController = navigationController;

@@ -7,13 +7,13 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using ObreFen.Common;
+using ObreFen.Common.Extensions;
 using ObreFen.Service;
 
 namespace ObreFen.WPF
 {
     public class PlayerViewModel : BaseModalViewModel, IPlayerDataContract
     {
-        private readonly IObreFenService _service;
         private string _name;
         private string _nickName;
         private string _phoneNumber;
@@ -27,7 +27,6 @@ namespace ObreFen.WPF
 
         public PlayerViewModel(IObreFenService service, IPlayerDataContract source = null)
         {
-            _service = service;
             EditPlayerResult = Result.GenerateFail(string.Empty);
             if (source == null)
             {
@@ -62,7 +61,7 @@ namespace ObreFen.WPF
         public string Address { get => _address; set => SetField(ref _address, value); }
         public string Passport { get => _passport; set => SetField(ref _passport, value); }
         public DateTime LastVisitDate { get; }
-        public int Age => BirthDate == default ? 0 : (int)((DateTime.Today - BirthDate).TotalDays / 365.2425);
+        public int Age => BirthDate == default ? 0 : BirthDate.GetAge();
 
         public IList<string> PlayerImages => PlayerAvatarHelper.Instance.GetAvatarsAvailableList();
         public IEnumerable<GenderType> Genders => Enum.GetValues<GenderType>();

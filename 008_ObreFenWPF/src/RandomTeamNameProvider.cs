@@ -10,7 +10,6 @@ namespace ObreFen.WPF
 {
     public class RandomTeamNameProvider
     {
-        private static readonly string[] Names = { "Wolves", "Eagles", "Bears", "Foxes", "Sharks", "Hawks", "Tigers", "Cobras", "Falcons", "Rhinos", "Panthers", "Vipers" };
         private readonly Queue<string> _names = new Queue<string>();
 
         public static RandomTeamNameProvider Instance { get; } = new RandomTeamNameProvider();
@@ -21,7 +20,7 @@ namespace ObreFen.WPF
             {
                 if (_names.Count == 0)
                 {
-                    foreach (var name in Names.OrderBy(x => RandomProvider.GetInt()))
+                    foreach (var name in RandomProvider.Teams.OrderBy(x => RandomProvider.GetInt()))
                     {
                         _names.Enqueue(name);
                     }

@@ -570,7 +570,7 @@ namespace ObreFen.DeviceEmulator
         {
             new EmulatedSlot(SlotKind.RepeaterSlot, Group.DeviceInfo, Info(),
                 Group.Preset, Rw(P.PlayerId, 2, 1), Rw(P.TeamColor, 1, (byte)TeamValue.Red), Rw(P.StartXP, 2, 100), Rw(P.LivesCount, 1, 0), Rw(P.VampireMode, 1, 0), Rw(P.TeamMask, 1, 0x3F)),
-            new EmulatedSlot(SlotKind.ClientSlot, Group.DeviceInfo, Ro(P.VersionFirmware, 4, 0x0B030000), Ro(P.SlotState, 1, (byte)SlotState.Connected), Ro(P.WeaponType, 1, 1),
+            new EmulatedSlot(SlotKind.ClientSlot, Group.DeviceInfo, Ro(P.VersionFirmware, 4, 0x0B030000), Ro(P.SlotState, 1, (byte)SlotState.Connected), Rw(P.WeaponType, 1, 1),
                 Group.IndividualConfiguratution, Rw(P.BulletDamage, 2, 25), Rw(P.CartridgesCount, 2, 10), Rw(P.BulletsInCartridgeCount, 2, 30), Rw(P.MaximumBulletsCount, 2, 300))
         };
 

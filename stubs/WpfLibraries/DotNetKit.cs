@@ -11,7 +11,7 @@ namespace DotNetKit.Windows.Controls
 {
     public class AutoCompleteComboBoxSetting
     {
-        public static AutoCompleteComboBoxSetting Default { get; set; } = new AutoCompleteComboBoxSetting();
+        public static AutoCompleteComboBoxSetting Default { get; } = new AutoCompleteComboBoxSetting();
 
         public virtual int MaxSuggestionCount => 100;
 

@@ -36,7 +36,6 @@ namespace LiveCharts
         public double X { get; set; }
         public double Y { get; set; }
         public object Instance { get; set; }
-        public ISeriesView SeriesView { get; set; }
     }
 }
 
@@ -59,14 +58,12 @@ namespace LiveCharts.Configurations
 
     public class CartesianMapper<T> : IPointMapper
     {
-        private Func<T, int, double> _x = (item, index) => index;
         private Func<T, int, double> _y = (item, index) => index;
 
-        public CartesianMapper<T> X(Func<T, double> selector) { _x = (item, index) => selector(item); return this; }
         public CartesianMapper<T> Y(Func<T, double> selector) { _y = (item, index) => selector(item); return this; }
 
         public ChartPoint Map(object instance, int index) =>
-            new ChartPoint { X = _x((T)instance, index), Y = _y((T)instance, index), Instance = instance };
+            new ChartPoint { X = index, Y = _y((T)instance, index), Instance = instance };
     }
 }
 
@@ -90,7 +87,6 @@ namespace LiveCharts.Wpf
 
     public class TooltipData
     {
-        public ISeriesView SenderSeries { get; set; }
         public List<DataPointViewModel> Points { get; set; }
     }
 
@@ -141,7 +137,6 @@ namespace LiveCharts.Wpf
             {
                 var item = _values[i];
                 var point = mapper?.Map(item, i) ?? new ChartPoint { X = i, Y = Convert.ToDouble(item, CultureInfo.InvariantCulture), Instance = item };
-                point.SeriesView = this;
                 points.Add(point);
             }
             return points;
@@ -262,7 +257,7 @@ namespace LiveCharts.Wpf
         {
             var tooltip = DataTooltip;
             if (tooltip == null) return;
-            tooltip.Data = new TooltipData { SenderSeries = point.SeriesView, Points = new List<DataPointViewModel> { new DataPointViewModel { ChartPoint = point } } };
+            tooltip.Data = new TooltipData { Points = new List<DataPointViewModel> { new DataPointViewModel { ChartPoint = point } } };
             _tooltip.Content = tooltip;
             _tooltip.PlacementTarget = target;
             _tooltip.IsOpen = true;

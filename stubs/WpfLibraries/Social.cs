@@ -29,16 +29,7 @@ namespace Social.Core
 
     public class SocialPublishRequest
     {
-        public SocialPublishRequest(string fileName, string filePath, List<string> imageFilePaths)
-        {
-            FileName = fileName;
-            FilePath = filePath;
-            ImageFilePaths = imageFilePaths;
-        }
-
-        public string FileName { get; }
-        public string FilePath { get; }
-        public List<string> ImageFilePaths { get; }
+        public SocialPublishRequest(string fileName, string filePath, List<string> imageFilePaths) { }
     }
 
     public class LoginCredentials
@@ -83,26 +74,7 @@ namespace Social.Core
         public SocialPublishRequestParameters(ISocialVisualNotifier visualNotifier, ISocialLoginReceiver loginReceiver,
             ISocialGroupIdReceiver groupIdReceiver, ISocialTwoFactorCodeReceiver twoFactorCodeReceiver,
             ISocialCommentReceiver commentReceiver, object settings, ISocialProgressNotifier progressNotifier,
-            ISocialAuthorizationAssistant authorizationAssistant)
-        {
-            VisualNotifier = visualNotifier;
-            LoginReceiver = loginReceiver;
-            GroupIdReceiver = groupIdReceiver;
-            TwoFactorCodeReceiver = twoFactorCodeReceiver;
-            CommentReceiver = commentReceiver;
-            Settings = settings;
-            ProgressNotifier = progressNotifier;
-            AuthorizationAssistant = authorizationAssistant;
-        }
-
-        public ISocialVisualNotifier VisualNotifier { get; }
-        public ISocialLoginReceiver LoginReceiver { get; }
-        public ISocialGroupIdReceiver GroupIdReceiver { get; }
-        public ISocialTwoFactorCodeReceiver TwoFactorCodeReceiver { get; }
-        public ISocialCommentReceiver CommentReceiver { get; }
-        public object Settings { get; }
-        public ISocialProgressNotifier ProgressNotifier { get; }
-        public ISocialAuthorizationAssistant AuthorizationAssistant { get; }
+            ISocialAuthorizationAssistant authorizationAssistant) { }
     }
 
     /// <summary>
@@ -110,22 +82,16 @@ namespace Social.Core
     /// </summary>
     public abstract class SocialPublisherBase
     {
+        private readonly string _serviceName;
+
         protected SocialPublisherBase(string serviceName, SocialPublishRequest request, SocialPublishRequestParameters parameters, WebBrowser browser)
         {
-            ServiceName = serviceName;
-            Request = request;
-            Parameters = parameters;
-            Browser = browser;
+            _serviceName = serviceName;
         }
-
-        public string ServiceName { get; }
-        public SocialPublishRequest Request { get; }
-        public SocialPublishRequestParameters Parameters { get; }
-        public WebBrowser Browser { get; }
 
         public Task<SocialPublishResponse> PublishAsync(Func<SocialPublishRequest> requestFactory, Dispatcher dispatcher)
         {
-            return Task.FromResult(new SocialPublishResponse(SocialPublishResult.Error, ServiceName + " is not available"));
+            return Task.FromResult(new SocialPublishResponse(SocialPublishResult.Error, _serviceName + " is not available"));
         }
     }
 }

@@ -13,7 +13,6 @@ namespace Microsoft.WindowsAPICodePack.Shell.PropertySystem
 {
     public interface IShellProperty<T>
     {
-        T Value { get; }
         object ValueAsObject { get; }
     }
 }
@@ -78,8 +77,7 @@ namespace Microsoft.WindowsAPICodePack.Shell
 
     internal class DurationProperty : IShellProperty<ulong?>
     {
-        public DurationProperty(ulong? value) { Value = value; }
-        public ulong? Value { get; }
-        public object ValueAsObject => Value;
+        public DurationProperty(ulong? value) { ValueAsObject = value; }
+        public object ValueAsObject { get; }
     }
 }

@@ -12,6 +12,7 @@ using ObreFen.Server.Parameters;
 using ObreFen.Service;
 using ObreFen.Tests.Service;
 using Xunit;
+using static ObreFen.Tests.Service.ServiceFixture;
 
 namespace ObreFen.Tests.Server
 {
@@ -51,13 +52,6 @@ namespace ObreFen.Tests.Server
             }
         }
 
-        private static void WaitUntil(Func<bool> condition, string what)
-        {
-            var until = DateTime.UtcNow + Timeout;
-            while (!condition() && DateTime.UtcNow < until)
-                Thread.Sleep(50);
-            Assert.True(condition(), what);
-        }
 
         [Theory]
         [InlineData(DeviceKind.Complex, "02-04-00-00-00-01", "Complex", false)]

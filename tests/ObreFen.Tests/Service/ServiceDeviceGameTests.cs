@@ -13,6 +13,7 @@ using ObreFen.Server.Parameters;
 using ObreFen.Service;
 using WindowsStandIn;
 using Xunit;
+using static ObreFen.Tests.Service.ServiceFixture;
 using P = ObreFen.Common.ParametersIdentity.Parameters;
 
 namespace ObreFen.Tests.Service
@@ -51,13 +52,6 @@ namespace ObreFen.Tests.Service
             return (emulator, device);
         }
 
-        private static void WaitUntil(Func<bool> condition, string what)
-        {
-            var until = DateTime.UtcNow.AddSeconds(20);
-            while (!condition() && DateTime.UtcNow < until)
-                Thread.Sleep(50);
-            Assert.True(condition(), what);
-        }
 
         private async Task<GameStartResult> StartGame(params PhysicalAddress[] deviceIds)
         {

@@ -23,5 +23,13 @@ namespace ObreFen.Tests.Service
         });
 
         public static ObreFenService Service => _service.Value;
+
+        public static void WaitUntil(Func<bool> condition, string what)
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (!condition() && DateTime.UtcNow < until)
+                System.Threading.Thread.Sleep(50);
+            Xunit.Assert.True(condition(), what);
+        }
     }
 }

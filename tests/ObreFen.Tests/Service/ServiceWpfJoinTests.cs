@@ -11,6 +11,7 @@ using ObreFen.Data.Database.Enities;
 using ObreFen.DeviceEmulator;
 using ObreFen.Service;
 using Xunit;
+using static ObreFen.Tests.Service.ServiceFixture;
 
 namespace ObreFen.Tests.Service
 {
@@ -57,13 +58,6 @@ namespace ObreFen.Tests.Service
             return device;
         }
 
-        private static void WaitUntil(Func<bool> condition, string what)
-        {
-            var until = DateTime.UtcNow.AddSeconds(20);
-            while (!condition() && DateTime.UtcNow < until)
-                Thread.Sleep(50);
-            Assert.True(condition(), what);
-        }
 
         [Fact]
         public async Task ScenarioChangeIsSeenAndShuffleSaved()
@@ -144,11 +138,10 @@ namespace ObreFen.Tests.Service
             var device = Connect(macAddress);
             var slot = onWeaponSlot ? device.Slots.Single(x => x.SlotType == ParametersIdentity.SlotContainerType.ClientSlot) : device.Master;
 
-            var result = await _service.DeviceApplyWeaponType(device.MacAddress, slot.SlotNumber, WeaponType.Pistol, null, null);
+            var result = await _service.DeviceApplyWeaponType(device.MacAddress, slot.SlotNumber, WeaponType.Pistol, new ISoundFileData[] { null }, null);
 
-            // The emulated weapon reports its type read-only: the write reaches it and is refused.
-            Assert.False(result.Ok);
-            Assert.Equal(!onWeaponSlot, result.Message == "The slot has no weapon type");
+            Assert.Equal(onWeaponSlot ? null : "The slot has no weapon type", result.Ok ? null : result.Message);
+            Assert.Equal(onWeaponSlot ? (byte)WeaponType.Pistol : (byte)1, _emulators[0].GetParameter((uint)ParametersIdentity.Parameters.WeaponType)[0]);
             Assert.Equal("The device has no network bonuses", (await _service.GetNetworkBonusParameters(device.MacAddress)).Message);
         }
 

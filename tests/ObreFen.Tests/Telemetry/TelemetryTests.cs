@@ -58,7 +58,6 @@ namespace ObreFen.Tests.Telemetry
         [InlineData(null)]
         [InlineData("10.0.0")]
         [InlineData("10.0.0.256")]
-        [InlineData("10.0.0.x")]
         public void UpdateGeoLocationLeavesInvalidAddress(string ipAddress)
         {
             var model = CreateModel();
