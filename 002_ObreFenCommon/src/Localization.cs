@@ -84,7 +84,7 @@ namespace ObreFen.Common
 
         public static string GetMessageByKey(string key) => GetOrKey("Message." + key, key);
 
-        public static string GetEnumDescription(Enum value) => GetOrKey($"Enum.{value.GetType().Name}.{value}", value.ToString());
+        public static string GetEnumDescription(Enum value) => value == null ? string.Empty : GetOrKey($"Enum.{value.GetType().Name}.{value}", value.ToString());
 
         private static string GetOrKey(string fullKey, string fallback)
         {

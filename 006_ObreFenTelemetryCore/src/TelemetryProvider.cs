@@ -1,15 +1,13 @@
 /*
  * Keeps the telemetry model (system information, user, UI culture, version, number of starts) in
  * its encrypted file in the application data folder, and the installation's identity beside it.
- * Each initialisation counts one more start. Only where the settings below point them does it ask
- * for the public IP address (whose geo location the model then looks up) and upload the model as
- * base64. Exceptions are written as text reports into the report folder.
+ * Each initialisation counts one more start. Exceptions are written as text reports into the
+ * report folder.
  */
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net.Http;
 using System.Runtime.InteropServices;
 using ObreFen.Common;
 
@@ -28,27 +26,16 @@ namespace ObreFen.Telemetry.Core
         private const String IdentityFileName = "Identity.dat";
         private static readonly Object _lock = new Object();
 
-        /// <summary>Answers the caller's public IP address as plain text; null: no look-up.</summary>
-        public static String IpAddressUrl { get; set; }
-
-        /// <summary>Takes the model as base64 by POST, with UploadKey in the UploadKeyHeaderName header; null: no upload.</summary>
-        public static String UploadUrl { get; set; }
-
-        public static String UploadKeyHeaderName { get; set; }
-
-        public static String UploadKey { get; set; }
-
         public static TelemetrySystemDataModel Model { get; private set; }
 
         private static String TelemetryFilePath => GetDataFilePath(TelemetryFileName);
 
         public static void InitializeTelemetry()
         {
-            TelemetrySystemDataModel model;
             lock (_lock)
             {
                 var previous = TelemetrySystemDataModel.LoadFromFile(TelemetryFilePath);
-                model = new TelemetrySystemDataModel(DateTime.Now, GetSystemInformation(), Environment.UserName,
+                var model = new TelemetrySystemDataModel(DateTime.Now, GetSystemInformation(), Environment.UserName,
                     CultureInfo.CurrentUICulture.Name, VersionHelper.GetAssemblyVersionString())
                 {
                     NumberOfStarts = (previous?.NumberOfStarts ?? 0) + 1,
@@ -57,28 +44,6 @@ namespace ObreFen.Telemetry.Core
                 };
                 model.SerializeToFile(TelemetryFilePath);
                 Model = model;
-            }
-
-            if (IpAddressUrl != null)
-            {
-                model.UpdateGeoLocation(Send(client => client.GetStringAsync(IpAddressUrl).Result)?.Trim());
-                lock (_lock)
-                {
-                    model.SerializeToFile(TelemetryFilePath);
-                }
-            }
-
-            if (UploadUrl != null)
-            {
-                Send(client =>
-                {
-                    if (UploadKeyHeaderName != null)
-                    {
-                        client.DefaultRequestHeaders.Add(UploadKeyHeaderName, UploadKey);
-                    }
-
-                    return client.PostAsync(UploadUrl, new StringContent(model.SerializeToBase64())).Result.IsSuccessStatusCode.ToString();
-                });
             }
         }
 
@@ -117,21 +82,6 @@ namespace ObreFen.Telemetry.Core
         private static String GetDataFilePath(String fileName)
         {
             return Path.Combine(PathManager.ObrefenDataDirectory, fileName);
-        }
-
-        private static String Send(Func<HttpClient, String> request)
-        {
-            try
-            {
-                using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) })
-                {
-                    return request(client);
-                }
-            }
-            catch (Exception)
-            {
-                return null;
-            }
         }
 
         private static List<CommonSystemInformationGroup> GetSystemInformation()

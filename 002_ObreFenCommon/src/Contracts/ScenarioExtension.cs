@@ -11,17 +11,7 @@ namespace ObreFen.Common
         /// </summary>
         public static Dictionary<GameEventType, int> GetScenarioEventPoint(this IScenarioDataContract scenario)
         {
-            int Points(ParametersIdentity.Parameters id)
-            {
-                var bytes = scenario[(uint)id]?.ToBytes();
-                switch (bytes?.Length ?? 0)
-                {
-                    case 0: return 0;
-                    case 1: return bytes[0];
-                    case 2: return BitConverter.ToInt16(bytes, 0);
-                    default: return BitConverter.ToInt32(bytes, 0);
-                }
-            }
+            int Points(ParametersIdentity.Parameters id) => scenario.GetScenarioParameter(id, 0);
 
             return new Dictionary<GameEventType, int>
             {

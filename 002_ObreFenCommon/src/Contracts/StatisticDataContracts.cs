@@ -94,11 +94,6 @@ namespace ObreFen.Common
         DateTime SessionStartDate { get; }
         string ClientName { get; }
         string ClientPhone { get; }
-        decimal Cost { get; }
-        TimeSpan Duration { get; }
-        int EquipmentCount { get; }
-        int GamesCount { get; }
-        int PlayersCount { get; }
         string Notes { get; }
     }
 }

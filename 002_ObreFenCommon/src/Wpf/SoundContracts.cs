@@ -131,10 +131,10 @@ namespace ObreFen.Common
 
     public static class SoundsEnvironmentExtension
     {
-        /// <summary>The sound's file for a language (ru_RU form) and a team.</summary>
+        /// <summary>The sound's file for a language (its files are named in the ru_ru form) and a team.</summary>
         public static string GetFullPath(this ISoundsEnvironmentDataContract sound, string localization, TeamValue team)
         {
-            var filePath = sound.FilePath.Replace("%team%", team.ToString().ToLower()).Replace("%lang%", localization.ToLower());
+            var filePath = sound.FilePath.Replace("%team%", team.ToString().ToLower()).Replace("%lang%", localization.Replace('-', '_').ToLower());
             return Path.Combine(PathManager.ObrefenSoundsDirectory, "Environment", filePath);
         }
     }

@@ -13,7 +13,7 @@ namespace ObreFen.Updater
         {
             string appPath = Path.GetFullPath(args[0]);
             string appDirectory = Path.GetDirectoryName(appPath);
-            string releasePath = Path.Combine(PathManager.GetObrefenUpdateDirectory(false), args.Length > 1 ? args[1] : PathManagerVariables.DownloadedUpdateTempFileName);
+            string releasePath = Path.Combine(PathManager.GetObrefenUpdateDirectory(false), args[1]);
             while (Process.GetProcessesByName(Path.GetFileNameWithoutExtension(appPath)).Length > 0)
                 Thread.Sleep(500);
             using (ZipArchive archive = ZipFile.OpenRead(releasePath))
