@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Net;
 using ObreFen.Common;
 
@@ -13,8 +12,6 @@ namespace ObreFen.Server
         IDatagram CreateRegistRequest(Guid serverId, ProtocolVersion version, IPEndPoint endPoint, byte packId, CommunicationDataParameters dataParameters);
         IDatagram ReadResponsePackage(IPEndPoint endPoint, byte[] buffer);
         IDeviceRegistrationInfo PackageToDeviceInfo(IDatagram datagram);
-        Dictionary<byte, DatagramStatus> PackageToWriteParamsResult(IDatagram datagram);
-        IDatagram CreateDatagram(IPEndPoint endPoint, byte[] buffer);
     }
 
     /// <summary>Picks the data factory for a protocol version (and device type).</summary>

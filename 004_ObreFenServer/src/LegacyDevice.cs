@@ -328,7 +328,7 @@ namespace ObreFen.Server
             return DeviceCurrentStateData.Empty();
         }
 
-        #region Members V1.0 devices do not support (no statistics, game control or parameter writes)
+        #region The player assignment, and members V1.0 devices do not support (no statistics, game control or parameter writes)
 
         private const string NOT_SUPPORTED = "Not supported by protocol V1.0 devices";
 
@@ -340,10 +340,14 @@ namespace ObreFen.Server
 
         public bool AssignPlayer(IPlayerAssignment player)
         {
+            Player.PlayerDataChanged -= OnPlayerDataChanged;
             Player = player;
-            PlayerDataChanged?.Invoke(player);
+            Player.PlayerDataChanged += OnPlayerDataChanged;
+            OnPlayerDataChanged();
             return true;
         }
+
+        private void OnPlayerDataChanged() => PlayerDataChanged?.Invoke(Player);
         private bool _maintaining;
         private bool _disposed;
 

@@ -74,12 +74,10 @@ namespace ObreFen.DeviceEmulator
         public string Name { get; }
         public ProtocolVersion Version { get; }
         public bool IsRegistered { get; private set; }
-        public Guid ServerId { get; private set; }
         public string PlayerName { get; private set; }
         public bool IsUnderServerControl { get; private set; }
         public bool IsPaused { get; private set; }
         public Guid? CurrentGameId => _game?.Id;
-        public IReadOnlyList<EmulatedGame> Games { get { lock (_lock) return _games.ToList(); } }
         public IReadOnlyDictionary<(uint Slot, uint File), byte[]> Files { get { lock (_lock) return new Dictionary<(uint, uint), byte[]>(_files); } }
 
         public void Start()
@@ -255,8 +253,6 @@ namespace ObreFen.DeviceEmulator
             switch (request.CommandType)
             {
                 case CommandType.Registration:
-                    data.SkipBytes(Version == ProtocolVersion.V11_1 ? 0 : 16);
-                    ServerId = GetGuid(data);
                     IsRegistered = true;
                     break;
                 case CommandType.Sync:
@@ -326,8 +322,6 @@ namespace ObreFen.DeviceEmulator
             switch (request.CommandType)
             {
                 case CommandTypeLegacy.Registration:
-                    data.SkipBytes(12);
-                    ServerId = GetGuid(data);
                     IsRegistered = true;
                     return DatagramStatus.Ok;
                 case CommandTypeLegacy.Sync:
@@ -369,8 +363,7 @@ namespace ObreFen.DeviceEmulator
             switch (request.CommandType)
             {
                 case MobileCommandType.registerReq:
-                    data.SkipBytes(16);
-                    ServerId = GetGuid(data);
+                    data.SkipBytes(32);
                     PlayerName = data.UnreadLength > 0 ? data.GetBytes(GetByte(data)).ToString1251() : string.Empty;
                     IsRegistered = true;
                     return true;
@@ -450,7 +443,7 @@ namespace ObreFen.DeviceEmulator
             return game != null && startRecord + records.Length < game.Records.Count ? DatagramStatus.MoreData : DatagramStatus.Ok;
         }
 
-        public class EmulatedGame
+        private class EmulatedGame
         {
             public EmulatedGame(Guid id, int start, uint duration)
             {

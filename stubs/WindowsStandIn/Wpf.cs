@@ -43,13 +43,8 @@ namespace System.Windows
 {
     public class Application
     {
-        public Application()
-        {
-            Current = this;
-            Dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
-        }
-
-        public static Application Current { get; private set; }
+        /// <summary>No application runs without WPF: Current stays null, so callers run their work on the calling thread.</summary>
+        public static Application Current { get; }
 
         public System.Windows.Threading.Dispatcher Dispatcher { get; }
     }
