@@ -320,7 +320,7 @@ namespace ObreFen.WPF
 
                     if (openAfterGenerated)
                     {
-                        Process.Start(filePath);
+                        Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
                     }
                 }
                 finally

@@ -238,7 +238,7 @@ namespace VisualToPdf.Wpf
                     pageStream.CopyTo(f);
                 }
 
-                Process.Start(pdfpath);
+                Process.Start(new ProcessStartInfo(pdfpath) { UseShellExecute = true });
             }
         }
 
