@@ -12,6 +12,23 @@ namespace ObreFen.Common
     {
         private const string LogsDirectoryName = "Logs";
 
+        /// <summary>
+        /// The e-mail templates the app ships in its Templates folder go to the data folder's
+        /// Templates folder, where the results screens read them, unless already there.
+        /// </summary>
+        static PathManager()
+        {
+            var shippedTemplates = Path.Combine(AppContext.BaseDirectory, "Templates");
+            foreach (var file in Directory.Exists(shippedTemplates) ? Directory.GetFiles(shippedTemplates) : new string[0])
+            {
+                var target = Path.Combine(Ensure(PathManagerVariables.ObrefenTemplatesDirectory), Path.GetFileName(file));
+                if (!File.Exists(target))
+                {
+                    File.Copy(file, target);
+                }
+            }
+        }
+
         public static string ObrefenDataDirectory => Ensure(PathManagerVariables.ObrefenDataDirectory);
 
         public static string ObrefenLogsDirectory => Ensure(Path.Combine(PathManagerVariables.LocalApplicationDataDirectory, LogsDirectoryName));
