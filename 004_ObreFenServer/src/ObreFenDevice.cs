@@ -6,7 +6,7 @@
  * Parameter values travel as (id u32, length byte, value) records after the slot number;
  * the write answer gives one (position in the request, status) pair per parameter.
  * RunMaintainingTask runs the maintaining blocks (statistics, parameters, game state) by priority.
- * Views follow the device through DeviceUpdated: its state, slot states, server control, game preset and parameter values.
+ * Views follow the device through DeviceUpdated: its state, slot states, server control, game preset, parameter values and failed writes.
  */
 using System;
 using System.Collections.Generic;
@@ -196,13 +196,13 @@ namespace ObreFen.Server
 
                     var answer = Send(_dataFactory.CreateWriteParamsRequest(EndPoint, 0, slotParameters.Key.SlotNumber, data));
                     if (answer == null || answer.Status.CriticalError())
-                        return DeviceOperationResult.GenerateFail(answer, "Error while writing parameters");
+                        return RaiseFailedWrite(DeviceOperationResult.GenerateFail(answer, "Error while writing parameters"));
 
                     var statuses = _dataFactory.PackageToWriteParamsResult(answer);
                     for (var i = 0; i < list.Count; i++)
                     {
                         if (!statuses.TryGetValue((byte)i, out var status) || status.CriticalError())
-                            return DeviceOperationResult.GenerateFail(answer, $"Parameter {list[i].ParameterType} is not written: {status}");
+                            return RaiseFailedWrite(DeviceOperationResult.GenerateFail(answer, $"Parameter {list[i].ParameterType} is not written: {status}"));
                         SetValue((ParameterBase)slotParameters.Key[list[i].TypeDescr.Id], list[i].ToBytes());
                         updated.Add((slotParameters.Key.SlotNumber, list[i].ParameterType));
                     }
@@ -215,6 +215,13 @@ namespace ObreFen.Server
             {
                 _readWriteBarrier.Release();
             }
+        }
+
+        /// <summary>A failed write (of parameters or a game preset) becomes a device message in its views.</summary>
+        private IResult RaiseFailedWrite(IResult result)
+        {
+            RaiseDeviceUpdate(new DeviceUpdateResultArguments(result));
+            return result;
         }
 
         public virtual IResult SetGamePreset(ushort playerId, TeamValue teamColor, IParameterContractBase[] parameters, bool forceReset)
