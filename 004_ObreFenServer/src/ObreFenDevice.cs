@@ -447,7 +447,7 @@ namespace ObreFen.Server
             finally
             {
                 _fileTransfer = null;
-                progress?.HideLoadingIndicator();
+                progress?.SetProgressBarValue(100);
             }
         }
 

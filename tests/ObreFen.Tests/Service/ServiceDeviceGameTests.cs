@@ -32,11 +32,10 @@ namespace ObreFen.Tests.Service
         private class Progress : IProgressNotifyModel
         {
             public readonly List<int> Values = new List<int>();
-            public bool Hidden;
             public event Action ProgressBarCancelled;
             public void ShowLoadingIndicator() { }
             public void ShowLoadingIndicator(TimeSpan timeout) { }
-            public void HideLoadingIndicator() => Hidden = true;
+            public void HideLoadingIndicator() { }
             public void ShowProgressBar(bool cancellable) { }
             public void SetProgressBarValue(int value) => Values.Add(value);
             public void SetProgressBarText(string value) { }
@@ -136,8 +135,7 @@ namespace ObreFen.Tests.Service
             Assert.True((await _service.DeviceWriteFile(device.MacAddress, data, slot, (uint)FileName.FindTag, FileDataType.Bin, progress)).Ok);
 
             Assert.Equal(data, emulator.Files[(slot, (uint)FileName.FindTag)]);
-            Assert.Equal(new[] { 0, 40, 81 }, progress.Values);
-            Assert.True(progress.Hidden);
+            Assert.Equal(new[] { 0, 40, 81, 100 }, progress.Values);
             var file = Assert.Single(await _service.DeviceGetSlotFiles(device.MacAddress, slot, null));
             Assert.Equal(((uint)FileName.FindTag, 2500u, (WeaponType?)1), (file.Id, file.FileSize, file.WeaponType));
             Assert.True((await _service.DeviceFindWeapon(device.MacAddress, slot)).Ok);
