@@ -72,6 +72,8 @@ namespace ObreFen.Server
 
         public IDevice GetDevice(PhysicalAddress macAddress) => macAddress != null && _devices.TryGetValue(macAddress, out var device) ? device : null;
 
+        public IEnumerable<IDevice> GetBleDevices() => _bleDevices.Values.ToList();
+
         public IDevice GetBleDevice(PhysicalAddress macAddress) => _bleDevices.Values.FirstOrDefault(x => x.MacAddress != null && new ServerPhysicalAddressComparer().Equals(x.MacAddress, macAddress));
 
         #region Game

@@ -55,7 +55,8 @@ namespace ObreFen.Service
         {
             return Task.Run<IDeviceContract[]>(() =>
             {
-                return _server.GetDevices().ToArray();
+                // A device also found over Bluetooth is listed once, as the screens key devices by address.
+                return _server.GetDevices().Concat(_server.GetBleDevices().Where(x => _server.GetDevice(x.MacAddress) == null)).ToArray();
             });
         }
 
