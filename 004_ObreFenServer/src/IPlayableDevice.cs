@@ -21,7 +21,7 @@ namespace ObreFen.Server
         IResult StopGame();
         IResult SetPause(bool value);
 
-        LocalGameStatisticResult GetLocalGamesStats();
+        LocalGameStatisticResult GetLocalGamesStats(System.Threading.CancellationToken cancellationToken = default);
         IResult CleanStatistic();
         void SubmitGotEndGameEvent();
 

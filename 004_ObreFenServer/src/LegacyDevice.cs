@@ -361,7 +361,7 @@ namespace ObreFen.Server
         public void StopReadingStatistic(Guid gameId) { }
         public void SubmitGotEndGameEvent() { }
         public GetStatResult ReadGameStatistic(Guid gameId, DateTime gameStartTime, uint? startRecNumber) => new GetStatResult(NOT_SUPPORTED);
-        public LocalGameStatisticResult GetLocalGamesStats() => new LocalGameStatisticResult(MacAddress, DeviceName);
+        public LocalGameStatisticResult GetLocalGamesStats(CancellationToken cancellationToken = default) => new LocalGameStatisticResult(MacAddress, DeviceName);
         public Dictionary<uint, DeviceFileInfoResult> GetSlotFiles(uint slotNumber, IProgressNotifyModel progressModel) => new Dictionary<uint, DeviceFileInfoResult>();
         public IResult CleanStatistic() => Result.GenerateFail(NOT_SUPPORTED);
         public IResult DeleteFile(uint slotNumber, uint fileId) => Result.GenerateFail(NOT_SUPPORTED);

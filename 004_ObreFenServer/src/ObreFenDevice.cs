@@ -385,7 +385,8 @@ namespace ObreFen.Server
             return new GamesListResult(games, false);
         }
 
-        public LocalGameStatisticResult GetLocalGamesStats()
+        /// <summary>Reads every game the device keeps; a cancelled token stops the read before its next request.</summary>
+        public LocalGameStatisticResult GetLocalGamesStats(CancellationToken cancellationToken = default)
         {
             var result = new LocalGameStatisticResult(MacAddress, DeviceName);
             var games = ReadGamesList();
@@ -397,6 +398,8 @@ namespace ObreFen.Server
                 GetStatResult stat;
                 do
                 {
+                    if (cancellationToken.IsCancellationRequested)
+                        return new LocalGameStatisticResult(MacAddress, DeviceName) { Ok = false, Message = "The statistic reading was stopped" };
                     stat = ReadGameStatistic(game.GameId, game.StartTime, (uint)events.Count);
                     events.AddRange(stat.Events ?? new List<IDeviceEvent>());
                 } while (stat.Ok && stat.CanContinue && stat.Events.Any());

@@ -79,7 +79,7 @@ namespace ObreFen.Service
         Task<IDeviceGameStatisticDataContract> GetDeviceStatistic(int id);
         Task<IResult> SaveGameStatisticExportTime(Guid gameId, DateTime time);
         Task<IResult> CleanDeviceStatistic(PhysicalAddress deviceId);
-        Task<LocalGameStatisticResult[]> GetDeviceRawLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds);
+        Task<LocalGameStatisticResult[]> GetDeviceRawLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds, System.Threading.CancellationToken cancellationToken = default);
         Task<IGameStatisticDataContract> GetDeviceLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds, Dictionary<GameEventType, int> eventPoints);
         Task<IDeviceGameStatisticDataContract[]> GetSessionDevicesStatistic(int sessionId);
         Task<IDeviceGameStatisticDataContract[]> GetGameDevicesStatistic(int gameId);

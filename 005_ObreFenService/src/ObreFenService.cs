@@ -1236,7 +1236,7 @@ namespace ObreFen.Service
             });
         }
 
-        public Task<LocalGameStatisticResult[]> GetDeviceRawLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds)
+        public Task<LocalGameStatisticResult[]> GetDeviceRawLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds, System.Threading.CancellationToken cancellationToken = default)
         {
             return Task.Run(() =>
             {
@@ -1257,7 +1257,7 @@ namespace ObreFen.Service
                         {
                             return new LocalGameStatisticResult[0];
                         }
-                        var stat = pd.GetLocalGamesStats();
+                        var stat = pd.GetLocalGamesStats(cancellationToken);
                         stats.Add(stat);
                     }
                     return stats.ToArray();

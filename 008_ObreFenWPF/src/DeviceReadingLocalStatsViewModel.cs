@@ -178,7 +178,7 @@ namespace ObreFen.WPF
             CancellationTokenSource m_Cts = new CancellationTokenSource();
 
             State = ObjectBatchProcessingState.InProgress;
-            var localResult = (await _service.GetDeviceRawLocalGamesStatistic(new[] { _deviceUniqueId })).FirstOrDefault();
+            var localResult = (await _service.GetDeviceRawLocalGamesStatistic(new[] { _deviceUniqueId }, m_Cts.Token)).FirstOrDefault();
             SetReadingResult((IResult)localResult ?? Result.GenerateFail(LocalizationHelper.GetMessageByKey("ErrDeviceNotSuitable")));
 
         }

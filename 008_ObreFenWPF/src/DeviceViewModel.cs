@@ -1624,7 +1624,7 @@ namespace ObreFen.WPF
         {
             _localStatisticModel.State = ObjectBatchProcessingState.InProgress;
 
-            var result = (await _service.GetDeviceRawLocalGamesStatistic(new[] { DeviceUniqueId })).FirstOrDefault();
+            var result = (await _service.GetDeviceRawLocalGamesStatistic(new[] { DeviceUniqueId }, cancellationToken)).FirstOrDefault();
             _localStatisticModel.SetReadingResult((IResult)result ?? Result.GenerateFail(LocalizationHelper.GetMessageByKey("ErrDeviceNotSuitable")));
         }
 

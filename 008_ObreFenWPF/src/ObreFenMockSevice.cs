@@ -576,7 +576,7 @@ namespace ObreFen.WPF
             
         }
 
-        public async Task<LocalGameStatisticResult[]> GetDeviceRawLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds)
+        public async Task<LocalGameStatisticResult[]> GetDeviceRawLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds, System.Threading.CancellationToken cancellationToken = default)
         {
             // Builds one result per device id passed in, with the same fixed values for each. An
             // empty sequence gives an empty array.

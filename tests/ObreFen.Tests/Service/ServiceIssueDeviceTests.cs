@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Threading;
+using System.Threading.Tasks;
 using ObreFen.Ble;
 using ObreFen.Common;
 using ObreFen.DeviceEmulator;
@@ -14,8 +16,8 @@ using static ObreFen.Tests.Service.ServiceFixture;
 namespace ObreFen.Tests.Service
 {
     /// <summary>
-    /// Device jobs through the run's one ObreFenService: the device list with Bluetooth devices.
-    /// Emulated devices and simulated peripherals use 02-17-...
+    /// Device jobs through the run's one ObreFenService: the device list with Bluetooth devices,
+    /// and a stopped offline statistic read. Emulated devices and simulated peripherals use 02-17-...
     /// </summary>
     [Collection("Database")]
     public class ServiceIssueDeviceTests : IDisposable
@@ -71,6 +73,30 @@ namespace ObreFen.Tests.Service
                 BleRadio.Remove(twin);
                 _service.DeviceRegistered -= onRegistered;
             }
+        }
+
+        [Fact]
+        public async Task StoppingAnOfflineStatisticReadStopsTheDeviceRead()
+        {
+            var device = ConnectWeapon(0x10);
+            var emulator = _emulators[0];
+            var parameters = new StartGameParameters(TeamMask.Red, TimeSpan.FromMinutes(10), TimeSpan.Zero, await _service.GetLastOrDefaultScenario("en-US"),
+                new[] { new DeviceStartGameParameter(device.MacAddress, 1, TeamValue.Red, null) }, new[] { new TeamStartGameParameter(TeamValue.Red, "Red") });
+            Assert.True((await _service.StartGame(parameters)).Ok);
+            WaitUntil(() => emulator.CurrentGameId != null, "the game did not start on the device");
+            // More records than the device sends in one answer, so the game is read in several requests.
+            for (var i = 0; i < 100; i++)
+                emulator.RecordEvent(DeviceEventType.ShotTrigger, (byte)TeamValue.Red, 0, 1);
+            Assert.True((await _service.StopGame()).Ok);
+            WaitUntil(() => emulator.CurrentGameId == null, "the game did not stop on the device");
+            var stop = new CancellationTokenSource();
+            // "Stop reading" is pressed while the device answers a statistic request.
+            emulator.Log += x => { if (x.StartsWith(nameof(ObreFen.Server.CommandType.GetStatistic))) stop.Cancel(); };
+
+            var read = Assert.Single(await _service.GetDeviceRawLocalGamesStatistic(new[] { device.MacAddress }, stop.Token));
+
+            Assert.False(read.Ok);
+            Assert.Equal("The statistic reading was stopped", read.Message);
         }
 
         public void Dispose()
