@@ -55,7 +55,8 @@ namespace ObreFen.Service
         {
             return Task.Run<IDeviceContract[]>(() =>
             {
-                return _server.GetDevices().ToArray();
+                // A device also found over Bluetooth is listed once, as the screens key devices by address.
+                return _server.GetDevices().Concat(_server.GetBleDevices().Where(x => _server.GetDevice(x.MacAddress) == null)).ToArray();
             });
         }
 
@@ -1235,7 +1236,7 @@ namespace ObreFen.Service
             });
         }
 
-        public Task<LocalGameStatisticResult[]> GetDeviceRawLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds)
+        public Task<LocalGameStatisticResult[]> GetDeviceRawLocalGamesStatistic(IEnumerable<PhysicalAddress> deviceIds, System.Threading.CancellationToken cancellationToken = default)
         {
             return Task.Run(() =>
             {
@@ -1256,7 +1257,7 @@ namespace ObreFen.Service
                         {
                             return new LocalGameStatisticResult[0];
                         }
-                        var stat = pd.GetLocalGamesStats();
+                        var stat = pd.GetLocalGamesStats(cancellationToken);
                         stats.Add(stat);
                     }
                     return stats.ToArray();
