@@ -1,13 +1,27 @@
+using System;
+using ObreFen.Common;
+using ObreFen.Data.Database.Enities;
+
 namespace ObreFen.Data.Migrations
 {
     /// <summary>
-    /// Changes no data: moves the database from version 4 on to 5, so that UserVersion_5 and later apply.
+    /// Gives every scenario its game finish condition (the game's duration; an int, as the scenario editor reads it)
+    /// and the frags counts that the frags conditions end a game at (a byte each).
     /// </summary>
     [MigrationVersion(4)]
     public class UserVersion_4 : MigrationBase
     {
         protected override void ApplyInner()
         {
+            foreach (var scenario in ScenarioData.GetList())
+            {
+                ScenarioParameterData.Insert(new[]
+                {
+                    new ScenarioParameterData { Code = (uint)ParametersIdentity.Parameters.GameFinishConditionType, Scenario = scenario, HasSign = true, Value = BitConverter.GetBytes((int)GameFinishConditionType.GameDuration) },
+                    new ScenarioParameterData { Code = (uint)ParametersIdentity.Parameters.FragsPlayerCount, Scenario = scenario, Value = new byte[] { 10 } },
+                    new ScenarioParameterData { Code = (uint)ParametersIdentity.Parameters.FragsTeamCount, Scenario = scenario, Value = new byte[] { 50 } }
+                });
+            }
         }
     }
 }
