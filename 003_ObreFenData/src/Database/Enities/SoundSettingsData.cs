@@ -15,8 +15,8 @@ namespace ObreFen.Data.Database.Enities
         public bool SoundsOn { get; set; } = true;
         public bool BackgroundSoundsOn { get; set; } = true;
         public bool EventSoudsOn { get; set; } = true;
-        public decimal VolumeGeneral { get; set; } = 100;
-        public decimal VolumeBackOnEvent { get; set; } = 50;
+        public decimal VolumeGeneral { get; set; } = 1;
+        public decimal VolumeBackOnEvent { get; set; } = 0.5m;
         public string OutputDeviceId { get; set; }
     }
 
