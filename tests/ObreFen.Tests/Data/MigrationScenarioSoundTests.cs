@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using ObreFen.Common;
@@ -9,8 +10,8 @@ using static ObreFen.Common.ParametersIdentity;
 namespace ObreFen.Tests.Data
 {
     /// <summary>
-    /// What the migrations give a new database for the app's scenario screens, read through the service:
-    /// each scenario's game finish condition and frags counts.
+    /// What the migrations give a new database for the app's scenario and sound screens, read through the service:
+    /// each scenario's game finish condition and frags counts, and the general start and end sounds with their files.
     /// </summary>
     [Collection("Database")]
     public class MigrationScenarioSoundTests
@@ -30,6 +31,17 @@ namespace ObreFen.Tests.Data
                 Assert.Equal(typeof(byte), scenario[(uint)Parameters.FragsPlayerCount].TypeDescr.GetParameterElementType());
                 Assert.Equal(typeof(byte), scenario[(uint)Parameters.FragsTeamCount].TypeDescr.GetParameterElementType());
             });
+        }
+
+        [Fact]
+        public async Task GeneralStartAndEndGameSoundsHaveTheirFileInEveryLanguage()
+        {
+            var general = (await _service.GetEnvironmentSoundsAll()).Where(x => x.ScenarioId == null).ToList();
+
+            Assert.Equal(new[] { (EnvironmentSoundConditionType.GeneralEvent, GameEventType.StartGame), (EnvironmentSoundConditionType.GeneralEvent, GameEventType.EndGame) },
+                general.Select(x => (x.Condition.ConditionType, ((GeneralEventSoundCondition)x.Condition).Event)));
+            Assert.All(general, sound => Assert.All(LanguageManager.SupportedLanguages,
+                language => Assert.True(File.Exists(sound.GetFullPath(language, TeamValue.Common)), sound.FilePath + " " + language)));
         }
     }
 }
