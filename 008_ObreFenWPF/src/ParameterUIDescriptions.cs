@@ -2,8 +2,8 @@
  * The editor of each parameter the app shows: team colour and weapon type as enum combo boxes
  * (legacy weapons carry their type in DeviceID), the team mask as flags, the game finish
  * condition as its enum, damage from the fixed damage list, on/off switches, durations and timers
- * as int, serial numbers and MAC addresses in hex, other arrays as text and any other number as
- * itself in a text box.
+ * as int, the stored int teams count as the byte the scenario reads, serial numbers and MAC
+ * addresses in hex, other arrays as text and any other number as itself in a text box.
  */
 using System;
 using ObreFen.Common;
@@ -40,6 +40,8 @@ namespace ObreFen.WPF
                     return new ComboBoxFlagsBasedEditorParameters<TeamMask>(new EnumByteParameterValueConverter<TeamMask>(), TeamMask.None, TeamMask.None);
                 case ParameterIdentification.GameFinishConditionType when elementType == typeof(int):
                     return new ComboBoxEnumBasedEditorParameters(typeof(GameFinishConditionType), new EnumIntParameterValueConverter<GameFinishConditionType>());
+                case ParameterIdentification.TeamsCount when elementType == typeof(int):
+                    return new TextBoxEditorParameters(typeof(byte), new IntByteParameterValueConverter());
                 case ParameterIdentification.BulletDamage when isByte:
                 case ParameterIdentification.GrenadeDamage when isByte:
                     return new ComboBoxDamageEditorParameters();
