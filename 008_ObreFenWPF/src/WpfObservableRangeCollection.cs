@@ -1,5 +1,6 @@
 /*
- * An ObservableCollection that adds, removes and replaces ranges with a single Reset notice.
+ * An ObservableCollection that adds and removes ranges item by item, so handlers get each item
+ * (WPF's views take no multi-item Add or Remove notice), and replaces a range with a single Reset.
  * Built with synchronize = true, every change made off the dispatcher's thread is carried out on
  * that thread (the given dispatcher, else the application's), so bound views may be fed from
  * worker threads.
@@ -76,13 +77,13 @@ namespace ObreFen.WPF
         public void AddRange(IEnumerable<T> items)
         {
             var list = items.ToList();
-            ChangeRange(target => list.ForEach(target.Add));
+            Run(() => list.ForEach(Add));
         }
 
         public void RemoveRange(IEnumerable<T> items)
         {
             var list = items.ToList();
-            ChangeRange(target => list.ForEach(i => target.Remove(i)));
+            Run(() => list.ForEach(i => Remove(i)));
         }
 
         public void ReplaceRange(IEnumerable<T> items)
