@@ -517,7 +517,7 @@ namespace ObreFen.WPF
 			}
 		}
 
-		WpfObservableRangeCollection<DeviceEventFeedData> _eventsFeedList = new WpfObservableRangeCollection<DeviceEventFeedData>();
+		WpfObservableRangeCollection<DeviceEventFeedData> _eventsFeedList = new WpfObservableRangeCollection<DeviceEventFeedData>(true);
 		public WpfObservableRangeCollection<DeviceEventFeedData> EventsFeedList
 		{
 			get { return _eventsFeedList; }

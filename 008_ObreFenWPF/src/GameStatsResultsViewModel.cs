@@ -23,7 +23,7 @@ namespace ObreFen.WPF
 
         private ICollectionView _playersStatsView;
 
-        private WpfObservableRangeCollection<DeviceGameStatisticViewModel> _playersStats = new WpfObservableRangeCollection<DeviceGameStatisticViewModel>();
+        private WpfObservableRangeCollection<DeviceGameStatisticViewModel> _playersStats = new WpfObservableRangeCollection<DeviceGameStatisticViewModel>(true);
 
         private WpfObservableRangeCollection<RangeSelectItemModel<TeamValue>> _teamFilter = new WpfObservableRangeCollection<RangeSelectItemModel<TeamValue>>();
 

@@ -243,7 +243,7 @@ namespace ObreFen.WPF
             _imagePath = _scenarioItem.ImagePath;
             _description = _scenarioItem.Description;
             var rolesListVm = _scenarioItem.Roles.Select(x => new PlayerRoleViewModel(x)).ToList();
-            _roles = new WpfObservableRangeCollection<PlayerRoleViewModel>(rolesListVm);
+            _roles = new WpfObservableRangeCollection<PlayerRoleViewModel>(rolesListVm, true);
             if (_roles != null && _roles.Any())
             {
                 foreach (var role in _roles)
@@ -425,7 +425,7 @@ namespace ObreFen.WPF
                 {
                     _scenarioItem = res;
                     var rolesListVm = _scenarioItem.Roles.Select(x => new PlayerRoleViewModel(x)).ToList();
-                    _roles = new WpfObservableRangeCollection<PlayerRoleViewModel>(rolesListVm);
+                    _roles = new WpfObservableRangeCollection<PlayerRoleViewModel>(rolesListVm, true);
                     _rolesModel = new PlayerRolesFlipViewModel(rolesListVm);
                     OnPropertyChanged("RolesModel");
                 }

@@ -38,7 +38,7 @@ namespace ObreFen.WPF
 
 		private Dictionary<PhysicalAddress, DeviceViewModel> _deviceListById = new Dictionary<PhysicalAddress, DeviceViewModel>();
 
-		private WpfObservableRangeCollection<DeviceViewModel> _deviceList = new WpfObservableRangeCollection<DeviceViewModel>();
+		private WpfObservableRangeCollection<DeviceViewModel> _deviceList = new WpfObservableRangeCollection<DeviceViewModel>(true);
 
 		private DeviceViewModel _selectedDevice;
 
@@ -326,7 +326,7 @@ namespace ObreFen.WPF
 
 				SyncNotifyExtension.InvokeInUIThread(delegate
 				{
-					DeviceList = new WpfObservableRangeCollection<DeviceViewModel>(devices);
+					DeviceList = new WpfObservableRangeCollection<DeviceViewModel>(devices, true);
 				});
 			});
 		}

@@ -16,8 +16,8 @@ namespace ObreFen.WPF
             Tournament = tournament;
             Category = category;
             Team = team;
-            PlayerList = players == null ? new WpfObservableRangeCollection<IPlayerDataContract>()
-                : new WpfObservableRangeCollection<IPlayerDataContract>(players);
+            PlayerList = players == null ? new WpfObservableRangeCollection<IPlayerDataContract>(true)
+                : new WpfObservableRangeCollection<IPlayerDataContract>(players, true);
             PlayerContainers = players == null 
                 ? new List<TournamentPlayerContainer>()
                 : PlayerList.Select(p => new TournamentPlayerContainer(p)).ToList();

@@ -41,7 +41,7 @@ namespace ObreFen.WPF
         public RelayCommand UnSelectCategoryCommand { get; set; }
         public RelayCommand UnSelectTeamCommand { get; set; }
 
-        private WpfObservableRangeCollection<TeamCardViewModel> _teamCards = new WpfObservableRangeCollection<TeamCardViewModel>();
+        private WpfObservableRangeCollection<TeamCardViewModel> _teamCards = new WpfObservableRangeCollection<TeamCardViewModel>(true);
         private WpfObservableRangeCollection<ITournamentDataContract> _tournaments = new WpfObservableRangeCollection<ITournamentDataContract>();
         private WpfObservableRangeCollection<ITeamDataContract> _teams = new WpfObservableRangeCollection<ITeamDataContract>();
         private WpfObservableRangeCollection<ICategoryDataContract> _categories = new WpfObservableRangeCollection<ICategoryDataContract>();
@@ -128,7 +128,7 @@ namespace ObreFen.WPF
 
             if (teamCardViewModels != null)
             {
-                TeamCards = new WpfObservableRangeCollection<TeamCardViewModel>(teamCardViewModels);
+                TeamCards = new WpfObservableRangeCollection<TeamCardViewModel>(teamCardViewModels, true);
             }
         }
 
@@ -723,7 +723,7 @@ namespace ObreFen.WPF
             {
                 var teamCardViewModels = (await _service.GetTeamCards()).Select(t => new TeamCardViewModel(t));
                 _allTeamCards = teamCardViewModels.ToList();
-                TeamCards = new WpfObservableRangeCollection<TeamCardViewModel>((teamCardViewModels));
+                TeamCards = new WpfObservableRangeCollection<TeamCardViewModel>((teamCardViewModels), true);
             });
         }
 
