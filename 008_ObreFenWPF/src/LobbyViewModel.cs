@@ -130,7 +130,7 @@ namespace ObreFen.WPF
             _service.DeviceRegistered += OnServerDeviceRegistered;
             _service.DeviceRemoved += OnServerDeviceRemoved;
             var scenario = (navigationArguments as LobbyNavigationArguments)?.Scenario;
-            if (scenario != null && scenario != _scenario && IsGameFinished)
+            if (scenario != null && scenario.Id != _scenario?.Id && IsGameFinished)
             {
                 SetScenario(scenario);
             }
@@ -355,7 +355,10 @@ namespace ObreFen.WPF
                 return;
             }
 
-            var result = await _service.ReplaceDevice(oldDevice.DeviceUniqueId, newDevice.DeviceUniqueId);
+            newDevice.SetPlayerId(oldDevice.PlayerId);
+            var result = await newDevice.SetGamePreset(_scenario, team.TeamColor);
+            if (result.Ok)
+                result = await _service.ReplaceDevice(oldDevice.DeviceUniqueId, newDevice.DeviceUniqueId);
             if (!result.Ok)
             {
                 ModalController.Instance.ShowOkMessage(LocalizationHelper.ErrorTitle, result.Message);
@@ -363,8 +366,8 @@ namespace ObreFen.WPF
             }
 
             PlayerIdProvider.Instance.ReassignPlayerId(oldDevice.DeviceUniqueId, newDevice.DeviceUniqueId);
-            newDevice.SetPlayerId(oldDevice.PlayerId);
             GameStatistic?.ReplaceDevice(oldDevice.DeviceUniqueId, newDevice);
+            ReleaseDevices(new[] { oldDevice });
             SyncNotifyExtension.InvokeInUIThread(() =>
             {
                 UnallocatedDevices.Remove(newDevice);
