@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Threading;
 
 namespace ObreFen.WPF
 {
@@ -412,17 +413,21 @@ namespace ObreFen.WPF
         
 
         /// <summary>
-        /// Does nothing when no window is open.
+        /// Does nothing when no window is open. The window is closed on the UI thread, whatever
+        /// thread calls.
         /// </summary>
         public void CloseScreenStreamWindow()
         {
-            if (_screenStreamWindow == null)
+            SyncNotifyExtension.InvokeInUIThread(() =>
             {
-                return;
-            }
+                if (_screenStreamWindow == null)
+                {
+                    return;
+                }
 
-            _screenStreamWindow.Close();
-            _screenStreamWindow = null;
+                _screenStreamWindow.Close();
+                _screenStreamWindow = null;
+            }, DispatcherPriority.Send, true);
         }
 
         /// <summary>
