@@ -1,6 +1,7 @@
 /*
  * The program's language and its texts. LanguageManager holds the current language (the
- * system's when it is one the program ships, else English) and announces changes.
+ * system's when it is one the program ships, else English, until the saved choice is applied)
+ * and announces changes.
  * LocalizationHelper looks a key up in the plain text table of the current language,
  * ObreFen.Localization/<language>.txt beside the program (key=text lines). GetByKey gives "" for a
  * missing text (callers then fall back on the name); the title and message helpers give the key.
@@ -41,6 +42,15 @@ namespace ObreFen.Common
         public event EventHandler<LocalizationEventArgs> LocalizationChanged;
 
         public CultureInfo DefaultLanguage { get; }
+
+        /// <summary>
+        /// The language the user chose and the settings saved, when it is one the program ships.
+        /// </summary>
+        public void ApplySavedLanguage(string language)
+        {
+            if (SupportedLanguages.Contains(language))
+                CurrentLanguage = CultureInfo.GetCultureInfo(language);
+        }
 
         public CultureInfo CurrentLanguage
         {

@@ -72,6 +72,8 @@ namespace ObreFen.WPF
                 Shutdown();
                 return;
             }
+            // The saved language is applied before the first localized text.
+            LanguageManager.Instance.ApplySavedLanguage(SettingsModel.Instance.Language);
             SplashScreenWindow splashScreen = new SplashScreenWindow();
             // The splash becomes MainWindow before the exception handlers are attached, because
             // they read MainWindow.Dispatcher.

@@ -44,6 +44,7 @@ namespace ObreFen.WPF
                 if (value != null && value.Name != LanguageManager.Instance.CurrentLanguage.Name)
                 {
                     LanguageManager.Instance.CurrentLanguage = value;
+                    SettingsModel.Instance.Language = value.Name;
                 }
             }
         }

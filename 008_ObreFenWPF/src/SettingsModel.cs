@@ -34,6 +34,7 @@ namespace ObreFen.WPF
         public string ClubId { get; set; }
         public string ClubName { get; set; }
         public string GameServerToken { get; set; }
+        public string Language { get; set; }
 
         private static SettingsModel Load()
         {
