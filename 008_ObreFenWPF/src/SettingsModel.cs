@@ -7,6 +7,7 @@ using System;
 using System.IO;
 using Newtonsoft.Json;
 using ObreFen.Common;
+using ObreFen.UpdateProvider.Core;
 
 namespace ObreFen.WPF
 {
@@ -22,7 +23,7 @@ namespace ObreFen.WPF
         public bool HasAdminAccess { get; set; }
         public bool AutoSelectUpdateServer { get; set; } = true;
         public string UpdateServerUrl { get; set; }
-        public string UpdateToReleaseType { get; set; }
+        public string UpdateToReleaseType { get; set; } = ReleaseType.Main.ToString();
         public bool IsFiscalStatsRequired { get; set; }
         public bool ShowFiscalStatsAfterSessionEnd { get; set; }
         public bool ResetMobilePlayerOnSessionFinished { get; set; }
