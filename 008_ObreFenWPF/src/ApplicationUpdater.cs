@@ -166,6 +166,8 @@ namespace ObreFen.WPF
                 RedirectStandardOutput = false,
                 CreateNoWindow = true
             });
+            // The updater waits for the app to end: it closes as the window's close button does.
+            Application.Current.Dispatcher.Invoke(() => Application.Current.MainWindow.Close());
         }
     }
 }
