@@ -36,7 +36,7 @@ namespace ObreFen.Common
 
         public static string GetTournamentsPdfReportFileName(DateTime time) => $"ObreFen_TournamentsReport_{time:yyyy-MM-dd_HH-mm-ss}.pdf";
 
-        public static string GetJsonStatisticFileName(DateTime gameStartTime) => $"ObreFen_GameStatistic_{gameStartTime:yyyy-MM-dd_HH-mm-ss}.json";
+        public static string GetJsonStatisticFileName(DateTime gameStartTime) => $"ObreFen_GameStatistic_{gameStartTime:yyyy-MM-dd_HH-mm-ss}.lwa";
 
         private static string Ensure(string directory)
         {
