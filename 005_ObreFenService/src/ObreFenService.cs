@@ -645,6 +645,12 @@ namespace ObreFen.Service
                         var copyRole = role.Copy(editingScenario);
                         copyRole.DisplayName = role.DisplayName;
                         DbManager.Instance.PlayerRoleDatas.Update(copyRole);
+                        // A custom scenario's roles are localized for any language, with the texts of the current one.
+                        foreach (var local in copyRole.Localizations.Where(x => string.Equals(x.LocalizationCode, LanguageManager.Instance.CurrentLanguage.Name, StringComparison.OrdinalIgnoreCase)))
+                        {
+                            local.LocalizationCode = LanguageManager.ANY_LANGUAGE_CODE;
+                            DbManager.Instance.PlayerRoleLocalizationDatas.Update(local);
+                        }
                     }
                     _db.Database.Commit();
                     var sp = DbManager.Instance.ScenarioLocalizationDatas.Include(x => x.Scenario)

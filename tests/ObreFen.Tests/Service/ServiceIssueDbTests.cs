@@ -1,0 +1,35 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using ObreFen.Common;
+using ObreFen.Server.Parameters;
+using ObreFen.Service;
+using Xunit;
+
+namespace ObreFen.Tests.Service
+{
+    /// <summary>
+    /// Database jobs through the run's one ObreFenService: a scenario's reset roles.
+    /// </summary>
+    [Collection("Database")]
+    public class ServiceIssueDbTests
+    {
+        readonly ObreFenService _service = ServiceFixture.Service;
+
+        [Fact]
+        public async Task ResetRoleIsCopiedAndEdited()
+        {
+            var scenario = await _service.ScenarioCopy((await _service.GetSystemScenarios("en-US"))[0]);
+            var role = (await _service.ResetScenarioRoles(scenario)).Roles.First();
+
+            Assert.Equal(role.DisplayName + "-Copy", (await _service.PlayerRoleCopy(role)).DisplayName);
+            var parameter = (ParameterBase)role.Parameters.First(x => !x.TypeDescr.IsArray);
+            var bytes = parameter.ToBytes();
+            bytes[0] ^= 1;
+            parameter.SetValue(bytes, bytes.Length);
+            Assert.True((await _service.PlayerRoleUpdate(role)).Ok);
+            Assert.Equal(bytes, (await _service.GetScenario(scenario.Id, "en-US")).Roles.Single(x => x.Id == role.Id)[(uint)parameter.ParameterType].ToBytes());
+            await _service.ScenarioDelete(scenario.Id);
+        }
+    }
+}
