@@ -2047,6 +2047,8 @@ namespace ObreFen.Service
             {
                 if (DbManager.Instance.GameSessionStatistics.GetById(id) == null)
                     return Result.GenerateFail("Unable to find the game session");
+                if (id == _sessionController.GameSessionId)
+                    return Result.GenerateFail("The current game session can't be deleted");
                 foreach (var game in DbManager.Instance.GameStatistics.GetList(x => x.GameSession.Id == id))
                     DbManager.Instance.GameStatistics.Delete(game.Id);
                 return DbManager.Instance.GameSessionStatistics.Delete(id) ? Result.GenerateSuccess() : Result.GenerateFail("Unable to delete the game session");

@@ -245,6 +245,10 @@ namespace ObreFen.WPF
                 }
 
                 ModalController.Instance.HideLoadingIndicator();
+                if (!result.Ok)
+                {
+                    ModalController.Instance.ShowOkMessage(LocalizationHelper.ErrorTitle, result.Message);
+                }
             });
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using ObreFen.Common;
+using ObreFen.Data;
 using ObreFen.Server.Parameters;
 using ObreFen.Service;
 using Xunit;
@@ -9,7 +10,8 @@ using Xunit;
 namespace ObreFen.Tests.Service
 {
     /// <summary>
-    /// Database jobs through the run's one ObreFenService: a scenario's reset roles.
+    /// Database jobs through the run's one ObreFenService: a scenario's reset roles and the
+    /// current game session.
     /// </summary>
     [Collection("Database")]
     public class ServiceIssueDbTests
@@ -30,6 +32,18 @@ namespace ObreFen.Tests.Service
             Assert.True((await _service.PlayerRoleUpdate(role)).Ok);
             Assert.Equal(bytes, (await _service.GetScenario(scenario.Id, "en-US")).Roles.Single(x => x.Id == role.Id)[(uint)parameter.ParameterType].ToBytes());
             await _service.ScenarioDelete(scenario.Id);
+        }
+
+        [Fact]
+        public async Task CurrentGameSessionIsNotDeleted()
+        {
+            var parameters = new StartGameParameters(TeamMask.Red, TimeSpan.FromMinutes(10), TimeSpan.Zero, await _service.GetLastOrDefaultScenario("en-US"),
+                new DeviceStartGameParameter[0], new[] { new TeamStartGameParameter(TeamValue.Red, "Red") });
+            var session = Assert.IsType<GameStartResult>(await _service.StartGame(parameters)).Session;
+            await _service.StopGame();
+
+            Assert.False((await _service.DeleteGameSession(session.Id)).Ok);
+            Assert.NotNull(DbManager.Instance.GameSessionStatistics.GetById(session.Id));
         }
     }
 }
