@@ -1017,7 +1017,10 @@ namespace ObreFen.Service
                         PhoneNumber = playerData.PhoneNumber,
                         ImagePath = PlayerAvatarHelper.Instance.ToRelativePath(playerData.ImagePath)
                     };
-                    DbManager.Instance.PlayerDatas.Insert(dbPlayer);
+                    if (!DbManager.Instance.PlayerDatas.Insert(dbPlayer))
+                    {
+                        return null;
+                    }
                     var cachingResult = new PlayerDataContract(dbPlayer);
                     InsertPlayerToCache(cachingResult);
                     return (IPlayerDataContract)cachingResult;
@@ -1066,7 +1069,10 @@ namespace ObreFen.Service
                         ImagePath = PlayerAvatarHelper.Instance.ToRelativePath(imagePath),
                         LastVisitDate = DateTime.UtcNow
                     };
-                    DbManager.Instance.PlayerDatas.Insert(dbPlayer);
+                    if (!DbManager.Instance.PlayerDatas.Insert(dbPlayer))
+                    {
+                        return null;
+                    }
                     var cachingResult = new PlayerDataContract(dbPlayer);
                     InsertPlayerToCache(cachingResult);
                     return (IPlayerDataContract)cachingResult;

@@ -48,6 +48,10 @@ namespace ObreFen.WPF
 					SelectedPlayer = addedPlayer;
 					Close(addedPlayer, true);
 				}
+				else
+				{
+					ModalController.Instance.ShowOkMessage(LocalizationHelper.ErrorTitle, LocalizationHelper.GetMessageByKey("PlayerAddError"));
+				}
 			});
 		}
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ObreFen.Common;
 using ObreFen.Data;
+using ObreFen.Data.Database.Enities;
 using ObreFen.Server.Parameters;
 using ObreFen.Service;
 using Xunit;
@@ -10,8 +11,8 @@ using Xunit;
 namespace ObreFen.Tests.Service
 {
     /// <summary>
-    /// Database jobs through the run's one ObreFenService: a scenario's reset roles and the
-    /// current game session.
+    /// Database jobs through the run's one ObreFenService: a scenario's reset roles, the current
+    /// game session, and a player whose phone number is already stored.
     /// </summary>
     [Collection("Database")]
     public class ServiceIssueDbTests
@@ -44,6 +45,18 @@ namespace ObreFen.Tests.Service
 
             Assert.False((await _service.DeleteGameSession(session.Id)).Ok);
             Assert.NotNull(DbManager.Instance.GameSessionStatistics.GetById(session.Id));
+        }
+
+        [Fact]
+        public async Task PlayerWithAStoredPhoneIsNotAdded()
+        {
+            var phone = "79" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            await _service.PlayerAdd(phone, "Eve", "Elk", "eve.jpg");
+            var players = (await _service.GetPlayers()).Length;
+
+            Assert.Null(await _service.PlayerAdd(phone, "Fay", "Fox", "fay.jpg"));
+            Assert.Null(await _service.PlayerAdd(new PlayerDataContract(new PlayerData { Name = "Gus", NickName = "Gnu", PhoneNumber = phone })));
+            Assert.Equal(players, (await _service.GetPlayers()).Length);
         }
     }
 }
