@@ -646,6 +646,12 @@ namespace ObreFen.Service
                         var copyRole = role.Copy(editingScenario);
                         copyRole.DisplayName = role.DisplayName;
                         DbManager.Instance.PlayerRoleDatas.Update(copyRole);
+                        // A custom scenario's roles are localized for any language, with the texts of the current one.
+                        foreach (var local in copyRole.Localizations.Where(x => string.Equals(x.LocalizationCode, LanguageManager.Instance.CurrentLanguage.Name, StringComparison.OrdinalIgnoreCase)))
+                        {
+                            local.LocalizationCode = LanguageManager.ANY_LANGUAGE_CODE;
+                            DbManager.Instance.PlayerRoleLocalizationDatas.Update(local);
+                        }
                     }
                     _db.Database.Commit();
                     var sp = DbManager.Instance.ScenarioLocalizationDatas.Include(x => x.Scenario)
@@ -1012,7 +1018,10 @@ namespace ObreFen.Service
                         PhoneNumber = playerData.PhoneNumber,
                         ImagePath = PlayerAvatarHelper.Instance.ToRelativePath(playerData.ImagePath)
                     };
-                    DbManager.Instance.PlayerDatas.Insert(dbPlayer);
+                    if (!DbManager.Instance.PlayerDatas.Insert(dbPlayer))
+                    {
+                        return null;
+                    }
                     var cachingResult = new PlayerDataContract(dbPlayer);
                     InsertPlayerToCache(cachingResult);
                     return (IPlayerDataContract)cachingResult;
@@ -1061,7 +1070,10 @@ namespace ObreFen.Service
                         ImagePath = PlayerAvatarHelper.Instance.ToRelativePath(imagePath),
                         LastVisitDate = DateTime.UtcNow
                     };
-                    DbManager.Instance.PlayerDatas.Insert(dbPlayer);
+                    if (!DbManager.Instance.PlayerDatas.Insert(dbPlayer))
+                    {
+                        return null;
+                    }
                     var cachingResult = new PlayerDataContract(dbPlayer);
                     InsertPlayerToCache(cachingResult);
                     return (IPlayerDataContract)cachingResult;
@@ -2042,6 +2054,8 @@ namespace ObreFen.Service
             {
                 if (DbManager.Instance.GameSessionStatistics.GetById(id) == null)
                     return Result.GenerateFail("Unable to find the game session");
+                if (id == _sessionController.GameSessionId)
+                    return Result.GenerateFail("The current game session can't be deleted");
                 foreach (var game in DbManager.Instance.GameStatistics.GetList(x => x.GameSession.Id == id))
                     DbManager.Instance.GameStatistics.Delete(game.Id);
                 return DbManager.Instance.GameSessionStatistics.Delete(id) ? Result.GenerateSuccess() : Result.GenerateFail("Unable to delete the game session");
