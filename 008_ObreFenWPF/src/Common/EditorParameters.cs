@@ -453,7 +453,7 @@ namespace ObreFen.WPF.Common
                     title = names[i];
                 }
 
-                result.Add(value, title);
+                result.TryAdd(value, title);
             }
             return result;
         }
