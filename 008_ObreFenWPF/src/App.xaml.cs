@@ -147,6 +147,8 @@ namespace ObreFen.WPF
         private void App_Exit(object sender, ExitEventArgs e)
         {
             _cancellationTokenSource.Cancel();
+            // Settings changed on the settings screen are kept when the app is closed from it.
+            SettingsModel.Instance.SaveChanges();
             LogManager.DisposeLogs();
         }
 

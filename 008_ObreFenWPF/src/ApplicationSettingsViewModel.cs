@@ -1,14 +1,13 @@
 /*
- * The application settings screen: the SettingsModel values (saved when the screen is left or the
- * app exits), the language, the update found at start-up with its download progress, and the club
- * statistics server log-in and log-out.
+ * The application settings screen: the SettingsModel values (saved when the screen is left), the
+ * language, the update found at start-up with its download progress, and the club statistics
+ * server log-in and log-out.
  */
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
 using ObreFen.Common;
 using ObreFen.WPF.Common;
 
@@ -27,7 +26,6 @@ namespace ObreFen.WPF
             ApplicationUpdater.DownloadFileProgressUpdated += p => UpdateProgress = p;
             ApplicationUpdater.UpdateCompleted += OnUpdateCompleted;
             ApplicationUpdater.UpdateReceived += u => OnPropertyChanged(nameof(UpdateVersion));
-            Application.Current.Exit += (s, e) => SettingsModel.Instance.SaveChanges();
         }
 
         public RelayCommand UpdateCommand { get; }

@@ -65,6 +65,12 @@ namespace ObreFen.Tests.Service
             Assert.DoesNotContain(await _service.GetPlayers(), x => x.Id == bob.Id);
             Assert.Equal("Player not found", (await _service.PlayerUpdate(int.MaxValue, "x", "y", "z")).Message);
             Assert.Equal("Device not found", (await _service.PlayerUpdate(PhysicalAddress.Parse("02-00-00-00-00-01"), ann.Id, "x", "y", phone, "ann.jpg", null)).Message);
+
+            // A phone number already stored adds no player.
+            var players = (await _service.GetPlayers()).Length;
+            Assert.Null(await _service.PlayerAdd(phone, "Fay", "Fox", "fay.jpg"));
+            Assert.Null(await _service.PlayerAdd(new PlayerDataContract(new PlayerData { Name = "Gus", NickName = "Gnu", PhoneNumber = phone })));
+            Assert.Equal(players, (await _service.GetPlayers()).Length);
         }
 
         [Fact]
@@ -97,7 +103,8 @@ namespace ObreFen.Tests.Service
         public async Task PlayerRoles()
         {
             var scenario = await _service.ScenarioCopy((await _service.GetSystemScenarios("en-US"))[0]);
-            var role = scenario.Roles.First();
+            // A reset role is copied and edited like any other.
+            var role = (await _service.ResetScenarioRoles(scenario)).Roles.First();
 
             var copy = await _service.PlayerRoleCopy(role);
             Assert.Equal(role.DisplayName + "-Copy", copy.DisplayName);
@@ -239,6 +246,18 @@ namespace ObreFen.Tests.Service
             Assert.DoesNotContain(await _service.GetTeamCards(), x => x.Id == card.Id);
             Assert.True((await _service.DeleteTournament(tournament)).Ok && (await _service.DeleteTeam(team)).Ok && (await _service.DeleteCategory(category)).Ok);
             Assert.DoesNotContain(await _service.GetTournaments(), x => x.Id == tournament.Id);
+        }
+
+        [Fact]
+        public async Task CurrentGameSessionIsNotDeleted()
+        {
+            var parameters = new StartGameParameters(TeamMask.Red, TimeSpan.FromMinutes(10), TimeSpan.Zero, await _service.GetLastOrDefaultScenario("en-US"),
+                new DeviceStartGameParameter[0], new[] { new TeamStartGameParameter(TeamValue.Red, "Red") });
+            var session = Assert.IsType<GameStartResult>(await _service.StartGame(parameters)).Session;
+            await _service.StopGame();
+
+            Assert.False((await _service.DeleteGameSession(session.Id)).Ok);
+            Assert.NotNull(DbManager.Instance.GameSessionStatistics.GetById(session.Id));
         }
     }
 }

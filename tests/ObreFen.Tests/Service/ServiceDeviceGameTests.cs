@@ -262,6 +262,61 @@ namespace ObreFen.Tests.Service
             Assert.Equal("Device not found", (await _service.CleanDeviceStatistic(Unknown)).Message);
         }
 
+        [Fact]
+        public void BluetoothDevicesFoundBeforeAreListedOnce()
+        {
+            var registered = new ConcurrentBag<IDeviceContract>();
+            Action<IDeviceContract> onRegistered = registered.Add;
+            _service.DeviceRegistered += onRegistered;
+            // Advertise the V11 service; manufacturer data 00 00 00 <id> of company 0x0702 is MAC 02-07-00-00-00-<id>.
+            var peripherals = new byte[] { 0x71, 0x72 }.Select(id => new SimulatedPeripheral { BluetoothAddress = 0xB1E000000000UL + id }).ToArray();
+            foreach (var peripheral in peripherals)
+            {
+                peripheral.ServiceUuids.Add(ProtocolVersion.V11.BleServiceUuid);
+                peripheral.ManufacturerData[0x0702] = new byte[] { 0, 0, 0, (byte)peripheral.BluetoothAddress };
+            }
+            Func<string, IDeviceContract[]> listed = mac => _service.GetConnectedDevices().Result.Where(x => ServerPhysicalAddressComparer.Default.Equals(x.MacAddress, PhysicalAddress.Parse(mac))).ToArray();
+            try
+            {
+                var (_, weapon) = Connect("02-07-00-00-00-72");
+                foreach (var peripheral in peripherals)
+                    BleRadio.Place(peripheral);
+                WaitUntil(() => registered.OfType<BluetoothLEDeviceDisplay>().Count(x => peripherals.Any(p => p.BluetoothAddress == x.BluetoothAddress)) == 2,
+                    "the Bluetooth devices were not found");
+
+                Assert.Equal(DeviceConnectionType.Bluetooth, Assert.Single(listed("02-07-00-00-00-71")).ConnectionType);
+                // The weapon that also advertises over Bluetooth is listed once, as the network device.
+                Assert.Same(weapon, Assert.Single(listed("02-07-00-00-00-72")));
+            }
+            finally
+            {
+                foreach (var peripheral in peripherals)
+                    BleRadio.Remove(peripheral);
+                _service.DeviceRegistered -= onRegistered;
+            }
+        }
+
+        [Fact]
+        public async Task StoppingAnOfflineStatisticReadStopsTheDeviceRead()
+        {
+            var (emulator, device) = Connect("02-07-00-00-08-01");
+            Assert.True((await StartGame(device.MacAddress)).Ok);
+            WaitUntil(() => emulator.CurrentGameId != null, "the game did not start on the device");
+            // More records than the device sends in one answer, so the game is read in several requests.
+            for (var i = 0; i < 100; i++)
+                emulator.RecordEvent(DeviceEventType.ShotTrigger, (byte)TeamValue.Red, 0, 1);
+            Assert.True((await _service.StopGame()).Ok);
+            WaitUntil(() => emulator.CurrentGameId == null, "the game did not stop on the device");
+            var stop = new CancellationTokenSource();
+            // "Stop reading" is pressed while the device answers a statistic request.
+            emulator.Log += x => { if (x.StartsWith(nameof(ObreFen.Server.CommandType.GetStatistic))) stop.Cancel(); };
+
+            var read = Assert.Single(await _service.GetDeviceRawLocalGamesStatistic(new[] { device.MacAddress }, stop.Token));
+
+            Assert.False(read.Ok);
+            Assert.Equal("The statistic reading was stopped", read.Message);
+        }
+
         public void Dispose()
         {
             foreach (var emulator in _emulators)
