@@ -427,6 +427,7 @@ namespace ObreFen.WPF
                     var rolesListVm = _scenarioItem.Roles.Select(x => new PlayerRoleViewModel(x)).ToList();
                     _roles = new WpfObservableRangeCollection<PlayerRoleViewModel>(rolesListVm, true);
                     _rolesModel = new PlayerRolesFlipViewModel(rolesListVm);
+                    FillDependencies();
                     OnPropertyChanged("Roles");
                     OnPropertyChanged("RolesModel");
                 }

@@ -9,10 +9,11 @@ namespace ObreFen.WPF.Common
         private Dictionary<GameEventType, IDeviceEventFeedDataBuilder> _feedBuilders =
            new Dictionary<GameEventType, IDeviceEventFeedDataBuilder>
            {
-               { GameEventType.Unknown_Player, new FragGameEventFeedDataBuilder() },
-               { GameEventType.BombActivated, new BombActivationGameEventFeedDataBuilder() },
-               { GameEventType.BombDeactivated, new BombDeactivationGameEventFeedDataBuilder() },
-               { GameEventType.DeathFromExplosion, new DeathFromExplosionGameEventFeedDataBuilder() }
+               { GameEventType.Frag, new FragGameEventFeedDataBuilder() },
+               { GameEventType.DeviceCapturing, new BombActivationGameEventFeedDataBuilder() },
+               { GameEventType.DeviceDeactivation, new BombDeactivationGameEventFeedDataBuilder() },
+               { GameEventType.Wounding, new DeathFromExplosionGameEventFeedDataBuilder() },
+               { GameEventType.DeviceExplosion, new BombExplosionGameEventFeedDataBuilder() }
            };
 
         public bool IsFeedCompatible( IDeviceStatisticUpdateContract update )

@@ -33,8 +33,8 @@ namespace ObreFen.Tests.Data
             Assert.True(_firstRun.Value.Ok, _firstRun.Value.Message);
             var db = DbManager.Instance;
 
-            Assert.Equal(24, SchemaVersion.First(x => true).CurrentVersion);
-            Assert.Equal(Enumerable.Range(0, 24).Select(i => "UserVersion_" + i), AppliedMigration.GetList().OrderBy(x => x.ToVersion).Select(x => x.MigrationName));
+            Assert.Equal(25, SchemaVersion.First(x => true).CurrentVersion);
+            Assert.Equal(Enumerable.Range(0, 25).Select(i => "UserVersion_" + i), AppliedMigration.GetList().OrderBy(x => x.ToVersion).Select(x => x.MigrationName));
             Assert.Equal(new[] { "Administrator", "Instructor" }, db.UserRoleDatas.GetList().Select(x => x.RoleName).OrderBy(x => x));
 
             var roles = db.PlayerRoleDatas.GetList(x => x.IsSystem && x.Scenario == null);
