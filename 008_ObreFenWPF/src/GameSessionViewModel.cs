@@ -46,8 +46,9 @@ namespace ObreFen.WPF
             NavigateLobbyCommand = new RelayCommand(x => NavigateLobby());
             NavigateScenariosCommand = new RelayCommand(x => NavigateScenarios());
             NavigateStatisticsCommand = new RelayCommand(o => _navigationController.NavigateGameHistory());
+            // The hub keeps the instance it edits, so after a Back move it shows and sends the edited scenario.
             NavigateEditScenarioCommand =
-                new RelayCommand(o => _navigationController.NavigateEditScenario(new ScenarioItemViewModel(_navigationController, SelectedScenario, _service)));
+                new RelayCommand(o => _navigationController.NavigateEditScenario((ScenarioItemViewModel)(SelectedScenario = new ScenarioItemViewModel(_navigationController, SelectedScenario, _service))));
             NavigateOfflineStatsCommand =
                 new RelayCommand(o => _navigationController.NavigateOfflineStats());
             NavigateSoundsCommand =
@@ -109,7 +110,9 @@ namespace ObreFen.WPF
 
             if (args == null || args.Scenario == null)
             {
-                LoadLastScenario();
+                // A Back move keeps the scenario picked (ScenarioViewModel.NavigatedFrom hands it over first).
+                if (!navigationArgs.IsBackNavigation)
+                    LoadLastScenario();
             }
             else
             {

@@ -30,6 +30,7 @@ namespace ObreFen.WPF
         private readonly Timer _gameTimer = new Timer(1000);
         private readonly object _devicesLock = new object();
         private ScenarioItemViewModel _scenario;
+        private DateTime _scenarioSetAt;
         private GameFinishConditionController _finishConditionController;
         private GameStatisticViewModel _gameStatistic;
         private GameStateType _gameState = GameStateType.Finished;
@@ -125,12 +126,15 @@ namespace ObreFen.WPF
 
         #region Navigation
 
-        public override void Navigated(INavigationArguments navigationArguments)
+        public override async void Navigated(INavigationArguments navigationArguments)
         {
             _service.DeviceRegistered += OnServerDeviceRegistered;
             _service.DeviceRemoved += OnServerDeviceRemoved;
             var scenario = (navigationArguments as LobbyNavigationArguments)?.Scenario;
-            if (scenario != null && scenario.Id != _scenario?.Id && IsGameFinished)
+            // The scenario held is taken again when it was saved after the lobby set it, once the editor's save
+            // (started as the editor was left) has ended; an unedited scenario with the same Id keeps its teams.
+            await ScenarioItemViewModel.Saving;
+            if (scenario != null && IsGameFinished && (scenario.Id != _scenario?.Id || await _service.CheckScenarioUpdated(scenario.Id, _scenarioSetAt)))
             {
                 SetScenario(scenario);
             }
@@ -147,6 +151,7 @@ namespace ObreFen.WPF
         {
             ReturnAllDevices();
             _scenario = scenario;
+            _scenarioSetAt = DateTime.UtcNow;
             _finishConditionController = new GameFinishConditionController(scenario);
             var colors = Enum.GetValues<TeamValue>().Take(Math.Clamp(scenario.TeamsCount, 1, 6)).ToList();
             var teams = colors.Select((color, i) => new TeamViewModel(color, scenario, i + 1, i, this, OnTeamColorChanged, OnTeamAvatarChanged, null)).ToList();

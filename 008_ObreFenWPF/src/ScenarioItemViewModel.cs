@@ -46,7 +46,7 @@ namespace ObreFen.WPF
 
         #region Public Properties
 
-        public int TeamsCount { get; private set; }
+        public int TeamsCount => GetTeamsCount();
 
         /// <summary>
         /// Identification of the record. This property is reserved as primary key in database.
@@ -86,6 +86,11 @@ namespace ObreFen.WPF
         public bool ShuffleSounds => _scenarioItem.ShuffleSounds;
 
         public DateTime UpdatedAt => _scenarioItem.UpdatedAt;
+
+        /// <summary>
+        /// The editor's last save, started on a pool thread as the editor is left.
+        /// </summary>
+        public static Task Saving { get; private set; } = Task.CompletedTask;
 
         /// <summary>
         /// Get scenario parameter in shared collection.
@@ -255,8 +260,6 @@ namespace ObreFen.WPF
 
             GenerateParameters();
 
-            TeamsCount = GetTeamsCount();
-
             FillDependencies();
 
             OnPropertyChanged("DisplayName");
@@ -331,14 +334,13 @@ namespace ObreFen.WPF
 
         public void NavigateLobby()
         {
-            TeamsCount = GetTeamsCount();
             _navigationController.NavigateLobby(new LobbyNavigationArguments(this));
         }
 
         private void SaveScenario()
         {
 #pragma warning disable S4206 // Task.Run() or Task.Factory.StartNew() should not return "null"
-            Task.Run(async () =>
+            Saving = Task.Run(async () =>
             {
                 if (!_scenarioItem.IsReadOnly)
                 {
@@ -381,6 +383,7 @@ namespace ObreFen.WPF
             }
             var data = await _service.PlayerRoleCopy(RolesModel.SelectedRole);
             var vm = new PlayerRoleViewModel(data);
+            vm.PropertyChanged += OnRolePropertyChanged;
             _rolesModel.AddRole(vm);
             _roles.Add(vm);
             OnPropertyChanged("Roles");
@@ -426,6 +429,10 @@ namespace ObreFen.WPF
                     _scenarioItem = res;
                     var rolesListVm = _scenarioItem.Roles.Select(x => new PlayerRoleViewModel(x)).ToList();
                     _roles = new WpfObservableRangeCollection<PlayerRoleViewModel>(rolesListVm, true);
+                    foreach (var role in _roles)
+                    {
+                        role.PropertyChanged += OnRolePropertyChanged;
+                    }
                     _rolesModel = new PlayerRolesFlipViewModel(rolesListVm);
                     OnPropertyChanged("Roles");
                     OnPropertyChanged("RolesModel");

@@ -215,16 +215,11 @@ public class ScenarioViewModel : NavigationViewModel
         FillScenarios(ModalController.Instance, eventArgs.CultureInfo.Name, selectedScenarioCode);
     }
 
+    // The items are not disposed: the lobby and the session hub may hold one, and Dispose clears its parameters and roles.
     private void CleanScenarios()
     {
-        var scenarios = _scenarioAllItems.ToList();
         _scenarioAllItems.Clear();
         _scenarioCustomItems.Clear();
         _scenarioItems.Clear();
-        
-        foreach (var scenario in scenarios)
-        {
-            scenario.Dispose();
-        }
     }
 }
