@@ -1184,7 +1184,7 @@ namespace ObreFen.WPF
         }
 
 
-        public async Task<IResult> SetGamePreset(IScenarioDataContract scenario, TeamValue teamColor)
+        public async Task<IResult> SetGamePreset(IScenarioDataContract scenario, TeamValue teamColor, IPlayerRoleDataContract role = null)
         {
             IsAllocated = true;
             TeamColor = teamColor;
@@ -1202,7 +1202,7 @@ namespace ObreFen.WPF
                 targetRoles = scenario.Roles.Where(x => x.Code != PlayerRoleType.Target.ToString());
             }
 
-            var selectedRoleId = Role != null ? Role.Id : -1;
+            var selectedRoleId = (role ?? Role)?.Id ?? -1;
             ScenarioRoles = new WpfObservableRangeCollection<IPlayerRoleDataContract>(targetRoles);
 
             var defaultRole = GetScenarioDefaultRole();
@@ -1250,7 +1250,7 @@ namespace ObreFen.WPF
 
             if (value == null || !value.Equals(_role))
             {
-                SetField(ref _role, value); // don't raise "RoleChanged" event for instance of IPlayerRoleDataContract
+                SetField(ref _role, value, nameof(Role));
                 SetRolePreset(value);
             }
         }
@@ -1276,7 +1276,7 @@ namespace ObreFen.WPF
             if (removeServerControl)
             {
                 var cmdResult = _service.DeviceSetServerControl(DeviceUniqueId, false).Result;
-                Role = null;
+                SetField(ref _role, null, nameof(Role));
             }
         }
         #endregion

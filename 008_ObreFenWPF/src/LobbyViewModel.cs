@@ -356,7 +356,7 @@ namespace ObreFen.WPF
             }
 
             newDevice.SetPlayerId(oldDevice.PlayerId);
-            var result = await newDevice.SetGamePreset(_scenario, team.TeamColor);
+            var result = await newDevice.SetGamePreset(_scenario, team.TeamColor, oldDevice.Role);
             if (result.Ok)
                 result = await _service.ReplaceDevice(oldDevice.DeviceUniqueId, newDevice.DeviceUniqueId);
             if (!result.Ok)

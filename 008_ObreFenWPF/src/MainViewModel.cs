@@ -190,6 +190,7 @@ namespace ObreFen.WPF
         public List<Exception> ExceptionList { get; }
 
         public bool CanNavigateLobby => _navigationController.CanNavigateLobby;
+        public bool IsReplacingDevice => _navigationController.IsReplacingDevice;
         #endregion
 
         #region EventHandlers

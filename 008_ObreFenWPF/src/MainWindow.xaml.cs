@@ -65,7 +65,7 @@ namespace ObreFen.WPF
             {
                 return;
             }
-            if (e.Key == Key.Enter)
+            if (e.Key == Key.Enter && !_viewModel.IsReplacingDevice)
             {
                 _viewModel.NavigateByEnterDependingOnCurrentView();
             }

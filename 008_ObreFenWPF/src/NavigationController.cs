@@ -98,6 +98,7 @@ namespace ObreFen.WPF
             }
         }
         public bool CanNavigateLobby => _current != null && (_current.IsScenarioView || _current.IsScenarioEditView);        
+        public bool IsReplacingDevice => _current != null && _current.IsLobbyView && _lobbyViewModel.IsReplacing;
         public NavigationModel Current => _current;
         public IObreFenService Service { get; }
         public MainViewModel MainViewModel { get; }
