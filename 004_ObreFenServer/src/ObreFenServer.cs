@@ -246,7 +246,7 @@ namespace ObreFen.Server
 
         private void OnBleDeviceFound(BluetoothLEDeviceDisplay device)
         {
-            if (_bleDevices.TryAdd(device.BluetoothAddress, device))
+            if (device.MacAddress != null && _bleDevices.TryAdd(device.BluetoothAddress, device))
                 DeviceRegistered?.Invoke(device);
         }
 

@@ -275,10 +275,14 @@ namespace ObreFen.Tests.Service
                 peripheral.ServiceUuids.Add(ProtocolVersion.V11.BleServiceUuid);
                 peripheral.ManufacturerData[0x0702] = new byte[] { 0, 0, 0, (byte)peripheral.BluetoothAddress };
             }
+            // A V1.0 advert carries no address: found before the others, it is neither listed nor announced.
+            var noAddress = new SimulatedPeripheral { BluetoothAddress = 0xB1E000000073UL };
+            noAddress.ServiceUuids.Add(ProtocolVersion.V10.BleServiceUuid);
             Func<string, IDeviceContract[]> listed = mac => _service.GetConnectedDevices().Result.Where(x => ServerPhysicalAddressComparer.Default.Equals(x.MacAddress, PhysicalAddress.Parse(mac))).ToArray();
             try
             {
                 var (_, weapon) = Connect("02-07-00-00-00-72");
+                BleRadio.Place(noAddress);
                 foreach (var peripheral in peripherals)
                     BleRadio.Place(peripheral);
                 WaitUntil(() => registered.OfType<BluetoothLEDeviceDisplay>().Count(x => peripherals.Any(p => p.BluetoothAddress == x.BluetoothAddress)) == 2,
@@ -287,9 +291,12 @@ namespace ObreFen.Tests.Service
                 Assert.Equal(DeviceConnectionType.Bluetooth, Assert.Single(listed("02-07-00-00-00-71")).ConnectionType);
                 // The weapon that also advertises over Bluetooth is listed once, as the network device.
                 Assert.Same(weapon, Assert.Single(listed("02-07-00-00-00-72")));
+                Assert.DoesNotContain(_service.GetConnectedDevices().Result, x => x.MacAddress == null);
+                Assert.DoesNotContain(registered.OfType<BluetoothLEDeviceDisplay>(), x => x.BluetoothAddress == noAddress.BluetoothAddress);
             }
             finally
             {
+                BleRadio.Remove(noAddress);
                 foreach (var peripheral in peripherals)
                     BleRadio.Remove(peripheral);
                 _service.DeviceRegistered -= onRegistered;
