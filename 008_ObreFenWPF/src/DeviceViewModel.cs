@@ -317,7 +317,7 @@ namespace ObreFen.WPF
 
         public bool IsPlayableDevice => _device is IPlayableDeviceContract;
 
-        public bool IsAlpha => _device.IsObrefenDevice();
+        public bool IsAlpha => IsPlayableDevice;
 
         public bool IsNewAlpha => IsAlpha && Version >= ProtocolVersion.V11_15;
 
