@@ -323,7 +323,7 @@ namespace ObreFen.WPF
                 {
                     IResult changeResult = Result.GenerateSuccess();
                     string prevNickName = this.SelectedStats.PlayerGameNickName;
-                    if(viewModel.PlayerDbId.HasValue)
+                    if(result.PlayerDbId.HasValue)
                     {
                         changeResult = await this._service.PlayerUpdate(result.PlayerDbId.Value, result.Name, result.NickName, result.PhoneNumber);
                     }
