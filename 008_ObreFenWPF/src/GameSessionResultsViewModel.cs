@@ -81,6 +81,7 @@ namespace ObreFen.WPF
                 {
                     _fiscalStats = updatedFiscalStats;
                     await _service.SaveFiscalStatistic(_fiscalStats);
+                    _fiscalStats = await _service.GetFiscalStatisticForSession(SessionStatsModel.Id);
                 }
             });
         }
