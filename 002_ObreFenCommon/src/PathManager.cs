@@ -5,6 +5,7 @@
  */
 using System;
 using System.IO;
+using System.Linq;
 
 namespace ObreFen.Common
 {
@@ -14,18 +15,24 @@ namespace ObreFen.Common
 
         /// <summary>
         /// The e-mail templates the app ships in its Templates folder go to the data folder's
-        /// Templates folder, where the results screens read them, unless already there.
+        /// Templates folder, where the results screens read them, unless already there. The blank
+        /// sound pack the app ships in its Resources folder goes, where a pack is missing, to the
+        /// device sound packs the weapon sound upload reads under the sounds folder
+        /// (Device/Weapon/&lt;WeaponType&gt;.dat, Device/Effects.dat, Device/Voice/&lt;en_US|ru_RU&gt;.dat).
         /// </summary>
         static PathManager()
         {
             var shippedTemplates = Path.Combine(AppContext.BaseDirectory, "Templates");
             foreach (var file in Directory.Exists(shippedTemplates) ? Directory.GetFiles(shippedTemplates) : new string[0])
             {
-                var target = Path.Combine(Ensure(PathManagerVariables.ObrefenTemplatesDirectory), Path.GetFileName(file));
-                if (!File.Exists(target))
-                {
-                    File.Copy(file, target);
-                }
+                CopyIfMissing(file, Path.Combine(PathManagerVariables.ObrefenTemplatesDirectory, Path.GetFileName(file)));
+            }
+
+            var placeholder = Path.Combine(AppContext.BaseDirectory, PathManagerVariables.ResourcePath, "SoundPackPlaceholder.dat");
+            var packs = Enum.GetNames(typeof(WeaponType)).Select(x => Path.Combine("Weapon", x)).Append("Effects").Concat(LanguageManager.SupportedLanguages.Select(x => Path.Combine("Voice", x.Replace('-', '_'))));
+            foreach (var pack in File.Exists(placeholder) ? packs : new string[0])
+            {
+                CopyIfMissing(placeholder, Path.Combine(PathManagerVariables.LocalApplicationSoundsDirectory, "Device", pack + ".dat"));
             }
         }
 
@@ -59,6 +66,15 @@ namespace ObreFen.Common
         {
             Directory.CreateDirectory(directory);
             return directory;
+        }
+
+        private static void CopyIfMissing(string source, string target)
+        {
+            Ensure(Path.GetDirectoryName(target));
+            if (!File.Exists(target))
+            {
+                File.Copy(source, target);
+            }
         }
     }
 }
