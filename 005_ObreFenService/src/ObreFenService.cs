@@ -1016,6 +1016,8 @@ namespace ObreFen.Service
                         Name = playerData.Name,
                         NickName = playerData.NickName,
                         PhoneNumber = playerData.PhoneNumber,
+                        Address = playerData.Address,
+                        Passport = playerData.Passport,
                         ImagePath = PlayerAvatarHelper.Instance.ToRelativePath(playerData.ImagePath)
                     };
                     if (!DbManager.Instance.PlayerDatas.Insert(dbPlayer))
@@ -1104,9 +1106,14 @@ namespace ObreFen.Service
                     dbPlayerData.Name = playerData.Name;
                     dbPlayerData.NickName = playerData.NickName;
                     dbPlayerData.PhoneNumber = playerData.PhoneNumber;
+                    dbPlayerData.Address = playerData.Address;
+                    dbPlayerData.Passport = playerData.Passport;
                     dbPlayerData.ImagePath = PlayerAvatarHelper.Instance.ToRelativePath(playerData.ImagePath);
                     dbPlayerData.LastVisitDate = playerData.LastVisitDate;
-                    DbManager.Instance.PlayerDatas.Update(dbPlayerData);
+                    if (!DbManager.Instance.PlayerDatas.Update(dbPlayerData))
+                    {
+                        return Result.GenerateFail("Unable to update player");
+                    }
                     UpdatePlayerInCache(dbPlayerData);
                     return Result.GenerateSuccess();
                 }

@@ -250,7 +250,7 @@ namespace ObreFen.WPF
                 }
 
                 var existingIds =
-                    _allTeamCards.Where(x => (x.Tournament.Id == teamCard.Tournament.Id) &&
+                    _allTeamCards.Where(x => (x.Tournament?.Id == teamCard.Tournament?.Id) &&
                                              (x.Category?.Id == teamCard.Category?.Id))
                         .SelectMany(x => x.Players)
                         .Select(x => x.Id).ToArray();
@@ -721,8 +721,8 @@ namespace ObreFen.WPF
         {
             return Task.Run(async () =>
             {
-                var teamCardViewModels = (await _service.GetTeamCards()).Select(t => new TeamCardViewModel(t));
-                _allTeamCards = teamCardViewModels.ToList();
+                var teamCardViewModels = (await _service.GetTeamCards()).Select(t => new TeamCardViewModel(t)).ToList();
+                _allTeamCards = teamCardViewModels;
                 TeamCards = new WpfObservableRangeCollection<TeamCardViewModel>((teamCardViewModels), true);
             });
         }

@@ -52,14 +52,20 @@ namespace ObreFen.Tests.Service
         {
             var phone = Unique("79");
             var ann = await _service.PlayerAdd(phone, "Ann Lee", "Ace", "ann.jpg");
-            var bob = await _service.PlayerAdd(new PlayerDataContract(new PlayerData { Name = "Bob", NickName = "Bee", PhoneNumber = phone + "1", ImagePath = "bob.jpg" }));
+            var bob = await _service.PlayerAdd(new PlayerDataContract(new PlayerData { Name = "Bob", NickName = "Bee", PhoneNumber = phone + "1", ImagePath = "bob.jpg", Passport = "AB 123" }));
 
             Assert.Equal("Ace", (await _service.GetPlayer(ann.Id)).NickName);
+            Assert.Equal("AB 123", (await _service.GetPlayer(bob.Id)).Passport);
             Assert.Equal(new[] { ann.Id, bob.Id }, (await _service.GetPlayersByPhone(phone)).Select(x => x.Id).OrderBy(x => x));
             Assert.True((await _service.PlayerUpdate(ann.Id, "Ann Lee", "Ace2", phone)).Ok);
-            Assert.True((await _service.PlayerUpdate(new PlayerDataContract(new PlayerData { Id = bob.Id, Name = "Bob B", City = "Riga", ImagePath = "bob.jpg" }))).Ok);
+            Assert.True((await _service.PlayerUpdate(new PlayerDataContract(new PlayerData { Id = bob.Id, Name = "Bob B", City = "Riga", Address = "Elm st. 2", PhoneNumber = phone + "1", ImagePath = "bob.jpg" }))).Ok);
             Assert.Equal("Ace2", (await _service.GetPlayer(ann.Id)).NickName);
             Assert.Equal("Riga", _service.GetPlayersSync().Single(x => x.Id == bob.Id).City);
+            Assert.Equal("Elm st. 2", (await _service.GetPlayer(bob.Id)).Address);
+
+            // A phone number already stored saves no edit, and the client base keeps the player's own.
+            Assert.False((await _service.PlayerUpdate(new PlayerDataContract(new PlayerData { Id = bob.Id, Name = "Bob B", PhoneNumber = phone }))).Ok);
+            Assert.Equal(phone + "1", (await _service.GetPlayer(bob.Id)).PhoneNumber);
 
             Assert.True((await _service.PlayerDelete(bob.Id)).Ok);
             Assert.DoesNotContain(await _service.GetPlayers(), x => x.Id == bob.Id);

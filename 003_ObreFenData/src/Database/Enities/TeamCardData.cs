@@ -19,7 +19,7 @@ namespace ObreFen.Data.Database.Enities
         /// The players added to the card through TeamCardPlayerData.
         /// </summary>
         [BsonIgnore]
-        public List<PlayerData> Players => _players ?? (_players = TeamCardPlayerData.Include(x => x.Player).GetList(Query.EQ("TeamCard.$id", Id)).Select(x => x.Player).ToList());
+        public List<PlayerData> Players => _players ?? (_players = TeamCardPlayerData.Include(x => x.Player).GetList(Query.EQ("TeamCard.$id", Id)).Select(x => x.Player).Where(x => x != null).ToList());
 
         public override void ResetReferencedProperties()
         {
