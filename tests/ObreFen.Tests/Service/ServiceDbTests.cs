@@ -124,15 +124,16 @@ namespace ObreFen.Tests.Service
             await _service.ScenarioDelete(scenario.Id);
         }
 
-        [Theory]
-        [InlineData("en-US", "Target")]
-        [InlineData("ru-RU", "Цель")]
-        public async Task EveryScenarioHasItsTargetRole(string language, string name)
+        [Fact]
+        public async Task EveryScenarioHasItsTargetRole()
         {
-            var scenarios = (await _service.GetSystemScenarios(language)).Concat(await _service.GetCustomScenarios(language)).ToList();
+            foreach (var (language, name) in new[] { ("en-US", "Target"), ("ru-RU", "Цель") })
+            {
+                var scenarios = (await _service.GetSystemScenarios(language)).Concat(await _service.GetCustomScenarios(language)).ToList();
 
-            Assert.NotEmpty(scenarios);
-            Assert.All(scenarios, s => Assert.Equal(name, s.Roles.Single(x => x.Code == PlayerRoleType.Target.ToString()).DisplayName));
+                Assert.NotEmpty(scenarios);
+                Assert.All(scenarios, s => Assert.Equal(name, s.Roles.Single(x => x.Code == PlayerRoleType.Target.ToString()).DisplayName));
+            }
         }
 
         [Fact]
