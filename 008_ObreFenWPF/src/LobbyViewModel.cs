@@ -62,7 +62,7 @@ namespace ObreFen.WPF
             SelectRoleCommand = new RelayCommand(o => SelectRole(o as DeviceViewModel), o => (o as DeviceViewModel)?.ScenarioRoles != null);
             SelectTournamentCommand = new RelayCommand(o => Task.Run(SelectTournament), o => IsGameFinished);
             ShowScreenStreamCommand = new RelayCommand(o => ShowScreenStream(o is DynamicScreenType type ? type : DynamicScreenType.BigScreen));
-            ShowResultsCommand = new RelayCommand(o => _navigationController.NavigateGameStatsResults(new GameStatsResultsNavigationArguments(GameStatistic)),
+            ShowResultsCommand = new RelayCommand(o => Task.Run(ShowResults),
                 o => GameStatistic != null && IsGameFinished);
             EditSessionGameDataCommand = new RelayCommand(o => Task.Run(EditSessionGameData), o => _scenario?.IsCsLikeScenario == true);
         }
@@ -552,6 +552,16 @@ namespace ObreFen.WPF
         }
 
         public Task FinishGameExternal() => _finishTask;
+
+        /// <summary>Shows the game as <see cref="FinishGame"/> stored it, with its stored ids; the live game when it wasn't stored.</summary>
+        private async Task ShowResults()
+        {
+            var game = GameStatistic;
+            await _finishTask;
+            var stored = await _service.GetLastGameStatistic();
+            SyncNotifyExtension.InvokeInUIThread(() => _navigationController.NavigateGameStatsResults(
+                new GameStatsResultsNavigationArguments(stored?.GameId == game.GameId ? new GameStatisticViewModel(stored, null) : game)));
+        }
 
         public void FinishGameSession()
         {

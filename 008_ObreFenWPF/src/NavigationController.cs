@@ -280,7 +280,11 @@ namespace ObreFen.WPF
         /// </summary>
         public void NavigateByEnterDependingOnCurrentView ()
         {
-            if(Current.IsScenarioView || Current.IsScenarioEditView)
+            if(Current.IsScenarioEditView)
+            {
+                ((ScenarioItemViewModel)Current.ViewModel).NavigateLobby();
+            }
+            else if(Current.IsScenarioView)
             {
                 if(_scenarioViewModel.SelectedScenario != null)
                 {

@@ -65,7 +65,8 @@ namespace ObreFen.Common
         DeviceOpponentHit = 26,
         OPPONENT_TREATMENT = 27,
         YouGetRespawnMedicine = OPPONENT_TREATMENT,
-        TeamChanged = 28,
+        /// <summary>A device changed its team, given in the update's team colour.</summary>
+        TeamChanged = DeviceOpponentHit,
         BombActivated = 29,
         BombDeactivated = 30,
         DeathFromExplosion = 31,

@@ -1,6 +1,6 @@
 /*
  * What the WPF app reads of a slot beyond its contract, worked out from the slot's own data: the
- * role it plays (the repeater is the master, or the field device's master; client slots are
+ * role it plays (the repeater is the master, a field device's repeater or GPIO slot its master; client slots are
  * weapons; wired sensors, paired head/vest devices, communication modules), its protocol version
  * (its parameters'), the index of a parameter (for a device type, else any; 0xFF when the slot
  * has none), its sub type (a weapon's type, a sensor's or additional device's kind, from the
@@ -34,7 +34,7 @@ namespace ObreFen.Common
                 case SlotContainerType.ClientSlot:
                     return LogicalSlotType.Weapon;
                 case SlotContainerType.GpioSlot:
-                    return LogicalSlotType.Sensor;
+                    return slot.DeviceType.IsOfPhysicalType(DeviceType.FieldDevice) ? LogicalSlotType.FieldDevice : LogicalSlotType.Sensor;
                 case SlotContainerType.PairSlot:
                     return LogicalSlotType.AdditionalDevice;
                 case SlotContainerType.GsmSlot:

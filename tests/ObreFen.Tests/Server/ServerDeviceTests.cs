@@ -65,6 +65,12 @@ namespace ObreFen.Tests.Server
             Assert.Contains(device, Service.GetConnectedDevices().Result);
             Assert.Equal((kind == DeviceKind.Mobile ? emulator.PlayerName : emulator.Name, type, legacy, emulator.Version), (device.DeviceName, device.Type.Name, device.IsLegacyDevice, device.Version));
             Assert.True(emulator.IsRegistered);
+            if (kind == DeviceKind.Field)
+            {
+                // The app takes a field device's master slot by its logical type.
+                WaitUntil(() => device.IsInitialized, "the field device was not initialised");
+                Assert.Contains(((IPlayableDeviceContract)device).Slots, x => x.GetLogicalSlotType() == LogicalSlotType.FieldDevice);
+            }
         }
 
         [Theory]
