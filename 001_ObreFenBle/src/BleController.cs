@@ -136,7 +136,10 @@ namespace ObreFen.Ble
                         
                         var manufacturerData = args.Advertisement.ManufacturerData.FirstOrDefault();
 
-                        tempAddress = new System.Net.NetworkInformation.PhysicalAddress(DeviceExtension.ConcatArrays(BitConverterEx.ToBytes(manufacturerData.CompanyId), ReadFromBuffer(manufacturerData.Data)));
+                        if (manufacturerData != null)
+                        {
+                            tempAddress = new System.Net.NetworkInformation.PhysicalAddress(DeviceExtension.ConcatArrays(BitConverterEx.ToBytes(manufacturerData.CompanyId), ReadFromBuffer(manufacturerData.Data)));
+                        }
 
                     }
 
@@ -153,6 +156,7 @@ namespace ObreFen.Ble
             }
             catch (Exception ex)
             {
+                _serverLog.Debug($"Failed to handle BLE advertisement from {args.BluetoothAddress}: {ex}");
                 return;
             }
             finally
@@ -194,7 +198,9 @@ namespace ObreFen.Ble
                         }
                     }
                     catch (Exception ex)
-                    { }
+                    {
+                        _serverLog.Debug($"BLE connection check failed: {ex}");
+                    }
                     finally
                     {
                         semaphoreSlim.Release();
