@@ -160,9 +160,10 @@ namespace ObreFen.Ble
                     }
 
                     StartTimer(DISPOSE_DELAY_AFTER_INIT);
+                    return true;
                 }
 
-                return true;
+                return false;
             }
             catch (Exception)
             {
@@ -243,6 +244,12 @@ namespace ObreFen.Ble
                     await this.AddCharacteristic(this._service, WIFI_ENABLE_CHARACTERISTIC_ID);
 
                     var wifienabled = await this.GetCharacteristic(WIFI_ENABLE_CHARACTERISTIC_ID);
+                    if (wifienabled == null)
+                    {
+                        StartTimer(DISPOSE_DELAY_AFTER_SAVE);
+                        return Result.GenerateFail(LocalizationHelper.GetMessageByKey("ErrorSaveBle"));
+                    }
+
                     writingResult = await wifienabled.WriteValue(new byte[] { 0x0 });
 
                     writingResult = await (await this.GetCharacteristic(WIFI_SSID_CHARACTERISTIC_ID)).WriteValue(System.Text.Encoding.UTF8.GetBytes(ssid.TrimEnd(Convert.ToChar(0))));
@@ -289,6 +296,7 @@ namespace ObreFen.Ble
 
         private void StartTimer(int timeout)
         {
+            this.StopTimer();
             this._disposeDeviceTimer = new Timer(timeout);
             this._disposeDeviceTimer.Elapsed += (s, e) =>
             {
