@@ -1,8 +1,8 @@
 /*
  * Keeps a pool of avatar images under one base directory plus a default image, and converts
  * between stored file names and full paths. Listing scans the directory tree for .jpg files on
- * every call. Random picks instead use a list filled on the first pick and held in a static field,
- * so it is shared by every instance and never picks up images uploaded later. Uploads are copied
+ * every call. Random picks instead use a list filled on the first pick and held by each instance,
+ * so it never picks up images uploaded later. Uploads are copied
  * in under a name that does not clash, and full paths come back in lower case.
  */
 using System;
@@ -22,9 +22,9 @@ namespace ObreFen.Common
         private readonly string _baseDirectoryPath;
         private readonly string _defaultAvatarPath;
         /// <summary>
-        /// Static, so one cached list serves all instances, whatever base directory each was given.
+        /// Cached per instance, so each list matches the base directory that instance was given.
         /// </summary>
-        private static List<string> _avatarsList;
+        private List<string> _avatarsList;
 
         public AvatarHelper(string baseDirectoryPath, string defaultAvatarPath)
         {
@@ -72,8 +72,13 @@ namespace ObreFen.Common
         /// </summary>
         public string ToRelativePath(string input)
         {
-            // Only the file name is kept, so ToAbsoluteOrDefaultPath can rebuild the full path
-            // against the base directory.
+            // The path below the base directory is kept, so ToAbsoluteOrDefaultPath can rebuild the
+            // full path against the base directory; other inputs keep only the file name.
+            var basePrefix = _baseDirectoryPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (input.StartsWith(basePrefix, StringComparison.OrdinalIgnoreCase))
+            {
+                return input.Substring(basePrefix.Length).ToLower();
+            }
             return Path.GetFileName(input).ToLower();
         }
 
