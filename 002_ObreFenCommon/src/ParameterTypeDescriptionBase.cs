@@ -140,7 +140,6 @@ namespace ObreFen.Common
             hashCode = hashCode * -1521134295 + this.ByteLength.GetHashCode();
             hashCode = hashCode * -1521134295 + this.HasSign.GetHashCode();
             hashCode = hashCode * -1521134295 + this.IsArray.GetHashCode();
-            hashCode = hashCode * -1521134295 + this.Version.GetHashCode();
             return hashCode;
         }
 
