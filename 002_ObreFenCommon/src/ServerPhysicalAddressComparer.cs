@@ -1,5 +1,5 @@
 /*
- * Treats two hardware addresses as equal when a hash of their first six bytes matches, for use as
+ * Treats two hardware addresses as equal when their first six bytes match, for use as
  * an equality comparer in sets and dictionaries. Default hands out one shared instance, created on
  * first access.
  */
@@ -34,10 +34,10 @@ namespace ObreFen.Common
                 return false;
             }
 
-            var b = GetHashCode(x);
-            var a = GetHashCode(y);
+            var b = x.GetAddressBytes().Take(6);
+            var a = y.GetAddressBytes().Take(6);
 
-            return b == a;
+            return b.SequenceEqual(a);
         }
 
         public int GetHashCode(PhysicalAddress obj)
