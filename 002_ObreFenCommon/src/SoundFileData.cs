@@ -13,10 +13,10 @@ namespace ObreFen.Common
         public int BitDepth { get; }
         public WavFileFormat FileFormat { get; }
         /// <summary>
-        /// Divides the buffer's byte count by sample rate and channel count, then multiplies by
-        /// TICKS_IN_MS; 88200 bytes at 44100 Hz with 2 channels gives 1 * 10000 = 10000.
+        /// Divides the buffer's byte count by sample rate, channel count and bytes per sample, then multiplies by
+        /// 1000; 88200 bytes at 44100 Hz with 2 channels of 16 bits gives 0.5 * 1000 = 500.
         /// </summary>
-        public int DurationMs => (int) ((double) AudioData.Length / (double) SampleRate / ChannelsCount * TICKS_IN_MS);//Duration of Tag or sample
+        public int DurationMs => (int) ((double) AudioData.Length / (double) SampleRate / ChannelsCount / (BitDepth / 8.0) * 1000);//Duration of Tag or sample
         public byte[] AudioData { get; private set; }
 
         public SoundFileData(int channelsCount, uint sampleRate, int bitDepth, ushort fileFormat)
