@@ -57,7 +57,11 @@ namespace ObreFen.Common
             {
                 // The newest entry wins, so an earlier item still sleeping in its own task stays
                 // in the list but is no longer the one shown.
-                var visualObj = _visualObjects.LastOrDefault(); //Get last item
+                VisualObject visualObj;
+                lock (_lock)
+                {
+                    visualObj = _visualObjects.LastOrDefault(); //Get last item
+                }
                 if (visualObj == null)
                 {
                     return;
@@ -69,15 +73,15 @@ namespace ObreFen.Common
                 lock (_lock)
                 {
                     _visualObjects.Remove(visualObj);
-                }
 
 
-                // With 3000 ms, A is added at 0 s and B at 1 s. At 3 s A is removed while B is
-                // still listed, so nothing hides. At 4 s B is removed and B's callback hides the
-                // container.
-                if (_visualObjects.Count == 0)
-                {
-                    visualObj.UpdateContainerVisibilityAction?.Invoke(false);
+                    // With 3000 ms, A is added at 0 s and B at 1 s. At 3 s A is removed while B is
+                    // still listed, so nothing hides. At 4 s B is removed and B's callback hides the
+                    // container.
+                    if (_visualObjects.Count == 0)
+                    {
+                        visualObj.UpdateContainerVisibilityAction?.Invoke(false);
+                    }
                 }
             });
         }
