@@ -55,7 +55,8 @@ namespace ObreFen.Data.Extensions
             if (localization == null)
             {
                 var systemRole = PlayerRoleData.First(x => x.IsSystem && x.Code == input.Code);
-                localization = PlayerRoleLocalizationData.First(x => x.PlayerRole.Id == systemRole.Id && x.LocalizationCode == localizationCode);
+                if (systemRole != null)
+                    localization = PlayerRoleLocalizationData.First(x => x.PlayerRole.Id == systemRole.Id && x.LocalizationCode == localizationCode);
             }
             PlayerRoleLocalizationData.Insert(new PlayerRoleLocalizationData()
             {
@@ -146,8 +147,8 @@ namespace ObreFen.Data.Extensions
             var localization = ScenarioLocalizationData.First(x => x.Scenario.Id == input.Id && x.LocalizationCode == localizationCode);
             ScenarioLocalizationData.Insert(new ScenarioLocalizationData
             {
-                DisplayName = localization.DisplayName + "-Copy",
-                Description = localization.Description,
+                DisplayName = (localization?.DisplayName ?? input.DisplayName) + "-Copy",
+                Description = localization?.Description ?? input.Description,
                 LocalizationCode = LanguageManager.ANY_LANGUAGE_CODE,
                 Scenario = scenario
             });
