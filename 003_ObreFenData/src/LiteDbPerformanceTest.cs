@@ -26,8 +26,9 @@ namespace ObreFen.Data
 
                 LogManager.ServerLog.Info("--------------------------------------------------------------->>");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogManager.ServerLog.Info("LiteDb Performance Test failed: " + ex);
             }
 
         }
