@@ -60,7 +60,7 @@ namespace ObreFen.Server
 
      public bool Equals(IDeviceCurrentStateData other)
      {
-       return DeviceId == other.DeviceId && CurrentTeam == other.CurrentTeam && CurrentHP == other.CurrentHP && CurrentBulletsCount == other.CurrentBulletsCount && CurrentLivesCount == other.CurrentLivesCount;
+       return object.Equals(DeviceId, other.DeviceId) && CurrentTeam == other.CurrentTeam && CurrentHP == other.CurrentHP && CurrentBulletsCount == other.CurrentBulletsCount && CurrentLivesCount == other.CurrentLivesCount;
      }
 
      #endregion
