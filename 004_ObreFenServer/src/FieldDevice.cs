@@ -37,7 +37,9 @@ namespace ObreFen.Server
             var gameType = (IParameterContract<byte>)parameters.FirstOrDefault(x => x.ParameterType == ParametersIdentity.Parameters.GameType);
             if (gameType == null)
             {
-                gameType = (IParameterContract<byte>)_gamePreset[(uint)ParametersIdentity.Parameters.GameType];
+                gameType = _gamePreset.ContainsKey((uint)ParametersIdentity.Parameters.GameType)
+                               ? (IParameterContract<byte>)_gamePreset[(uint)ParametersIdentity.Parameters.GameType]
+                               : (IParameterContract<byte>)Master[ParametersIdentity.Parameters.GameType];
             }
             var nearestDevice = Type.GetNearestPhysicalParent();
 
@@ -175,7 +177,7 @@ namespace ObreFen.Server
         {
             var teamList = Master[ParametersIdentity.ParametersGroupContainerType.Team];
             var currDeviceIdx = GetCurrentScenario();
-            if (currDeviceIdx > teamList.Max(x => x.DeviceType.Index))
+            if (currDeviceIdx >= teamList.Max(x => x.DeviceType.Index))
             {
                 currDeviceIdx = 0;
             }
@@ -231,7 +233,7 @@ namespace ObreFen.Server
         {
             var teamList = Master[ParametersIdentity.ParametersGroupContainerType.Team];
             var currDeviceIdx = GetCurrentScenario();
-            if (currDeviceIdx > teamList.Max(x => x.DeviceType.Index))
+            if (currDeviceIdx >= teamList.Max(x => x.DeviceType.Index))
             {
                 currDeviceIdx = 0;
             }
