@@ -381,6 +381,7 @@ namespace ObreFen.Server
 
             if (killerStats == null && killingDeviceEvent.EnemyTeam == TeamValue.None)
             {
+                updates.Add(updateLocal);
                 return updates;
             }
 
@@ -560,7 +561,7 @@ namespace ObreFen.Server
                         if (keepingPlayer != null)
                         {
                             updateLocal.SetOpponent(keepingPlayer);
-                            if (updateLocal.OpponentTeamColor != revivingDeviceEvent.PlayerTeam)
+                            if (updateLocal.OpponentTeamColor != revivingDeviceEvent.PlayerTeam && System.Diagnostics.Debugger.IsAttached)
                             {
                                 System.Diagnostics.Debugger.Break();
                             }
@@ -956,10 +957,10 @@ namespace ObreFen.Server
                 timer.Stop();
                 _keepingTimers.Remove(keepingDevice.PlayerId);
                 timer.Dispose();
-            }
 
-            double fullKeepingSeconds = (stopEventTime - keepingDevice.CapturingStartTime).TotalSeconds;
-            RaiseDeviceKeepingRewardForKeepingSeconds(keepingDevice, fullKeepingSeconds);
+                double fullKeepingSeconds = (stopEventTime - keepingDevice.CapturingStartTime).TotalSeconds;
+                RaiseDeviceKeepingRewardForKeepingSeconds(keepingDevice, fullKeepingSeconds);
+            }
         }
 
         private void RaiseDeviceKeepingRewardForKeepingSeconds(IDeviceGameStatistic keepingDevice, double fullKeepingSeconds)
@@ -979,7 +980,13 @@ namespace ObreFen.Server
                 return;
             }
 
-            RaiseDeviceKeepingRewardEventInternal(keepingPlayer, _eventPoints[GameEventType.DeviceCaptured]);
+            lock (_timerLock)
+            {
+                if (!_keepingTimers.ContainsKey(playerId))
+                    return;
+
+                RaiseDeviceKeepingRewardEventInternal(keepingPlayer, _eventPoints[GameEventType.DeviceCaptured]);
+            }
         }
 
         private void RaiseDeviceKeepingRewardEventInternal(IDeviceGameStatistic keepingPlayerStats, int points)
@@ -1005,6 +1012,15 @@ namespace ObreFen.Server
 
         public void SetEndGame()
         {
+            lock (_timerLock)
+            {
+                foreach (TimerEx timer in _keepingTimers.Values)
+                {
+                    timer.Stop();
+                    timer.Dispose();
+                }
+                _keepingTimers.Clear();
+            }
         }
 
         private DateTime GetEventTime(TimeSpan eventTime)
