@@ -69,6 +69,8 @@ namespace ObreFen.Server
 
         public void Dispose()
         {
+            _connectionCheckTimer.Dispose();
+            _readWriteBarrier.Dispose();
         }
 
         public uint DeviceId { get; }
@@ -254,11 +256,11 @@ namespace ObreFen.Server
             var requestedTime = new DateTime(2000, 3, 1) + TimeSpan.FromSeconds(buffer.GetInt32());
             var cutOffDate = requestedTime.Truncate(TimeSpan.TicksPerMillisecond);
             var requestedSkip = buffer.GetUInt32();
-            var statsKey = _gameStatsCache.Keys.FirstOrDefault(x => x >= cutOffDate);
+            var statsKey = _gameStatsCache.Keys.OrderBy(x => x).FirstOrDefault(x => x >= cutOffDate);
 
             if (!_getHistStatResponses.ContainsKey(statsKey))
             {
-                var stats = GetClosestToDate(statsKey);
+                var stats = statsKey == DateTime.MinValue ? null : GetClosestToDate(statsKey);
 
                 if (stats == null)
                 {
@@ -312,7 +314,8 @@ namespace ObreFen.Server
             var ans = _requestProcessor.SendSync(req);
             if (ans.Data == null || ans.Data.Status.CriticalError())
             {
-                DeviceState = DeviceStateEnum.Connected;
+                DeviceState = DeviceStateEnum.Disconnected;
+                _gameProcessingStatus = DeviceGameProcessingStatus.Stopped;
                 _deviceLog.Debug("No answer to StartGame request: Status = " + (ans.Data?.Status.ToString() ?? "n/a"));
                 return DeviceOperationResult.GenerateFail(ans.Data, "Error while starting the game");
             }
@@ -375,7 +378,10 @@ namespace ObreFen.Server
         {
             lock (_gameParamsLock)
             {
-                _prevGameStartArguments = _lastGameStartArguments;
+                if (_lastGameStartArguments != null)
+                {
+                    _prevGameStartArguments = _lastGameStartArguments;
+                }
                 _lastGameStartArguments = null;
             }
 
@@ -429,8 +435,6 @@ namespace ObreFen.Server
                             StopGame(_prevGameStartArguments.GameId);
                         }
 
-                        _processingInProgress = false;
-
                         Thread.Sleep(UPDATE_PERIOD);
                     }
                 }
@@ -482,7 +486,7 @@ namespace ObreFen.Server
 
         public static GameStatisticData GetClosestToDate(DateTime input)
         {
-            var cutOffDate = _gameStatsCache.Keys.FirstOrDefault(x => x >= input);
+            var cutOffDate = _gameStatsCache.Keys.OrderBy(x => x).FirstOrDefault(x => x >= input);
             if (cutOffDate == DateTime.MinValue) return null;
 
             var statsId = _gameStatsCache[cutOffDate];
@@ -494,7 +498,7 @@ namespace ObreFen.Server
         public void Log(string message, LogMessageType type)
         {
             _deviceLog.Debug(message);
-            TerminalLog.Instance.PushTerminalMessage(MacAddress, LogMessageType.None, $"{DeviceName}({MacAddress})", message, Colors.Green);
+            TerminalLog.Instance.PushTerminalMessage(MacAddress, type, $"{DeviceName}({MacAddress})", message, Colors.Green);
         }
 
         private class StartGameArguments
