@@ -71,7 +71,7 @@ namespace ObreFen.Server
 
         #endregion
 
-        public bool Equals(IDeviceGameStatistic other) => DeviceId == other.DeviceId;
+        public bool Equals(IDeviceGameStatistic other) => Equals(DeviceId, other.DeviceId);
 
         public void ReplaceDevice(IPlayableDeviceContract device)
         {

@@ -239,7 +239,7 @@ namespace ObreFen.Server.Statistic
 
 		public bool Equals(IDeviceGameStatistic other)
 		{
-			return DeviceId == other.DeviceId;
+			return Equals(DeviceId, other.DeviceId);
 		}
 	}
 }
