@@ -21,6 +21,8 @@ namespace ObreFen.Server
         public void SubmitDeviceEvents(PhysicalAddress deviceId, string deviceName, IList<IDeviceEvent> events)
         {
             var startGameEvent = events.FirstOrDefault(x => x is Statistic.StartGameDeviceEvent) as Statistic.StartGameDeviceEvent;
+            if (startGameEvent == null)
+                return;
 
             var playerId = startGameEvent.PlayerID;
             var playerName = (String.IsNullOrEmpty(deviceName))
