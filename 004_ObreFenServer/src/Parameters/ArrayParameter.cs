@@ -89,7 +89,7 @@ namespace ObreFen.Server.Parameters
             var item = obj as ArrayParameter<V>;
             if (item == null)
                 return false;
-            return TypeDescr.Equals(item.TypeDescr) && Value.Equals(item.Value);
+            return TypeDescr.Equals(item.TypeDescr) && Value.Cast<object>().SequenceEqual(item.Value.Cast<object>());
         }
 
         public override int GetHashCode()
