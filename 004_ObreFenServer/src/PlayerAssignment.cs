@@ -99,6 +99,8 @@ namespace ObreFen.Server
 
       PlayerName = _dbPlayer?.Name ?? fullName;
 
+      PlayerImagePath = PlayerAvatarHelper.Instance.ToAbsoluteOrDefaultPath(_dbPlayer?.ImagePath ?? imagePath);
+
       PlayerDataChanged?.Invoke();
     }
 
@@ -131,7 +133,7 @@ namespace ObreFen.Server
 
       PlayerPhoneNumber = _dbPlayer?.PhoneNumber ?? phoneNumber;
 
-      PlayerImagePath = _dbPlayer?.ImagePath ?? imagePath;
+      PlayerImagePath = PlayerAvatarHelper.Instance.ToAbsoluteOrDefaultPath(_dbPlayer?.ImagePath ?? imagePath);
 
       PlayerDataChanged?.Invoke();
     }
