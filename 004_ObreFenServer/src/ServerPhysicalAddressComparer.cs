@@ -7,9 +7,7 @@ namespace ObreFen.Server
     {
         public bool Equals(PhysicalAddress x, PhysicalAddress y)
         {
-            var hashX = this.GetHashCode(x);
-            var hashY = this.GetHashCode(y);
-            return hashX == hashY;
+            return x.GetAddressBytes().Take(6).SequenceEqual(y.GetAddressBytes().Take(6));
         }
 
         public int GetHashCode(PhysicalAddress obj)
