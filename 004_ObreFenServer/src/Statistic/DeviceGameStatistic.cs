@@ -83,7 +83,7 @@ namespace ObreFen.Server.Statistic
 				_assignment.MobilePlayer.GameStatRequestReceived -= MobilePlayerGameStatRequestReceived;
 			}
 			_assignment = assignment as PlayerAssignment;
-			if (_assignment.AssignedToMobilePlayer)
+			if (_assignment != null && _assignment.AssignedToMobilePlayer)
 			{
 				_assignment.MobilePlayer.GameStatRequestReceived += MobilePlayerGameStatRequestReceived;
 			}
@@ -127,9 +127,9 @@ namespace ObreFen.Server.Statistic
 							_events.AddRange(events);
 							_isGameFinished = _events.Any(x => x.EventType == DeviceEventType.FINISH);
 							IDeviceEvent currentEvent = null;
-							try
+							foreach (var deviceEvent in events)
 							{
-								foreach (var deviceEvent in events)
+								try
 								{
 									currentEvent = deviceEvent;
 									if (deviceEvent.EventType == DeviceEventType.START)
@@ -138,13 +138,13 @@ namespace ObreFen.Server.Statistic
 									}
 									_eventHub.SubmitEvent(deviceEvent, PlayerId, TeamColor);
 								}
-							}
-							catch (Exception e)
-							{
-								var message = $"Unable to process stats events: {e.Message}; {currentEvent?.GetDebugData()}";
-								((IDeviceContract)_device).Log(message, Log.LogMessageType.ERROR);
-								System.Console.WriteLine(message);
-								UnsubscribeFromMobilePlayer();
+								catch (Exception e)
+								{
+									var message = $"Unable to process stats events: {e.Message}; {currentEvent?.GetDebugData()}";
+									((IDeviceContract)_device).Log(message, Log.LogMessageType.ERROR);
+									System.Console.WriteLine(message);
+									UnsubscribeFromMobilePlayer();
+								}
 							}
 						}
 
@@ -160,13 +160,25 @@ namespace ObreFen.Server.Statistic
 					}
 					_device.StopReadingStatistic(_gameId);
 					UnsubscribeFromMobilePlayer();
+					UnsubscribeFromDevicePlayerData();
 				}
 				catch (Exception e) when (new Func<bool>(() => { return true; }).Invoke())
 				{
 					UnsubscribeFromMobilePlayer();
+					UnsubscribeFromDevicePlayerData();
 					((IDeviceContract)_device).Log($"Error GameStat request: " + e.Message, Log.LogMessageType.ERROR);
+					_device.StopReadingStatistic(_gameId);
 				}
 			});
+		}
+
+		private void UnsubscribeFromDevicePlayerData()
+		{
+			var assignedDevice = _device as IPlayerAssignedDevice;
+			if (assignedDevice != null)
+			{
+				assignedDevice.PlayerDataChanged -= PlayerAssignedDevice_PlayerDataChanged;
+			}
 		}
 
 		private void UnsubscribeFromMobilePlayer()
@@ -218,7 +230,12 @@ namespace ObreFen.Server.Statistic
 		{
 			_isReadingStatsPaused = true;
 			_device.StopReadingStatistic(_gameId);
+			UnsubscribeFromDevicePlayerData();
 			_device = device as IDeviceStatisticProvider;
+			if (_device is IPlayerAssignedDevice newAssignedDevice)
+			{
+				newAssignedDevice.PlayerDataChanged += PlayerAssignedDevice_PlayerDataChanged;
+			}
 			_device.StartReadingStatistic(_gameId, _gameStartTime);
 			if (_isGameFinished) // this mean that no more retries for this device
 			{
