@@ -170,10 +170,13 @@ namespace ObreFen.Server.Statistic
 
         private (byte placeInTeam, byte place) GetDevicePlace(TeamValue teamColor, PhysicalAddress deviceId)
         {
-            var gameStats = _deviceStatsByDeviceId[deviceId];
-            byte placeInGame = (byte)(_deviceStats.IndexOf(gameStats) + 1);
-            byte placeInTeam = (byte)(_deviceStatsByTeam[teamColor].IndexOf(gameStats) + 1);
-            return (placeInTeam, placeInGame);
+            lock (_statsListLock)
+            {
+                var gameStats = _deviceStatsByDeviceId[deviceId];
+                byte placeInGame = (byte)(_deviceStats.IndexOf(gameStats) + 1);
+                byte placeInTeam = (byte)(_deviceStatsByTeam[teamColor].IndexOf(gameStats) + 1);
+                return (placeInTeam, placeInGame);
+            }
         }
 
         private Dictionary<TeamValue, int> GetTeamRatePonts()
@@ -201,8 +204,11 @@ namespace ObreFen.Server.Statistic
 
             if (update.RatePoints != 0)
             {
-                _deviceStats.Sort(_comparer);
-                _deviceStatsByTeam[update.PlayerTeamColor].Sort(_comparer);
+                lock (_statsListLock)
+                {
+                    _deviceStats.Sort(_comparer);
+                    _deviceStatsByTeam[update.PlayerTeamColor].Sort(_comparer);
+                }
             }
 
             EventNotification?.Invoke(update);
