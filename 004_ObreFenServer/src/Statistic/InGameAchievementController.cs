@@ -28,6 +28,7 @@ namespace ObreFen.Server.Statistic
 		public void ProcessAchievements(DeviceStatisticUpdate deviceUpdate)
 		{
 			DeviceAchievementData deviceData;
+			int eventCount;
 			lock (_lock)
 			{
 				if (!_deviceAchievements.ContainsKey(deviceUpdate.PlayerId))
@@ -35,8 +36,9 @@ namespace ObreFen.Server.Statistic
 					_deviceAchievements.Add(deviceUpdate.PlayerId, new DeviceAchievementData());
 				}
 				deviceData = _deviceAchievements[deviceUpdate.PlayerId];
+				IncEventCounter(deviceUpdate.EventType);
+				eventCount = _eventsCounter[deviceUpdate.EventType];
 			}
-			IncEventCounter(deviceUpdate.EventType);
 			switch (deviceUpdate.EventType)
 			{
 				case GameEventType.HIT:
@@ -58,7 +60,7 @@ namespace ObreFen.Server.Statistic
 					}
 				case GameEventType.DEATH:
 					{
-						if (_eventsCounter[deviceUpdate.EventType] == 1)
+						if (eventCount == 1)
 						{
 							SubmitAchievement(deviceUpdate, deviceData, AchievementType.BROKEN_LEG);
 						}
@@ -69,7 +71,7 @@ namespace ObreFen.Server.Statistic
 					}
 				case GameEventType.KILL:
 					{
-						if (_eventsCounter[deviceUpdate.EventType] == 1)
+						if (eventCount == 1)
 						{
 							SubmitAchievement(deviceUpdate, deviceData, AchievementType.SHARK_EAT_BLOOD);
 						}
@@ -82,6 +84,7 @@ namespace ObreFen.Server.Statistic
 						if (deviceUpdate.OpponentId == deviceData.LastKilledByPlayerId)
 						{
 							SubmitAchievement(deviceUpdate, deviceData, AchievementType.REVENGE);
+							deviceData.LastKilledByPlayerId = null;
 						}
 						else
 						{
@@ -110,7 +113,7 @@ namespace ObreFen.Server.Statistic
 					}
 				case GameEventType.RELOAD:
 					{
-						if (_eventsCounter[deviceUpdate.EventType] == 1)
+						if (eventCount == 1)
 						{
 							SubmitAchievement(deviceUpdate, deviceData, AchievementType.TOPPER_OF_JUMPERS);
 						}
@@ -125,15 +128,15 @@ namespace ObreFen.Server.Statistic
 					}
 				case GameEventType.FINISH:
 					{
-						if (deviceData.LastHitTime != DateTime.MaxValue && deviceData.LastHitTime == _deviceAchievements.Values.Max(x => x.LastHitTime))
+						if (deviceData.LastHitTime != DateTime.MaxValue && deviceData.LastHitTime == _deviceAchievements.Values.Where(x => x.LastHitTime != DateTime.MaxValue).Max(x => x.LastHitTime))
 						{
 							SubmitAchievement(deviceUpdate, deviceData, AchievementType.MAN_MACHINE);
 						}
-						if (deviceData.LastFragTime != DateTime.MaxValue && deviceData.LastFragTime == _deviceAchievements.Values.Max(x => x.LastFragTime))
+						if (deviceData.LastFragTime != DateTime.MaxValue && deviceData.LastFragTime == _deviceAchievements.Values.Where(x => x.LastFragTime != DateTime.MaxValue).Max(x => x.LastFragTime))
 						{
 							SubmitAchievement(deviceUpdate, deviceData, AchievementType.LION);
 						}
-						if (deviceData.LastDeathTime != DateTime.MaxValue && deviceData.LastDeathTime == _deviceAchievements.Values.Max(x => x.LastDeathTime))
+						if (deviceData.LastDeathTime != DateTime.MaxValue && deviceData.LastDeathTime == _deviceAchievements.Values.Where(x => x.LastDeathTime != DateTime.MaxValue).Max(x => x.LastDeathTime))
 						{
 							SubmitAchievement(deviceUpdate, deviceData, AchievementType.NOOB);
 						}
@@ -162,11 +165,14 @@ namespace ObreFen.Server.Statistic
 
 		public void IncEventCounter(GameEventType eventType)
 		{
-			if (!_eventsCounter.ContainsKey(eventType))
+			lock (_lock)
 			{
-				_eventsCounter.Add(eventType, 0);
+				if (!_eventsCounter.ContainsKey(eventType))
+				{
+					_eventsCounter.Add(eventType, 0);
+				}
+				_eventsCounter[eventType]++;
 			}
-			_eventsCounter[eventType]++;
 		}
 
 		private void SubmitAchievement(DeviceStatisticUpdate deviceUpdate, DeviceAchievementData deviceData, AchievementType achievement)
