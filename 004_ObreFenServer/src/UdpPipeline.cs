@@ -125,6 +125,11 @@ namespace ObreFen.Server
 
             if (this._udpClient.Client == null)
             {
+                lock (this._lock)
+                {
+                    this._sentRequests.Remove(udpRequest);
+                }
+
                 return UdpResult.GenerateFail("Udp client is closed or disposed");
             }
 
