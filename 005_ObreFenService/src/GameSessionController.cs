@@ -33,6 +33,7 @@ namespace ObreFen.Service
 				CurrentGameSession = new GameSessionStatisticData { SessionStartTime = result.EventHub.StartTime };
 				CurrentGameSession.Insert();
 				GamesCount = 0;
+				PlayersCount = 0;
 				_sessionDbPlayers = new List<int>();
 				_sessionOtherPlayers = new List<string>();
 			}
