@@ -93,8 +93,9 @@ namespace ObreFen.Service
 
 				return gameStatistic;
 			}
-			catch
+			catch (Exception ex)
 			{
+				LogManager.ServerLog.Exception(ex);
 				DbManager.Instance.Database.Rollback();
 				return null;
 			}
