@@ -103,6 +103,7 @@ namespace ObreFen.Telemetry.Core
 
             IpAddress = ipAddress;
             GeoLocation = GeoLocationModel.GetGeoLocation(ipAddress);
+            IsValid = GeoLocation == null || GeoLocation.IsValid;
         }
 
         public Boolean ValidateIPv4(String ipString)
