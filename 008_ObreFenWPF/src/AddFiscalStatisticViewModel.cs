@@ -100,7 +100,7 @@ namespace ObreFen.WPF
 			get => _cost.ToString();
 			set
 			{
-				var cost = Decimal.Parse(value, CultureInfo.InvariantCulture);
+				var cost = Decimal.Parse(value, CultureInfo.CurrentCulture);
 				this.SetField(ref _cost, cost, nameof(CostText));
 			}
 		}
