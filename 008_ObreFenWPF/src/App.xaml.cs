@@ -115,12 +115,13 @@ namespace ObreFen.WPF
 
                 result = alphaService.InitDbAndApplyMigrations(log);
 
-                // A failed migration shows its message on the splash and closes it without
-                // creating the main window.
+                // A failed migration shows its message on the splash and in a message box, then
+                // closes the splash without creating the main window.
                 if (!result.Ok)
                 {
                     splashScreen.ProgressMessage = result.Message;
                     Dispatcher.Invoke(() => {
+                        MessageBox.Show(splashScreen, result.Message);
                         splashScreen.Close();
                     });
 
