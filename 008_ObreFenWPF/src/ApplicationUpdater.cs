@@ -50,18 +50,23 @@ namespace ObreFen.WPF
 
                 string releaseType = SettingsModel.Instance.UpdateToReleaseType ?? ReleaseType.Main.ToString();
 
-                HttpClient httpClient = new HttpClient();
-
+                string result;
+                using (HttpClient httpClient = new HttpClient())
+                {
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 string requestUri = $"{GetUpdateUrl()}update/check?token={UpdateRequestAccessKey}&version={currentVersion}&releaseType={releaseType}";
-                HttpResponseMessage response = await httpClient.GetAsync(requestUri);
-                string result = await response.Content.ReadAsStringAsync();
+                using (HttpResponseMessage response = await httpClient.GetAsync(requestUri))
+                    result = await response.Content.ReadAsStringAsync();
+                }
                 CurrentUpdate = JsonConvert.DeserializeObject<ReleaseResponse>(result);
                 if (IsUpdateAvailable == false)
                     return;
 
                 if (currentVersion >= CurrentUpdate.Version)
+                {
+                    CurrentUpdate = null;
                     return;
+                }
 
                 UpdateReceived?.Invoke(CurrentUpdate);
             }
@@ -108,7 +113,7 @@ namespace ObreFen.WPF
             if (File.Exists(filePath))
                 File.Delete(filePath);
 
-            var releaseType = SettingsModel.Instance.UpdateToReleaseType;
+            var releaseType = SettingsModel.Instance.UpdateToReleaseType ?? ReleaseType.Main.ToString();
 
             var updateUrl = GetUpdateUrl();
 
