@@ -92,7 +92,7 @@ namespace ObreFen.WPF
                 return false;
             }
 
-            if (string.IsNullOrEmpty(password))
+            if (password.Length < 6)
             {
                 message = LocalizationHelper.GetMessageByKey("UserShortPassword");
                 return false;
