@@ -37,6 +37,7 @@ namespace ObreFen.WPF.Behaviours
                 _leftArrow.Click += LeftArrow_Click;
                 _rightArrow.Click += RightArrow_Click;
                 _content.MouseDown += Content_MouseDown;
+                AssociatedObject.DataContextChanged += AssociatedObject_DataContextChanged;
             }
         }
 
@@ -82,6 +83,7 @@ namespace ObreFen.WPF.Behaviours
             _leftArrow.Click -= LeftArrow_Click;
             _rightArrow.Click -= RightArrow_Click;
             _content.MouseDown -= Content_MouseDown;
+            AssociatedObject.DataContextChanged -= AssociatedObject_DataContextChanged;
         }
 
         private void IncreaseSelectedIndex()
