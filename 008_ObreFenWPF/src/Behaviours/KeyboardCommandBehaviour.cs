@@ -48,6 +48,7 @@ namespace ObreFen.WPF.Behaviours
         {
             base.OnDetaching();
             AssociatedObject.KeyDown -= AssociatedObject_KeyDown;
+            AssociatedObject.MouseDown -= AssociatedObject_MouseDown;
         }
     }
 }
