@@ -48,7 +48,7 @@ namespace ObreFen.WPF.Behaviours
                     // in, so only items inside its own bounds are counted.
                     VisibleItemsCount = GetVisibleItemsFromListbox(linqListBox, linqListBox).Count;
             }
-            this._stepsToCenter = (int)Math.Floor((this.VisibleItemsCount - 1).Value / new decimal(2));
+            this._stepsToCenter = Math.Max(0, (int)Math.Floor((this.VisibleItemsCount - 1).Value / new decimal(2)));
         }
 
         private void AssociatedObject_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -155,7 +155,7 @@ namespace ObreFen.WPF.Behaviours
 
         private static bool IsUserVisible(FrameworkElement element, FrameworkElement container)
         {
-            if (!element.IsVisible)
+            if (element == null || !element.IsVisible)
             {
                 return false;
             }
