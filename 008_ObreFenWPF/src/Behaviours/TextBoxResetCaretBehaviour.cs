@@ -19,6 +19,13 @@ namespace ObreFen.WPF.Behaviours
             AssociatedObject.LostFocus += OnAssociatedObjectLostFocus;
         }
 
+        protected override void OnDetaching()
+        {
+            AssociatedObject.LostFocus -= OnAssociatedObjectLostFocus;
+
+            base.OnDetaching();
+        }
+
         private void OnAssociatedObjectLostFocus(object sender, RoutedEventArgs e)
         {
             AssociatedObject.SelectionStart = 0;
