@@ -5,6 +5,7 @@
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace ObreFen.WPF.Common
 {
@@ -12,7 +13,7 @@ namespace ObreFen.WPF.Common
     {
         private static PlayerIdProvider _instance;
 
-        public static PlayerIdProvider Instance => _instance ?? (_instance = new PlayerIdProvider());
+        public static PlayerIdProvider Instance => LazyInitializer.EnsureInitialized(ref _instance);
 
         private readonly object _lockObj = new object();
 
