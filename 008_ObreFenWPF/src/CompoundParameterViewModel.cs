@@ -27,7 +27,7 @@ namespace ObreFen.WPF
         private void FillInnerParameters(ICompoundParameterMapping mappingRule)
         {
             var innerParameters = new List<ICompoundParameterPartViewModel>();
-            ulong value = Value;
+            ulong value = _initialized ? _value : Value;
             foreach (ICompoundParameterMappingRule rule in mappingRule.Rules)
             {
                 var mask = rule.Length.GetMask(rule.Offset);
@@ -48,7 +48,7 @@ namespace ObreFen.WPF
             private set => SetField(ref _innerParameters, value);
         }
 
-        public override byte[] ConvertValueToBytes(ulong value) => _source.ConvertValueToBytes((T)(object)value);
+        public override byte[] ConvertValueToBytes(ulong value) => _source.ConvertValueToBytes((T)Convert.ChangeType(value, typeof(T)));
 
         public override byte[] ConvertValueToBytes(object value)
         {
@@ -67,7 +67,7 @@ namespace ObreFen.WPF
             }
             var sourceT = (newSource as IParameterContract<T>);
             T value = sourceT.Value;
-            Value = (ulong)(object)value;
+            Value = Convert.ToUInt64(value);
             FillInnerParameters(_mappingRule);
             return true;
         }
@@ -113,7 +113,7 @@ namespace ObreFen.WPF
 
         private ulong CombineInnerValues()
         {
-            ulong result = GetValueFromSource();
+            ulong result = _initialized ? _value : GetValueFromSource();
             foreach (ICompoundParameterPartViewModel part in InnerParameters)
             {
                 var clearMask = ~part.Mask;
