@@ -62,7 +62,13 @@ namespace ObreFen.WPF.Converters
                 return TimeSpan.Zero;
             }
 
-            return new System.TimeSpan(0, int.Parse(strValues[0]), int.Parse(strValues[1]));
+            if (!int.TryParse(strValues[0], out int minutes) ||
+                !int.TryParse(strValues[1], out int seconds))
+            {
+                return TimeSpan.Zero;
+            }
+
+            return new System.TimeSpan(0, minutes, seconds);
         }
 
         /// <summary>
