@@ -25,7 +25,7 @@ namespace ObreFen.WPF.Converters
             }
 
             SolidColorBrush defaultBrush = Brushes.White;
-            if (parameter != null)
+            if (parameter != null && parameter.ToString() != "Color")
             {
                 defaultBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(parameter.ToString()));
             }
@@ -50,6 +50,12 @@ namespace ObreFen.WPF.Converters
                     break;
                 case TeamMask.Green:
                     brush = _green;
+                    break;
+                case TeamMask.Magenta:
+                    brush = _magenta;
+                    break;
+                case TeamMask.Cyan:
+                    brush = _cyan;
                     break;
             }
 
