@@ -213,7 +213,7 @@ namespace ObreFen.WPF
             }
             protected set
             {
-                this.SetField(ref _shotsCount, value, "Accuracy");
+                this.SetField(ref _shotsCount, value, "ShotsCount", "Accuracy", "ShotsCountDisplay");
             }
         }
 
@@ -455,7 +455,7 @@ namespace ObreFen.WPF
                         CurrentLivesCount -= 1;
                         if (CurrentState != null)
                         {
-                            IsPlayerAlive = !CurrentState.InfiniteLives && !NoLivesLeft;
+                            IsPlayerAlive = !NoLivesLeft;
                             if (!IsPlayerAlive)
                             {
                                 _deviceModel.Log($"Player dead from Death: cur lives {CurrentLivesCount} {CurrentState}");
@@ -504,6 +504,11 @@ namespace ObreFen.WPF
                         StatisticStatus = DeviceStatisticReadingStatus.InProgress;
                         if (update.CurrentState != null)
                         {
+                            if (CurrentState == null)
+                            {
+                                CurrentLivesCount = update.CurrentState.MaxLivesCount;
+                            }
+
                             CurrentState = update.CurrentState;
                         }
                         TeamColor = update.PlayerTeamColor;
