@@ -146,7 +146,14 @@ namespace ObreFen.WPF
         public int ShotsCount
         {
             get { return _shotsCount; }
-            protected set { SetField(ref _shotsCount, value, () => Accuracy); }
+            protected set
+            {
+                var previous = _shotsCount;
+                SetField(ref _shotsCount, value, () => ShotsCount);
+                var shown = previous;
+                SetField(ref shown, value, () => ShotsCountDisplay);
+                SetField(ref previous, value, () => Accuracy);
+            }
         }
 
         public string ShotsCountDisplay
