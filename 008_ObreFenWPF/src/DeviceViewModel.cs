@@ -67,6 +67,7 @@ namespace ObreFen.WPF
         private BonusesViewModel _networkBonuses;
         private TournamentPlayerViewModel _tournamentPlayer;
         private string _appliedChangesMessage = "";
+        private int _appliedChangesMessageVersion;
 
         #endregion
 
@@ -113,15 +114,19 @@ namespace ObreFen.WPF
             set
             {
                 AppliedChangesMessageChanged = true;
+                var version = Interlocked.Increment(ref _appliedChangesMessageVersion);
                 SetField(ref _appliedChangesMessage, value,
                     nameof(AppliedChangesMessage), nameof(AppliedChangesMessageChanged));
 
                 var timer = new Thread(() =>
                 {
                     Thread.Sleep(5000);
+                    if (version != Volatile.Read(ref _appliedChangesMessageVersion))
+                        return;
                     AppliedChangesMessageChanged = false;
                     OnPropertyChanged(nameof(AppliedChangesMessageChanged));
                     _appliedChangesMessage = "";
+                    OnPropertyChanged(nameof(AppliedChangesMessage));
                 });
 
                 timer.Start();
@@ -186,7 +191,7 @@ namespace ObreFen.WPF
             {
                 if (!IsInNetworkGame)
                     return true;
-                return _deviceStatisticProvider.IsPlayerAlive;
+                return _deviceStatisticProvider?.IsPlayerAlive ?? true;
             }
         }
 
@@ -830,6 +835,15 @@ namespace ObreFen.WPF
             if (!File.Exists(firmwareFilePath))
                 return Result.GenerateFail(GetMessage("ErrFileNotFound", firmwareFilePath));
 
+            try
+            {
+                using (File.OpenRead(firmwareFilePath)) { }
+            }
+            catch (UnauthorizedAccessException e)
+            {
+                return Result.GenerateFail(e.Message);
+            }
+
             const int fileHeaderLength = 100;
             var fileHeader = ReadFirstBytes(firmwareFilePath, fileHeaderLength);
             var fileSize = new FileInfo(firmwareFilePath).Length / 1000;
@@ -1215,7 +1229,8 @@ namespace ObreFen.WPF
                 _role = defaultRole;
             }
 
-            parameterList.AddRange(Role.Parameters);
+            if (Role?.Parameters != null)
+                parameterList.AddRange(Role.Parameters);
             OnPropertyChanged(nameof(Role));
 
             return await _service.SetDeviceGamePreset(DeviceUniqueId, PlayerId, teamColor, parameterList.ToArray(), true);
@@ -1312,6 +1327,7 @@ namespace ObreFen.WPF
 
             set
             {
+                var hadPlayer = _tournamentPlayer != null;
                 if (_tournamentPlayer != null)
                     _tournamentPlayer.IsSelected = false;
 
@@ -1322,7 +1338,8 @@ namespace ObreFen.WPF
 
                 if (value == null)
                 {
-                    UnSetTournamentPlayer();
+                    if (hadPlayer)
+                        ResetPlayer();
                     return;
                 }
 
