@@ -253,7 +253,16 @@ namespace ObreFen.WPF
 				group.First().Value.RemoveAll(g => g == control);
 				if (!_dragSources[(string)args.NewValue].Any(p => p == control))
 				{
-					_dragSources[NewGroupName].Add(new DragDropContainer(control));
+					_dragSources[NewGroupName].Add(new DragDropContainer(control, GetItemGroups(control), GetIdentityCode(control)));
+				}
+			}
+			var targetGroup = _dropTargets.Where(p => p.Value.Any(k => k == control));
+			if (targetGroup.Count() > 0)
+			{
+				targetGroup.First().Value.RemoveAll(g => g == control);
+				if (!_dropTargets[NewGroupName].Any(p => p == control))
+				{
+					_dropTargets[NewGroupName].Add(new DragDropContainer(control, GetItemGroups(control), GetIdentityCode(control)));
 				}
 			}
 		}
@@ -517,7 +526,7 @@ namespace ObreFen.WPF
 				// We only would have -> ItemsControl1.(DragDropContainer)[Adorner] -> ItemsControl2.?
 				// Filter down destinations in advance (Validity and IdentityCode). This avoids CopyItem(Task) getting started etc.
 				var validDestinations = _dropTargets.SelectMany(t => t.Value)
-					.Where(i => i.Groups?.Any(g => g == groups[0]) == true && (i.IdentityCode == null || i.IdentityCode != sourceIdentityCode));
+					.Where(i => groups.Count > 0 && i.Groups?.Any(g => g == groups[0]) == true && (i.IdentityCode == null || i.IdentityCode != sourceIdentityCode));
 				var sourcesToDisable = _dropTargets.SelectMany(t => t.Value).Except(validDestinations);
 				var gmts = validDestinations.Select(t => (UIElement)t.ItemsControl).ToList();
 
