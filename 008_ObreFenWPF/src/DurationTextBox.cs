@@ -35,7 +35,7 @@ namespace ObreFen.WPF
                 "MaxValue", 
                 typeof(TimeSpan), 
                 typeof(DurationTextBox), 
-                new PropertyMetadata(default(TimeSpan)));
+                new PropertyMetadata(default(TimeSpan), (d, e) => d.CoerceValue(ValueProperty)));
 
         public static TimeSpan GetMaxValue(DependencyObject element) => 
             (TimeSpan)element.GetValue(MaxValueProperty);
@@ -138,9 +138,18 @@ namespace ObreFen.WPF
             return longStr;
         }
 
+        private bool handlersAdded;
+
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
+
+            if (handlersAdded)
+            {
+                return;
+            }
+
+            handlersAdded = true;
 
             var splitter = ':';
             var placeholder = '_';
