@@ -269,6 +269,7 @@ namespace ObreFen.WPF
             forceEndSound = false;
             if (_endGameSounds.Count == 0 || _disabled)
             {
+                StopRecurrentEventsTimer();
                 return;
             }
 
