@@ -286,12 +286,24 @@ namespace ObreFen.WPF
 
 			if (File.Exists(fileName))
 			{
-				if (File.Exists(FilePath))
+				var tempPath = FilePath + ".tmp";
+				try
 				{
-					File.Delete(FilePath);
+					File.Copy(fileName, tempPath, true);
+					if (File.Exists(FilePath))
+					{
+						File.Replace(tempPath, FilePath, null);
+					}
+					else
+					{
+						File.Move(tempPath, FilePath);
+					}
+				}
+				catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+				{
+					return;
 				}
 
-				File.Copy(fileName, FilePath);
 				Thread.Sleep(1000);
 				IsValid = File.Exists(FilePath);
 				RefreshDuration();
