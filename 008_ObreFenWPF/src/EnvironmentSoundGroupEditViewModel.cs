@@ -55,6 +55,7 @@ namespace ObreFen.WPF
 			this.Details = description ?? string.Empty;
 			this._playback = playback;
 			this.FillSounds();
+			this.Duration = this.Sounds.FirstOrDefault()?.Duration ?? TimeSpan.Zero;
 
 			this.HasChanges = false;
 		}
