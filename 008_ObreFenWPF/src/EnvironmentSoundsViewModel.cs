@@ -120,6 +120,8 @@ namespace ObreFen.WPF
 		{
 			ModalController.Instance.ShowLoadingIndicator();
 
+			try
+			{
 			var setting = await this._service.GetGeneralSoundSettings();
 			this.BackgroundSoundLevel = setting.VolumeBackOnEvent;
 			this.GeneralSoundLevel = setting.VolumeGeneral;
@@ -174,8 +176,11 @@ namespace ObreFen.WPF
 			}
 
 			this.OnPropertyChanged("GeneralSounds");
-
-			ModalController.Instance.HideLoadingIndicator();
+			}
+			finally
+			{
+				ModalController.Instance.HideLoadingIndicator();
+			}
 		}
 
 		private async Task SaveSettings()
