@@ -34,7 +34,8 @@ namespace ObreFen.WPF
                 return;
             }
 
-            Task.Factory.StartNew(() => RenderToFile(sheets, dispatcher, progressNotifyModel, openAfterGenerated: true));
+            Task.Factory.StartNew(() => RenderToFile(sheets, dispatcher, progressNotifyModel, openAfterGenerated: true))
+                .ContinueWith(t => ShowExportError(t, dispatcher), TaskContinuationOptions.OnlyOnFaulted);
         }
 
 
@@ -161,7 +162,8 @@ namespace ObreFen.WPF
             Dispatcher dispatcher, IProgressNotifyModel progressNotifyModel = null)
         {
             var pdfSheets = GetSheets(gameStatisticDataContracts, playersStats, gameStatsResultsViewModel);
-            var task = Task.Factory.StartNew(() => RenderToFile(pdfSheets, dispatcher, progressNotifyModel));
+            var task = Task.Factory.StartNew(() => RenderToFile(pdfSheets, dispatcher, progressNotifyModel))
+                .ContinueWith(t => ShowExportError(t, dispatcher), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public static void Export(IEnumerable<IGameStatisticDataContract> gameStatisticDataContracts,
@@ -170,7 +172,8 @@ namespace ObreFen.WPF
             Dispatcher dispatcher, IProgressNotifyModel progressNotifyModel = null)
         {
             var pdfSheets = GetSheets(gameStatisticDataContracts, playersStats, sessionStatsResultsViewModel);
-            var task = Task.Factory.StartNew(() => RenderToFile(pdfSheets, dispatcher, progressNotifyModel));
+            var task = Task.Factory.StartNew(() => RenderToFile(pdfSheets, dispatcher, progressNotifyModel))
+                .ContinueWith(t => ShowExportError(t, dispatcher), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public static PdfSheets GetFirstSheets(IEnumerable<IGameStatisticDataContract> gameStatisticDataContracts,
@@ -305,7 +308,9 @@ namespace ObreFen.WPF
         {
             var desktopPath = PathManager.GetDesktopDirectory();
             var filePath = String.IsNullOrEmpty(directory)
-                ? GetFilePath(desktopPath, sheets.FileName)
+                ? (dispatcher != null
+                    ? dispatcher.Invoke(() => GetFilePath(desktopPath, sheets.FileName))
+                    : GetFilePath(desktopPath, sheets.FileName))
                 : Path.Combine(directory, sheets.FileName);
 
             if (filePath != null)
@@ -500,6 +505,19 @@ namespace ObreFen.WPF
             var devicesStats = gameSessionResultsViewModel.SessionStatsModel.DeviceSummaryStatistics;
             Export(sessionStatsModel.GameStatistics, devicesStats,
                 gameSessionResultsViewModel, dispatcher, progressNotifyModel);
+        }
+
+        private static void ShowExportError(Task task, Dispatcher dispatcher)
+        {
+            var message = task.Exception?.GetBaseException().Message;
+            if (dispatcher != null)
+            {
+                dispatcher.Invoke(() => MessageBox.Show(message));
+            }
+            else
+            {
+                MessageBox.Show(message);
+            }
         }
 
         private static void NotifyProgress(IProgressNotifyModel progressNotifier, int value)
