@@ -47,15 +47,18 @@ namespace ObreFen.WPF
                                                }
                                            };
 
-            SelectionChanged += (s, e) =>
-                                {
-                                    UpdateNavigationArrowsVisibility();
-                                    ScrollIntoView(SelectedItem);
-                                };
+            SelectionChanged -= OnSelectionChangedUpdateNavigation;
+            SelectionChanged += OnSelectionChangedUpdateNavigation;
 
             ScrollIntoView(SelectedItem);
 
             UpdateNavigationArrowsVisibility();
+        }
+
+        private void OnSelectionChangedUpdateNavigation(object s, SelectionChangedEventArgs e)
+        {
+            UpdateNavigationArrowsVisibility();
+            ScrollIntoView(SelectedItem);
         }
 
         private void UpdateNavigationArrowsVisibility()
