@@ -166,10 +166,10 @@ namespace ObreFen.WPF
         {
             get
             {
-                // Zero with no state or a dead player; otherwise the state's StartHP value.
+                // Zero with no state or a dead player; otherwise the state's CurrentHP value.
                 if (CurrentState == null) return 0;
                 if (IsPlayerAlive == false) return 0;
-                return CurrentState.StartHP;
+                return CurrentState.CurrentHP;
             }
         }
 
@@ -252,6 +252,7 @@ namespace ObreFen.WPF
                     case GameEventType.Death:
                         // With no state yet the player is kept alive; otherwise the player stays
                         // alive only when lives remain and lives are not infinite.
+                        if (CurrentState != null) CurrentLivesCount--;
                         IsPlayerAlive = CurrentState == null || (NoLivesLeft == false && CurrentState.InfiniteLives == false);
                         break;
                     case GameEventType.DeviceCapturing:
@@ -268,11 +269,11 @@ namespace ObreFen.WPF
                             NeutralTimer.Start(update.EventTime);
                         }
 
-                        if (_deviceModel.DeviceType.IsOfLogicalType(DeviceType.NuclearCase))
+                        if (_deviceModel.DeviceType.IsOfLogicalType(DeviceType.NuclearCase) && _timerParameters.TryGetValue(ParameterIdentification.BombTimer, out int bombTime))
                         {
                             // One second is added to the bomb time, so a BombTimer of 60 shows a
                             // 61-second countdown.
-                            NeutralTimer.SetCountBackTime(_timerParameters[ParameterIdentification.BombTimer] + 1);
+                            NeutralTimer.SetCountBackTime(bombTime + 1);
                             NeutralTimer.Start(update.EventTime);
                         }
                         break;
@@ -283,18 +284,17 @@ namespace ObreFen.WPF
                         // Stops the previous holder's timer so its hold time is kept, and stops
                         // the neutral countdown so a new one can start below.
                         if (_currentTimer != null) _currentTimer.Stop(update.EventTime);
-                        if (NeutralTimer.IsStarted) NeutralTimer.Stop(update.EventTime);
+                        if (NeutralTimer != null && NeutralTimer.IsStarted) NeutralTimer.Stop(update.EventTime);
                         if (DeviceType.IsOfLogicalType(DeviceType.BattleBase))
                         {
                             IsPlayerAlive = false;
                             NeutralTimer.SetCountBackTime(_timerParameters[ParameterIdentification.AutorevivalDuration] + AUTOREVIVAL_DELAY_SEC);
                             NeutralTimer.Start(update.EventTime);
                         }
-                        // The opponent color must be a key built by InitTimers, since the indexer
-                        // throws on a missing key; its timer then accumulates hold time from the
-                        // event time.
-                        _currentTimer = _fieldDeviceTimersByTeam[update.OpponentTeamColor];
-                        _currentTimer.Start(update.EventTime);
+                        // When InitTimers built a timer for the opponent color, that timer then
+                        // accumulates hold time from the event time.
+                        _currentTimer = _fieldDeviceTimersByTeam != null && _fieldDeviceTimersByTeam.TryGetValue(update.OpponentTeamColor, out var teamTimer) ? teamTimer : null;
+                        _currentTimer?.Start(update.EventTime);
                         if (_deviceModel.DeviceType.IsOfLogicalType(DeviceType.DigitalFlag)) ResetFieldStateTimer();
                         break;
                     case GameEventType.Reviving:
