@@ -252,10 +252,10 @@ namespace ObreFen.WPF
             var finishGameFlags = _finishConditionController.GetFinishGameDeviceEventFlag(_fieldDevice.DeviceUniqueId, deviceType);
 
             FinishGameOnDeviceByEvent = finishGameFlags.FinishOnDevice;
-            FinishGameOnDeviceByEventEnabled = !finishGameFlags.FinishOnDeviceReadOnly;
             FinishGameByDeviceEvent = finishGameFlags.ExclusiveFinish;
-            FinishGameByDeviceEventEnabled = !finishGameFlags.ExclusiveFinishReadonly;
             WaitForSimilarDevicesToFinishGame = finishGameFlags.WaitAll;
+            FinishGameOnDeviceByEventEnabled = !finishGameFlags.FinishOnDeviceReadOnly;
+            FinishGameByDeviceEventEnabled = !finishGameFlags.ExclusiveFinishReadonly;
             WaitForSimilarDevicesToFinishGameEnabled = !finishGameFlags.WaitAllReadonly;
         }
 
@@ -273,7 +273,7 @@ namespace ObreFen.WPF
                 if (param != null)
                 {
                     IParameterViewModelBase parameterViewModel = _fieldDevice.Master.GetParameterViewModel(param);
-                    _ownedTimeParameters.Add(parametesGroup.DeviceType, parameterViewModel);
+                    _ownedTimeParameters[parametesGroup.DeviceType] = parameterViewModel;
                 }
             }
         }
@@ -293,6 +293,7 @@ namespace ObreFen.WPF
             if (slotModel.DisplayParametersFilled == false)
             {
                 _fieldDevice.FillParametersForSlot(slotModel);
+                FillOwnedTimeParameters();
             }
 
             if (deviceType.IsOfLogicalType(DeviceType.DF_DigitalFlag))
