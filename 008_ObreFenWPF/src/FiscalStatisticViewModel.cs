@@ -231,7 +231,7 @@ namespace ObreFen.WPF
             _minAvailableStatisticDate = minAvailableDate;
             _maxAvailableStatisticDate = maxAvailableDate;
 
-            _selectedYear = Years.First(x => x.Year == DateTime.Now.Year);
+            _selectedYear = Years.Where(x => x.Year == DateTime.Now.Year).DefaultIfEmpty(Years.Last()).First();
             _selectedMonth = Months.First(x => x.Month == DateTime.Now.Month);
 
             OnPropertyChanged(nameof(MaxAvailableDays));
