@@ -215,6 +215,9 @@ namespace ObreFen.WPF {
 
                 if (update.EventType == GameEventType.Frag) {
                     result = CheckFinishGameByFrags(currentStatsSummary);
+                    if (result.FinishGame) {
+                        return result;
+                    }
                 }
 
                 if (FinishCondition.HasFlag(GameFinishConditionType.CounterStrike)) {
@@ -318,6 +321,9 @@ namespace ObreFen.WPF {
 
         private FinishGameResult CheckFinishGameByCounterStrikeConditions(CurrentStateSummaryForFinishGame currentStats) {
             bool teamWin = false;
+            if (this._bombState == null) {
+                return FinishGameResult.NotFinished();
+            }
             if (currentStats.UpdatedDeviceType.IsOfPhysicalType(DeviceType.NuclearCase)) {
                 this._bombState.DeviceState = currentStats.CurrentFieldState;
             }
@@ -402,7 +408,8 @@ namespace ObreFen.WPF {
             }
             if (stats.DeviceType.IsOfPhysicalType(DeviceType.Complex)) {
                 var player = stats as DeviceGameStatisticViewModel;
-                if (player.PlayerRole.Code == PlayerRoleType.Target.ToString()) {
+                if (player.PlayerRole.Code == PlayerRoleType.Target.ToString() &&
+                    this._targetCountByTeam.ContainsKey(player.TeamColor)) {
                     this._targetCountByTeam[player.TeamColor]++;
                 }
             } else {
