@@ -313,7 +313,7 @@ namespace ObreFen.WPF
 
                 if (result.Ok)
                 {
-                    await LoadStats();
+                    await Application.Current.Dispatcher.InvokeAsync<Task>(LoadStats).Task.Unwrap();
                 }
                 else
                 {
