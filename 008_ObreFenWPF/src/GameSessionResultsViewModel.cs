@@ -136,7 +136,7 @@ namespace ObreFen.WPF
             ISocialProgressNotifier progressNotifier = mvm;
 
             string tempLocation = Path.GetTempPath();
-            string tempDirectory = Path.Combine(tempLocation, "renvilix_temp");
+            string tempDirectory = Path.Combine(tempLocation, "renvilix_temp_" + Guid.NewGuid().ToString("N"));
             if (!Directory.Exists(tempDirectory))
             {
                 Directory.CreateDirectory(tempDirectory);
@@ -178,6 +178,10 @@ namespace ObreFen.WPF
                         mvm.ShowOkMessage(pubishToVKontakteTitle, errorMessage);
                     }
                 }
+                catch (Exception ex)
+                {
+                    mvm.ShowOkMessage(LocalizationHelper.ErrorTitle, ex.Message);
+                }
                 finally
                 {
                     Directory.Delete(tempDirectory, true);
@@ -198,7 +202,7 @@ namespace ObreFen.WPF
             ISocialProgressNotifier progressNotifier = mvm;
 
             string tempLocation = Path.GetTempPath();
-            string tempDirectory = Path.Combine(tempLocation, "renvilix_temp");
+            string tempDirectory = Path.Combine(tempLocation, "renvilix_temp_" + Guid.NewGuid().ToString("N"));
             if (!Directory.Exists(tempDirectory))
             {
                 Directory.CreateDirectory(tempDirectory);
@@ -252,6 +256,10 @@ namespace ObreFen.WPF
                         mvm.ShowOkMessage(pubishToVKontakteTitle, errorMessage);
                     }
                 }
+                catch (Exception ex)
+                {
+                    mvm.ShowOkMessage(LocalizationHelper.ErrorTitle, ex.Message);
+                }
                 finally
                 {
                     Directory.Delete(tempDirectory, true);
@@ -272,7 +280,7 @@ namespace ObreFen.WPF
             ISocialProgressNotifier progressNotifier = mvm;
 
             string tempLocation = Path.GetTempPath();
-            string tempDirectory = Path.Combine(tempLocation, "renvilix_temp");
+            string tempDirectory = Path.Combine(tempLocation, "renvilix_temp_" + Guid.NewGuid().ToString("N"));
 
             Dispatcher resultDispatcher = Dispatcher.CurrentDispatcher;
             WpfObservableRangeCollection<DeviceSummaryStatisticViewModel> deviceStats = SessionStatsModel.DeviceSummaryStatistics;
@@ -320,6 +328,10 @@ namespace ObreFen.WPF
                     string htmlTemplate = File.ReadAllText(templateFile);
                     string subject = string.Format(LocalizationHelper.GetTitleByKey("StatsGameResultsEmailSubjectSession"), DateTime.Now.ToString("d"));
                     Email.SendMail(emails, subject, htmlTemplate, "", new[] { file });
+                }
+                catch (Exception ex)
+                {
+                    mvm.ShowOkMessage(LocalizationHelper.ErrorTitle, ex.Message);
                 }
                 finally
                 {

@@ -180,7 +180,7 @@ namespace ObreFen.WPF
 
             ISocialProgressNotifier progressNotifier  =mvm;
             var systemTempPath = System.IO.Path.GetTempPath();
-            var tempDirectory = System.IO.Path.Combine(systemTempPath, "renvilix_temp");
+            var tempDirectory = System.IO.Path.Combine(systemTempPath, "renvilix_temp_" + Guid.NewGuid().ToString("N"));
             if (!System.IO.Directory.Exists(tempDirectory))
             {
                 System.IO.Directory.CreateDirectory(tempDirectory);
@@ -219,6 +219,10 @@ namespace ObreFen.WPF
                     }
                    
                 }
+                catch (Exception ex)
+                {
+                    mvm.ShowOkMessage(LocalizationHelper.ErrorTitle, ex.Message);
+                }
                 finally
                 {
                     System.IO.Directory.Delete(tempDirectory, true);
@@ -238,7 +242,7 @@ namespace ObreFen.WPF
 
             ISocialProgressNotifier progressNotifier = mvm;
             var systemTempPath = System.IO.Path.GetTempPath();
-            var tempDirectory = System.IO.Path.Combine(systemTempPath, "renvilix_temp");
+            var tempDirectory = System.IO.Path.Combine(systemTempPath, "renvilix_temp_" + Guid.NewGuid().ToString("N"));
             if (!System.IO.Directory.Exists(tempDirectory))
             {
                 System.IO.Directory.CreateDirectory(tempDirectory);
@@ -289,6 +293,10 @@ namespace ObreFen.WPF
                     {
                         mvm.ShowOkMessage(pubishToVKontakteTitle, errorMessage);
                     }
+                }
+                catch (Exception ex)
+                {
+                    mvm.ShowOkMessage(LocalizationHelper.ErrorTitle, ex.Message);
                 }
                 finally
                 {
@@ -358,7 +366,7 @@ namespace ObreFen.WPF
 
             ISocialProgressNotifier progressNotifier = mvm;
             var systemTempPath = System.IO.Path.GetTempPath();
-            var tempDirectory = System.IO.Path.Combine(systemTempPath, "renvilix_temp");
+            var tempDirectory = System.IO.Path.Combine(systemTempPath, "renvilix_temp_" + Guid.NewGuid().ToString("N"));
             
             Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
             List<IPlayerDataContract> players = this.GameStatsModel.TeamsStatisticList
@@ -406,6 +414,10 @@ namespace ObreFen.WPF
                     string body = File.ReadAllText(bodyFile);
                     string subject = string.Format(LocalizationHelper.GetTitleByKey("StatsGameResultsEmailSubjectGame"), DateTime.Now.ToString("d"));
                     Email.SendMail(emailsStr, subject, body, "", new[] { filePath });
+                }
+                catch (Exception ex)
+                {
+                    mvm.ShowOkMessage(LocalizationHelper.ErrorTitle, ex.Message);
                 }
                 finally
                 {
