@@ -32,6 +32,7 @@ namespace ObreFen.Service
 		public TeamValue LeaderTeamColor => _gameStatistic.LeaderTeamColor;
 		public int TeamsCount => _gameStatistic.TeamsCount;
 		public int PlayersCount => _gameStatistic.PlayersCount;
+		public DateTime? LastGameServerExportTime => _gameStatistic.LastGameServerExportTime;
 		public IGameSessionStatisticDataContract GameSession { get; }
 	}
 }

@@ -27,6 +27,7 @@ namespace ObreFen.WPF
             TeamsCount = gameStatistic.TeamsCount;
             TeamsColors = gameStatistic.TeamsColors;
             LeaderTeamColor = gameStatistic.LeaderTeamColor;
+            LastGameServerExportTime = gameStatistic.LastGameServerExportTime;
 
             GameSession = gameSessionStatisticViewModel;
             GameSessionViewModel = gameSessionStatisticViewModel;
@@ -75,7 +76,7 @@ namespace ObreFen.WPF
                     return "-";
                 }
 
-                var durationTruncate = GameFinishTime.Value - GameStartTime;
+                var durationTruncate = GameDuration;
 
                 return durationTruncate.Add(TimeSpan.FromMilliseconds(durationTruncate.Milliseconds * -1)).ToString();
             }

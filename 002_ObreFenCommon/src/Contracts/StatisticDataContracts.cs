@@ -17,6 +17,7 @@ namespace ObreFen.Common
         TeamValue LeaderTeamColor { get; }
         int TeamsCount { get; }
         int PlayersCount { get; }
+        DateTime? LastGameServerExportTime { get; }
         IGameSessionStatisticDataContract GameSession { get; }
     }
 
@@ -42,7 +43,6 @@ namespace ObreFen.Common
         byte BackgroundBrightness { get; }
         DamageGlowColor DamageGlowColor { get; }
         bool RestoreCatridgesOnRespawn { get; }
-        DateTime? LastGameServerExportTime { get; }
         IEnumerable<ITeamStatisticDataContract> TeamsStatistic { get; }
     }
 
