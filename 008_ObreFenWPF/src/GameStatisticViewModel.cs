@@ -207,7 +207,7 @@ namespace ObreFen.WPF
 					return _gameFinishTime;
 				}
 
-				return _gameEventHub.EndTime == null ? default(DateTime?) : _gameEventHub.EndTime.Value;
+				return _gameEventHub?.EndTime == null ? default(DateTime?) : _gameEventHub.EndTime.Value;
 			}
 		}
 
@@ -589,6 +589,7 @@ namespace ObreFen.WPF
 				return;
 
 			teamData.RemoveDevice(device);
+			_devicesNamesByDeviceId.Remove(device.DeviceUniqueId);
 		}
 
 		public DeviceGameStatisticViewModel ReplaceDevice(PhysicalAddress previousDeviceId, DeviceViewModel device)
@@ -808,7 +809,7 @@ namespace ObreFen.WPF
 		{
 			if (IsHistorical)
 			{
-				return _teamsStatisticList.FirstOrDefault(x => x.Color == _historicalGameStatistic.LeaderTeamColor);
+				return TeamsStatisticList.FirstOrDefault(x => x.Color == _historicalGameStatistic.LeaderTeamColor);
 			}
 			if (FinishGameResult != null && FinishGameResult.WinnerTeam != null)
 			{
@@ -884,6 +885,7 @@ namespace ObreFen.WPF
 					players.Where(x => x.Accuracy == maxAccuracy).ForEach(x => x.SubmitAchievement(AchievementType.Falcon));
 
 				var minAccuracy = players.Min(x => x.Accuracy);
+				if (minAccuracy != maxAccuracy || minAccuracy == 0m)
 				{
 					players.Where(x => x.Accuracy == minAccuracy).ForEach(x => x.SubmitAchievement(AchievementType.OffTheTarget));
 				}
