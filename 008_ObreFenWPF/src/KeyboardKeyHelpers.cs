@@ -53,15 +53,18 @@ namespace ObreFen.WPF
             var command = (ICommand) e.NewValue;
             var element = (FrameworkElement) target;
 
-            ((Control)element).KeyDown += (s, args) =>
+            ((Control)element).KeyDown -= OnReturnKeyDown;
+            ((Control)element).KeyDown += OnReturnKeyDown;
+        }
+
+        private static void OnReturnKeyDown(object sender, KeyEventArgs args)
+        {
+            // Runs the command currently attached to the sender, and passes null as
+            // the Execute parameter.
+            if (args.Key == Key.Return)
             {
-                // Runs the command that was captured when the property changed, and passes null as
-                // the Execute parameter.
-                if (args.Key == Key.Return)
-                {
-                    command?.Execute(null);
-                }
-            };
+                GetKeyboardKeyCommand((DependencyObject)sender)?.Execute(null);
+            }
         }
 
         public static void OnKeyDown(object sender, KeyEventArgs args)
