@@ -3,6 +3,7 @@
  * slider reloads the statistics, and double-clicking a selected grid row runs the open-stats
  * command.
  */
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -14,6 +15,8 @@ namespace ObreFen.WPF
     /// </summary>
     public partial class GameHistoryControl : UserControl
     {
+        private Task _loadTask = Task.CompletedTask;
+
         public GameHistoryControl()
         {
             InitializeComponent();
@@ -25,6 +28,13 @@ namespace ObreFen.WPF
             if (vm == null)
                 return;
 
+            _loadTask = LoadAfterAsync(_loadTask, vm);
+            await _loadTask;
+        }
+
+        private static async Task LoadAfterAsync(Task previous, GameHistoryViewModel vm)
+        {
+            try { await previous; } catch { }
             await vm.LoadStats();
         }
 

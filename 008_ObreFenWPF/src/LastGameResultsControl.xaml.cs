@@ -3,6 +3,7 @@
  * range change awaits a stats reload, and a row double-click runs the open-statistics command.
  * Each handler returns quietly when DataContext is another type.
  */
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -11,6 +12,8 @@ namespace ObreFen.WPF
 {
     public partial class LastGameResultsControl : UserControl
     {
+        private Task _loadTask = Task.CompletedTask;
+
         public LastGameResultsControl()
         {
             InitializeComponent();
@@ -20,6 +23,13 @@ namespace ObreFen.WPF
         {
             var viewModel = DataContext as LastGameResultsViewModel;
             if (viewModel == null) return;
+            _loadTask = LoadAfterAsync(_loadTask, viewModel);
+            await _loadTask;
+        }
+
+        private static async Task LoadAfterAsync(Task previous, LastGameResultsViewModel viewModel)
+        {
+            try { await previous; } catch { }
             await viewModel.LoadStats();
         }
 
