@@ -229,7 +229,7 @@ namespace ObreFen.WPF
 
         private void OpenSessionStats(GameSessionStatisticViewModel gameSession)
         {
-            if (this.SelectedGameStatistic == null)
+            if (gameSession == null)
             {
                 _navigationController.ShowLocalizedOkMessage("NotificationTitle", "StatsNotSelected");
                 return;
