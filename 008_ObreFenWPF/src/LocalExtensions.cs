@@ -58,17 +58,18 @@ namespace ObreFen.WPF
                 contentControl.FontSize,
                 contentControl.Foreground);
 
-            if (wrap)
-            {
-                formattedText.MaxTextWidth = totalWidth;
-            }
-
             var totalHeightPadding = contentControl.Padding.Left + contentControl.Padding.Right;
             var totalWidthPadding = contentControl.Padding.Top + contentControl.Padding.Bottom;
+
+            if (wrap)
+            {
+                formattedText.MaxTextWidth = Math.Max(0, totalWidth - totalHeightPadding);
+            }
+
             var isTooLong = wrap
-                                 ? formattedText.MinWidth + totalHeightPadding > formattedText.MaxTextWidth
+                                 ? formattedText.MinWidth + totalHeightPadding > totalWidth
                                  : formattedText.Width + totalHeightPadding > totalWidth;
-            bool isTooTall = wrap && totalHeight > 0 && formattedText.Height > totalHeight;
+            bool isTooTall = wrap && totalHeight > 0 && formattedText.Height + totalWidthPadding > totalHeight;
 
             return isTooTall || isTooLong;
         }
