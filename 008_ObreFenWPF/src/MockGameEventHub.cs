@@ -69,15 +69,16 @@ namespace ObreFen.WPF
 
         private void Start()
         {
+            _isStarted = true;
             Task.Factory.StartNew(() =>
             {
-                // With no players there is nothing to simulate; _isStarted stays false, so a later
+                // With no players there is nothing to simulate; _isStarted is cleared, so a later
                 // Stop returns immediately.
                 if (Parameters.Length == 0)
                 {
+                    _isStarted = false;
                     return;
                 }
-                _isStarted = true;
                 var events = new[]
                 {
                     GameEventType.Frag, 
