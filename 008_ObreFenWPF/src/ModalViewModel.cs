@@ -225,9 +225,10 @@ namespace ObreFen.WPF
 
             if (timeout > TimeSpan.Zero)
             {
+                var resetEvent = _loadingIndicatorResetEvent;
                 Task.Factory.StartNew(() =>
                 {
-                    if (!_loadingIndicatorResetEvent.WaitOne(timeout))
+                    if (!resetEvent.WaitOne(timeout))
                     {
                         HideLoadingIndicator();
                     }
@@ -239,8 +240,9 @@ namespace ObreFen.WPF
 
         public void HideLoadingIndicator(bool hideModalOverlay)
         {
-            _loadingIndicatorResetEvent.Set();
-            _loadingIndicatorResetEvent.Reset();
+            var resetEvent = _loadingIndicatorResetEvent;
+            _loadingIndicatorResetEvent = new ManualResetEvent(false);
+            resetEvent.Set();
 
             LoadingIndicatorAnimationEnabled = false;
             LoadingIndicatorVisibility = Visibility.Hidden;
@@ -296,7 +298,7 @@ namespace ObreFen.WPF
         {
             OkMessageBoxVisibility = Visibility.Hidden;
             ModalVisibility = Visibility.Hidden;
-            BlurEffectRadius = 0;
+            BlurEffectRadius = _isAnyDialogOpened ? DefaultBlurRadius : 0;
         }
 
         private void MessageBoxCopyText()
