@@ -241,7 +241,7 @@ namespace ObreFen.WPF
                 if(result)
                 {
                     var previous = _previous.Last();
-                    _previous.Remove(previous);
+                    _previous.RemoveAt(_previous.Count - 1);
                     Navigate(previous.Type, null, null, true);
                 }
             });            
@@ -328,8 +328,8 @@ namespace ObreFen.WPF
         public void NavigateExit() => Environment.Exit(1);
 
         /// <summary>
-        /// If the requested screen type differs from the open window's kind, the reference is
-        /// dropped so a window of the new kind is created. An open window of the same kind is only
+        /// If the requested screen type differs from the open window's kind, that window is
+        /// closed so a window of the new kind is created. An open window of the same kind is only
         /// brought forward; statistic, state and session info reach the shared stream view model
         /// only when a window is created.
         /// </summary>
@@ -339,7 +339,7 @@ namespace ObreFen.WPF
             var windowType = screenType == DynamicScreenType.BigScreen ? typeof(ScreenStreamWindow) : typeof(TransparentScreenStreamWindow);            
             if(_screenStreamWindow != null && _screenStreamWindow.GetType().Name != windowType.Name)
             {
-                _screenStreamWindow = null;
+                CloseScreenStreamWindow();
             }
             if (_screenStreamWindow != null)
             {
@@ -466,7 +466,8 @@ namespace ObreFen.WPF
                 return true;
             }
 
-            return _previous.Remove(navigation);
+            _previous.RemoveAt(_previous.Count - 1);
+            return true;
         }
 
         /// <summary>
