@@ -92,7 +92,7 @@ namespace ObreFen.WPF
         {
             // Requires at least one digit and nothing else. "123" passes, while "12 3", "1.5" and
             // an empty string all fail.
-            var regex = new Regex("^[0-9]+$"); 
+            var regex = new Regex(@"^[0-9]+\z"); 
             return regex.IsMatch(text);
         }
     }
