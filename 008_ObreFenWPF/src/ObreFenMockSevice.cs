@@ -353,7 +353,7 @@ namespace ObreFen.WPF
                 // Numbers the new player one above the highest current id, as the other PlayerAdd
                 // overload does. All other fields beyond name, nickname and phone are filled with
                 // empty strings, the current time and 1.
-                var player = new MockPlayerDataContract(CachedPlayers.Max(p => p.Id) + 1,
+                var player = new MockPlayerDataContract(CachedPlayers.Length == 0 ? 1 : CachedPlayers.Max(p => p.Id) + 1,
                     name,
                     nickName,
                     phoneNumber,
