@@ -134,10 +134,18 @@ public class OfflineStatisticViewModel : NavigationViewModel
 
         StopReadingStatsCommand = new RelayCommand(StopReadingOfflineStatistic);
 
-        ImportStatsCommand = new RelayCommand(x =>
+        ImportStatsCommand = new RelayCommand(async x =>
         {
-            ImportOfflineStatistic();
-        });
+            try
+            {
+                await ImportOfflineStatistic();
+            }
+            catch (Exception ex)
+            {
+                ModalController.Instance.HideLoadingIndicator();
+                ModalController.Instance.ShowOkMessage(LocalizationHelper.ErrorTitle, ex.Message);
+            }
+        }, c => EventPointsParameters != null && EventPointsParameters.Any());
 
         _deviceListUpdateTimer = new System.Timers.Timer(DEVICELIST_UPDATE_INTERVAL_MS);
         _deviceListUpdateTimer.Elapsed += OnDeviceListUpdateTimerElapsed;
@@ -289,6 +297,12 @@ public class OfflineStatisticViewModel : NavigationViewModel
                     return;
                 }
 
+                if (SelectedDeviceList.Any(x => x.DeviceUniqueId.Equals(device.MacAddress)) ||
+                    (device is IPlayableDeviceContract playable && playable.Type.IsOfPhysicalType(DeviceType.FieldDevice) && !playable.Type.IsOfPhysicalType(DeviceType.Colibri)))
+                {
+                    return;
+                }
+
                 DeviceViewModel model = new DeviceViewModel(device, ParametersSourceType.Local, _service, _navigationController);
                 _deviceListById.Add(device.MacAddress, model);
 
@@ -399,6 +413,7 @@ public class OfflineStatisticViewModel : NavigationViewModel
 
             EventPointsParameters = new WpfObservableRangeCollection<ParametersGroupViewModel>(true);
             EventPointsParameters.Add(res);
+            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
         }
 
         /// <summary>
@@ -500,7 +515,7 @@ public class OfflineStatisticViewModel : NavigationViewModel
             if (_isReadingStatsInProgress)
             {
                 _cancellationSource.Cancel();
-                SelectedDeviceList.ForEach(i => i.LocalStatisticModel.State = ObjectBatchProcessingState.Stopped);
+                SelectedDeviceList.Where(i => i.LocalStatisticModel.State == ObjectBatchProcessingState.Queued || i.LocalStatisticModel.State == ObjectBatchProcessingState.InProgress).ToList().ForEach(i => i.LocalStatisticModel.State = ObjectBatchProcessingState.Stopped);
 
                 OnPropertyChanged(nameof(IsReadButtonVisible));
             }
