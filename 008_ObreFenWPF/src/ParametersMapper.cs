@@ -41,7 +41,7 @@ namespace ObreFen.WPF
                     : new[] { type, editorParams.EditingType };
                 res = (IParameterViewModelBase)Activator.CreateInstance(genericType.MakeGenericType(arguments), input);
             }
-            catch (Exception) { }
+            catch (Exception ex) { LogManager.ServerLog.Exception(ex); }
 
             return res;
         }
@@ -87,8 +87,9 @@ namespace ObreFen.WPF
                     : new[] { type, editorParams.EditingType };
                 res = (IParameterViewModelBase)Activator.CreateInstance(genericType.MakeGenericType(arguments), input);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogManager.ServerLog.Exception(ex);
             }
 
             return res;
@@ -108,8 +109,9 @@ namespace ObreFen.WPF
                 };
                 res = (IParameterViewModelBase)Activator.CreateInstance(genericType.MakeGenericType(arguments), input, mapping);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogManager.ServerLog.Exception(ex);
             }
 
             return res;
