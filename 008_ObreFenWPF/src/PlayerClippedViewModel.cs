@@ -95,7 +95,7 @@ namespace ObreFen.WPF
             if (_playerAssignedDevice != null)
             {
                 _playerAssignedDevice.PlayerDataChanged -= OnPlayerDataChanged;
-                if (PlayerDbId != null)
+                if (PlayerDbId != null && _selectedPlayer != null)
                 {
                     PhoneNumber = _selectedPhoneNumber;
                 }
