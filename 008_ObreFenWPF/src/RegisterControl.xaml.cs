@@ -16,7 +16,7 @@ namespace ObreFen.WPF;
 /// </summary>
 public partial class RegisterControl : UserControl
 {
-    private static readonly Regex _regex = new Regex("^\\+?[0-9]+");
+    private static readonly Regex _regex = new Regex("^(\\+$|\\+?[0-9])");
 
     private static bool IsTextAllowed(string text)
     {
