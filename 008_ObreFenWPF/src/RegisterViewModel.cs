@@ -59,7 +59,7 @@ namespace ObreFen.WPF
         public SecureString Password
         {
             get { return _password; }
-            set { SetField(ref _password, value, nameof(IsPasswordValid)); }
+            set { SetField(ref _password, value, nameof(IsPasswordValid), nameof(PasswordsEqual)); }
         }
 
         public SecureString PasswordRepeat
