@@ -117,8 +117,9 @@ namespace ObreFen.WPF
 
         public static bool ResourceExists(this Uri uri)
         {
-             // AbsoluteUri is passed, so the full absolute form of the Uri is what gets compared.
-             return ResourceExists(uri.AbsoluteUri);
+             // Only the path of the Uri is compared, without scheme, authority or leading slash.
+             var path = uri.IsAbsoluteUri ? uri.AbsolutePath : uri.OriginalString;
+             return ResourceExists(path.TrimStart('/'));
         }
         public static bool ResourceExists(this string resourcePath)
         {
