@@ -81,7 +81,17 @@ namespace ObreFen.WPF
             _backgroundView.SortDescriptions.Add(new SortDescription("Order", ListSortDirection.Ascending));
 
             AddBackgroundSoundCommand = new RelayCommand(o => AddBackgroundSound());
-            RemoveBackgroundSoundCommand = new RelayCommand(o => RemoveBackgroundSound());
+            RemoveBackgroundSoundCommand = new RelayCommand(async o =>
+            {
+                try
+                {
+                    await RemoveBackgroundSound();
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.MessageBox.Show(ex.Message);
+                }
+            });
             MoveUpBackgroundSoundCommand = new RelayCommand(o => MoveBackgroundSoundUp());
             MoveDownBackgroundSoundCommand = new RelayCommand(o => MoveBackgroundSoundDown());
 
