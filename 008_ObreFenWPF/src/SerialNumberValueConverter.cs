@@ -25,7 +25,18 @@ namespace ObreFen.WPF
             {
                 return null;
             }
-            return input.ToBytes1251();
+            return HexToBytes(input).Reverse().ToArray();
+        }
+
+        private static byte[] HexToBytes(string hex)
+        {
+            var digits = new string(hex.Where(Uri.IsHexDigit).ToArray());
+            var bytes = new byte[digits.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                bytes[i] = System.Convert.ToByte(digits.Substring(i * 2, 2), 16);
+            }
+            return bytes;
         }
     }
 }
