@@ -79,7 +79,7 @@ namespace ObreFen.WPF
             {
                 if (deviceGameStatisticDataContract.Weapons.Count() <= 3)
                 {
-                    Weapons = deviceGameStatisticDataContract.Weapons.ToList();
+                    Weapons = deviceGameStatisticDataContract.Weapons.Distinct().ToList();
                 }
                 else
                 {
