@@ -335,10 +335,12 @@ namespace ObreFen.WPF
             }
 
             Dictionary<byte, IParameterViewModelBase> parametersDictionary;
-            lock (_listLock)
+            lock (slotModel._listLock)
             {
-                parametersDictionary = slotModel._slotParametersViewModelByIndex;
+                parametersDictionary = new Dictionary<byte, IParameterViewModelBase>(slotModel._slotParametersViewModelByIndex);
             }
+
+            var result = true;
 
             foreach (var parameter in parametersDictionary)
             {
@@ -349,13 +351,17 @@ namespace ObreFen.WPF
                     {
                         if (!destinationParameter.SetValueFromSource(parameter.Value))
                         {
-                            System.Diagnostics.Debugger.Break();
+                            result = false;
+                            if (System.Diagnostics.Debugger.IsAttached)
+                            {
+                                System.Diagnostics.Debugger.Break();
+                            }
                         }
                     }
                 }
             }
 
-            return true;
+            return result;
         }
 
         protected virtual IParameterViewModelBase GetParameter(byte index)
@@ -430,10 +436,13 @@ namespace ObreFen.WPF
 
         public void UpdateSource(ISlotContract newSource)
         {
-            _sourceSlot = newSource;
-            _slotParametersViewModelByIndex.Clear();
-            _slotParameterGroups.Clear();
-            DisplayParametersFilled = false;
+            lock (_listLock)
+            {
+                _sourceSlot = newSource;
+                _slotParametersViewModelByIndex.Clear();
+                _slotParameterGroups.Clear();
+                DisplayParametersFilled = false;
+            }
         }
     }
 }
