@@ -39,6 +39,7 @@ namespace ObreFen.WPF
             var json = GetStatisticJson(model, clubId, Formatting.Indented);
             if (json == null)
             {
+                MessageBox.Show(statisticFilePath, LocalizationHelper.GetTitleByKey("StatisticProvider.Error"), MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 
