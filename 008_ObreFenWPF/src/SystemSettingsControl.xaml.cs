@@ -58,9 +58,9 @@ public partial class SystemSettingsControl : UserControl
     private void TabItem_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         bool isVisible = (bool)e.NewValue;
-        // Hiding any tab resets the selection to the first tab, even when a different tab was
-        // selected.
-        if (!isVisible)
+        // Hiding the selected tab resets the selection to the first tab; other tabs leave it as
+        // it is.
+        if (!isVisible && SlotTabs.SelectedItem == sender)
             SlotTabs.SelectedIndex = 0;
     }
 }
