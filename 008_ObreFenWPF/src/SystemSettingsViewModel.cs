@@ -321,6 +321,11 @@ namespace ObreFen.WPF
 						CleanDevicesLists();
 					}
 
+					foreach (DeviceViewModel oldDevice in _deviceListById.Values)
+					{
+						oldDevice.Dispose();
+					}
+
 					_deviceListById = devices.ToDictionary((DeviceViewModel k) => k.DeviceUniqueId, (DeviceViewModel v) => v);
 				}
 
@@ -876,7 +881,11 @@ namespace ObreFen.WPF
 
 		private void OnDeviceListUpdateTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
-			List<DeviceViewModel> devices = _deviceListById.Values.ToList();
+			List<DeviceViewModel> devices;
+			lock (_listLock)
+			{
+				devices = _deviceListById.Values.ToList();
+			}
 			if (!devices.Any())
 			{
 				return;
@@ -898,6 +907,7 @@ namespace ObreFen.WPF
 						{
 							_deviceListById.Remove(disconnected.DeviceUniqueId);
 							DeviceList.Remove(disconnected);
+							disconnected.Dispose();
 						}
 					}
 				}
@@ -916,6 +926,7 @@ namespace ObreFen.WPF
 			if (!result.Ok)
 			{
 				ModalController.Instance.ShowOkMessage(LocalizationHelper.ErrorTitle, (string)result.Message);
+				return;
 			}
 			
 			if (RebootAfterUpdate)
