@@ -183,6 +183,10 @@ namespace ObreFen.WPF
                     var players = teamCards.SelectMany(t => t.Players.Select(p => new TournamentPlayerViewModel(p)));
                     Players = new WpfObservableRangeCollection<TournamentPlayerViewModel>(players, true);
                 }
+                else
+                {
+                    Players.Clear();
+                }
             }
         }
 
