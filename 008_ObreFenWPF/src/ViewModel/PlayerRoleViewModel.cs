@@ -93,7 +93,7 @@ namespace ObreFen.WPF.ViewModel
         public string DisplayName
         {
             get => _displayName;
-            set => this.SetField(ref _displayName, value, nameof(DisplayNameUppercase));
+            set => this.SetField(ref _displayName, value, nameof(DisplayName), nameof(DisplayNameUppercase));
         }
 
         public string DisplayNameUppercase
