@@ -101,7 +101,10 @@ namespace ObreFen.WPF.ViewModel
                     }
                     else
                     {
-                        _localSoundFilesGeneral.Add(newSoundFileInfo.Id, newSoundFileInfo);
+                        if (!_localSoundFilesGeneral.ContainsKey(newSoundFileInfo.Id))
+                        {
+                            _localSoundFilesGeneral.Add(newSoundFileInfo.Id, newSoundFileInfo);
+                        }
                     }
                 }
             }
@@ -153,13 +156,13 @@ namespace ObreFen.WPF.ViewModel
             // only the Ids that neither of those covers.
             if (_localSoundFilesByLanguages.ContainsKey(lang))
             {
-                localFilesSpecificForWeaponType.AddRange( _localSoundFilesByLanguages[lang].Values);
+                localFilesSpecificForWeaponType.AddRange( _localSoundFilesByLanguages[lang].Values.Where(x => localFilesSpecificForWeaponType.All(y => y.Id != x.Id)).ToList());
             }
             var localSpecialIds = localFilesSpecificForWeaponType.Select(x => x.Id);
             var fileIdsTakeFromGeneral = _localSoundFilesGeneral.Keys.Except(localSpecialIds).ToList();
             var filesFromGeneral = _localSoundFilesGeneral.Values.Where(x => fileIdsTakeFromGeneral.Contains(x.Id));
             localFilesSpecificForWeaponType.AddRange(filesFromGeneral);
-            // A weapon file and a language file with the same Id make ToDictionary throw.
+            // A weapon file takes precedence over a language file with the same Id.
             var localFiles = localFilesSpecificForWeaponType.ToDictionary(k => k.Id);
 
             // Union already removes duplicates. Sorting by Id fixes the display order.
