@@ -124,9 +124,8 @@ namespace ObreFen.WPF.ViewModel
         /// </summary>
         public static uint GetIdFromName(string fileName)
         {
-            // A name that starts with a digit leaves an empty first element only when it starts
-            // with a non-digit, so nums[0] can be empty, e.g. "a5.wav", and uint.Parse then
-            // throws.
+            // A name that starts with a non-digit leaves an empty first element, e.g. "a5.wav",
+            // so the first non-empty element is the one parsed.
             var nums = Regex.Split(fileName, @"\D+");
 
             if (nums.All(x => string.IsNullOrWhiteSpace(x)))
@@ -134,7 +133,7 @@ namespace ObreFen.WPF.ViewModel
                 return 0;
             }
 
-            return 65536 + uint.Parse(nums[0]);
+            return 65536 + uint.Parse(nums.First(x => !string.IsNullOrWhiteSpace(x)));
         }
 
         /// <summary>
@@ -196,6 +195,7 @@ namespace ObreFen.WPF.ViewModel
             // switch.
             p.StartInfo.Arguments = "/select,\"" + LocalPath + "\"";
             p.Start();
+            p.Dispose();
         }
 
         /// <summary>
@@ -211,10 +211,9 @@ namespace ObreFen.WPF.ViewModel
 
             try
             {
-                // The chosen file overwrites the file at the current LocalPath before LocalPath is
-                // moved to the chosen file.
+                // The chosen file overwrites the file at the current LocalPath, which keeps its
+                // original name.
                 File.Copy(filePath, LocalPath, true);
-                LocalPath = filePath;
                 FillData();
 
                 // A file that was in sync becomes not synced; NotFound and Undefined keep their
