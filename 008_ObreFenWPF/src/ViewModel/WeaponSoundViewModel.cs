@@ -62,7 +62,9 @@ namespace ObreFen.WPF.ViewModel
                 switch (soundGrp.GroupType)
                 {
                     case SoundFileGroupType.Weapon:
-                        result.Add(this.GetSpecificForByWeaponTypeFiles(weaponType));
+                        var weaponSound = this.GetSpecificForByWeaponTypeFiles(weaponType);
+                        if (weaponSound != null)
+                            result.Add(weaponSound);
                         break;
 
                     case SoundFileGroupType.Effects:
@@ -75,7 +77,9 @@ namespace ObreFen.WPF.ViewModel
                         break;
 
                     case SoundFileGroupType.Voice:
-                        result.Add(this.GetSpecificForLocalization());
+                        var voiceSound = this.GetSpecificForLocalization();
+                        if (voiceSound != null)
+                            result.Add(voiceSound);
                         break;
                 }
             }
