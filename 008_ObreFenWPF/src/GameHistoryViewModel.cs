@@ -162,31 +162,35 @@ namespace ObreFen.WPF
         public async Task LoadStats()
         {
             _progress.ShowLoadingIndicator();
-
-            var statsGrouped = (await _service.GetGameStatisticShortDataList(LowerDate, UpperDate)).GroupBy(x => x.GameSession.Id);
-
-            _gameStatisticViewModels = new List<GameStatisticShortViewModel>();
-
-            foreach (var group in statsGrouped)
+            try
             {
-                var session = group.First().GameSession;
-                var sessionViewModel = new GameSessionStatisticViewModel(session, group.Count());
+                var statsGrouped = (await _service.GetGameStatisticShortDataList(LowerDate, UpperDate)).GroupBy(x => x.GameSession.Id);
 
-                var stats = group.Select(x => new GameStatisticShortViewModel(x, sessionViewModel));
-                _gameStatisticViewModels.AddRange(stats);
+                _gameStatisticViewModels = new List<GameStatisticShortViewModel>();
+
+                foreach (var group in statsGrouped)
+                {
+                    var session = group.First().GameSession;
+                    var sessionViewModel = new GameSessionStatisticViewModel(session, group.Count());
+
+                    var stats = group.Select(x => new GameStatisticShortViewModel(x, sessionViewModel));
+                    _gameStatisticViewModels.AddRange(stats);
+                }
+
+                _gameStatisticViewModels = _gameStatisticViewModels.OrderByDescending(x => x.GameStartTime).ToList();
+
+                GameStats = new ListCollectionView(_gameStatisticViewModels);
+
+                if (IsGroupBySession) GroupBySession();
+
+                GamesCount = _gameStatisticViewModels.Count;
+                var fullDuration = _gameStatisticViewModels.Where(x => x.GameDuration > TimeSpan.Zero).Sum(x => x.GameDuration);
+                GamesFullDuration = String.Format(LocalizationHelper.GetTitleByKey("StatsSummaryFullTimeTitle"), (int)fullDuration.TotalHours, fullDuration.Minutes);
             }
-
-            _gameStatisticViewModels = _gameStatisticViewModels.OrderByDescending(x => x.GameStartTime).ToList();
-
-            GameStats = new ListCollectionView(_gameStatisticViewModels);
-
-            if (IsGroupBySession) GroupBySession();
-
-            GamesCount = _gameStatisticViewModels.Count;
-            var fullDuration = _gameStatisticViewModels.Where(x => x.GameDuration > TimeSpan.Zero).Sum(x => x.GameDuration);
-            GamesFullDuration = String.Format(LocalizationHelper.GetTitleByKey("StatsSummaryFullTimeTitle"), (int)fullDuration.TotalHours, fullDuration.Minutes);
-
-            _progress.HideLoadingIndicator();
+            finally
+            {
+                _progress.HideLoadingIndicator();
+            }
         }
 
         private void OpenSessionStats(GameSessionStatisticViewModel gameSession)

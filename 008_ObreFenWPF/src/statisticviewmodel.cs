@@ -57,12 +57,16 @@ namespace ObreFen.WPF
         public async Task InitStatDates()
         {
             ModalController.Instance.ShowLoadingIndicator();
-            
-            var dates = await this._service.GetGameStatisticDatesRange();
-            _minAvailableStatisticDate = dates.Item1;
-            _maxAvailableStatisticDate = dates.Item2.AddDays(1);
-
-            ModalController.Instance.HideLoadingIndicator();
+            try
+            {
+                var dates = await this._service.GetGameStatisticDatesRange();
+                _minAvailableStatisticDate = dates.Item1;
+                _maxAvailableStatisticDate = dates.Item2.AddDays(1);
+            }
+            finally
+            {
+                ModalController.Instance.HideLoadingIndicator();
+            }
         }
 
 
