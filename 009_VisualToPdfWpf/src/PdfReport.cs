@@ -223,7 +223,7 @@ namespace VisualToPdf.Wpf
                 {
                     PageMediaSize = new PageMediaSize(PageMediaSizeName.ISOA4),
                     PageMediaType = PageMediaType.None,
-                    PageOrientation = PageOrientation.Landscape
+                    PageOrientation = pageOrientation
                 };
 
                 xpsdw.Write(document1, printTicket);
@@ -232,7 +232,7 @@ namespace VisualToPdf.Wpf
                 package.Close();
 
                 pageStream.Seek(0, SeekOrigin.Begin);
-                string pdfpath = @"C:\test.pdf";
+                string pdfpath = @"C:\test.xps";
                 using (FileStream f = new FileStream(@"C:\test.xps", FileMode.Create, FileAccess.Write))
                 {
                     pageStream.CopyTo(f);
