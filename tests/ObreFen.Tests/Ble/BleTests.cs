@@ -132,5 +132,20 @@ namespace ObreFen.Tests.Ble
             Assert.Empty(peripheral.Writes);
             BleRadio.Remove(peripheral);
         }
+
+        [Fact]
+        public async Task WifiSettingsAreRefusedWithoutTheEnableCharacteristic()
+        {
+            var service = ServiceFixture.Service;
+            var peripheral = Peripheral(0x63, withWifiService: false);
+            peripheral.AddService(ProtocolVersion.V11.BleServiceUuid, Characteristic(BluetoothLEDeviceDisplay.WIFI_SSID_CHARACTERISTIC_ID), Characteristic(BluetoothLEDeviceDisplay.WIFI_KEY_CHARACTERISTIC_ID));
+            await Register(service, peripheral);
+
+            var result = await service.DeviceWriteWifiSettings(Mac(peripheral), "Arena Wi-Fi", "pa55word", new ProgressRecorder());
+
+            Assert.Equal((false, LocalizationHelper.GetMessageByKey("ErrorSaveBle")), (result.Ok, result.Message));
+            Assert.Empty(peripheral.Writes);
+            BleRadio.Remove(peripheral);
+        }
     }
 }

@@ -241,6 +241,25 @@ namespace ObreFen.Tests.Service
         }
 
         [Fact]
+        public async Task NextSessionStartsWithoutThePreviousSessionsPlayers()
+        {
+            var (_, device) = Connect("02-07-00-00-09-01");
+            await StartGame(device.MacAddress);
+            Assert.True((await _service.StopGame()).Ok);
+            Assert.True((await _service.FinishCurrentGameSession(null)).Ok);
+
+            await StartGame(device.MacAddress);
+            try
+            {
+                Assert.Equal(0, (await _service.GetCurrentGameSessionInfo()).PlayersCount);
+            }
+            finally
+            {
+                Assert.True((await _service.StopGame()).Ok);
+            }
+        }
+
+        [Fact]
         public async Task LocalGamesAreBuiltIntoTheDatabaseAndCleared()
         {
             var (emulator, device) = Connect("02-07-00-00-07-01");
