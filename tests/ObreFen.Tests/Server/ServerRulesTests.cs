@@ -115,6 +115,21 @@ namespace ObreFen.Tests.Server
         }
 
         [Fact]
+        public void OfflineStatisticsCountADeathByAnUnknownOpponent()
+        {
+            var game = new OfflineGameStatistic(Guid.NewGuid());
+            game.SubmitDeviceEvents(PhysicalAddress.Parse("02-00-00-00-01-03"), "Blue", new List<IDeviceEvent>
+            {
+                Event(DeviceEventType.StartGame, TeamValue.Blue, 0, 2),
+                Event(DeviceEventType.KilledBySkill, TeamValue.None, (byte)KillReasonType.Opponent, 9)
+            });
+
+            var stats = game.ProcessStats(new Dictionary<GameEventType, int> { { GameEventType.Deaths, -3 } }).Single();
+
+            Assert.Equal((1, -3), (stats.DeathsCount, stats.RatePoints));
+        }
+
+        [Fact]
         public void AchievementsForFirstKillFirstDeathDoubleKillAndWholeTeamKilled()
         {
             var controller = new InGameAchievementController();
@@ -141,6 +156,7 @@ namespace ObreFen.Tests.Server
         [Theory]
         [InlineData("02-00-00-00-00-11", "02-00-00-00-00-11-00-00", true)]
         [InlineData("02-00-00-00-00-11", "02-00-00-00-00-12-00-00", false)]
+        [InlineData("02-00-00-00-00-63", "02-00-00-00-01-00", false)]
         [InlineData("02-00-00-00-00-11-AA-BB", "02-00-00-00-00-11-CC-DD", true)]
         public void ServerComparersMatchAddressesOnTheirFirstSixBytesAndEndPointsByValue(string first, string second, bool equal)
         {
