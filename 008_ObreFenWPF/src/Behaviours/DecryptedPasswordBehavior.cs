@@ -13,7 +13,7 @@ using System.Windows.Interactivity;
 
 namespace ObreFen.WPF.Behaviours
 {
-    public class PasswordBehavior2 : Behavior<PasswordBox>
+    public class DecryptedPasswordBehavior : Behavior<PasswordBox>
     {
         /// <summary>
         /// Registered without a change callback, so setting Password from a binding does not touch
@@ -21,7 +21,7 @@ namespace ObreFen.WPF.Behaviours
         /// </summary>
         public static readonly DependencyProperty PasswordProperty =
             DependencyProperty.Register(
-                nameof(Password), typeof(SecureString), typeof(PasswordBehavior2), 
+                nameof(Password), typeof(SecureString), typeof(DecryptedPasswordBehavior), 
                     new FrameworkPropertyMetadata(default(PropertyChangedCallback))
                     { 
                 BindsTwoWayByDefault = true
@@ -29,21 +29,21 @@ namespace ObreFen.WPF.Behaviours
 
         public static readonly DependencyProperty PasswordDecryptedProperty =
             DependencyProperty.Register(
-                nameof(PasswordDecrypted), typeof(string), typeof(PasswordBehavior2), 
+                nameof(PasswordDecrypted), typeof(string), typeof(DecryptedPasswordBehavior), 
                     new FrameworkPropertyMetadata(OnPasswordDecryptedPropertyChanged)
                     {
                 BindsTwoWayByDefault = true
                     });
 
-        private PasswordBehavior2 _behavior;
+        private DecryptedPasswordBehavior _behavior;
 
         protected override void OnAttached()
         {
             base.OnAttached();
 
-            // Finds the first PasswordBehavior2 attached to the same box, and OnPasswordChanged
+            // Finds the first DecryptedPasswordBehavior attached to the same box, and OnPasswordChanged
             // writes to that one. If several are attached, only the first receives updates.
-            _behavior = Interaction.GetBehaviors(AssociatedObject).OfType<PasswordBehavior2>().FirstOrDefault();
+            _behavior = Interaction.GetBehaviors(AssociatedObject).OfType<DecryptedPasswordBehavior>().FirstOrDefault();
 
             SubcribePasswordChanged();
         }
@@ -67,7 +67,7 @@ namespace ObreFen.WPF.Behaviours
 
          private static void OnPasswordPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var behavior = d as PasswordBehavior2;
+            var behavior = d as DecryptedPasswordBehavior;
             var passwordBox = behavior.AssociatedObject;
             if (passwordBox == null) return;
 
@@ -76,7 +76,7 @@ namespace ObreFen.WPF.Behaviours
 
         private static void OnPasswordDecryptedPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var passwordBox = (d as PasswordBehavior2).AssociatedObject;
+            var passwordBox = (d as DecryptedPasswordBehavior).AssociatedObject;
             if (passwordBox == null) return;
 
             var newValue = e.NewValue as string;
