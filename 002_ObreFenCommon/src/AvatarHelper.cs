@@ -28,10 +28,8 @@ namespace ObreFen.Common
 
         public AvatarHelper(string baseDirectoryPath, string defaultAvatarPath)
         {
-            var baseDirectoryPath1 = baseDirectoryPath;
-            var defaultAvatarPath1 = defaultAvatarPath;
-            _baseDirectoryPath = baseDirectoryPath1;
-            _defaultAvatarPath = defaultAvatarPath1;
+            _baseDirectoryPath = baseDirectoryPath;
+            _defaultAvatarPath = defaultAvatarPath;
         }
 
         /// <summary>
