@@ -649,10 +649,7 @@ namespace ObreFen.WPF
 
                 case LogicalSlotType.Weapon:
                     {
-                        ISlotContract slot1 = slot;
-                        PhysicalAddress deviceUniqueId = DeviceUniqueId;
-                        IObreFenService service = _service;
-                        slotViewModel = new WeaponSlotViewModel(slot1, deviceUniqueId, service, (IProgressNotifyModel)ModalController.Instance ?? new SilentProgressNotifyModel());
+                        slotViewModel = new WeaponSlotViewModel(slot, DeviceUniqueId, _service, (IProgressNotifyModel)ModalController.Instance ?? new SilentProgressNotifyModel());
                         break;
                     }
 
