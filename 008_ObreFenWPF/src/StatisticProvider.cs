@@ -370,15 +370,15 @@ namespace ObreFen.WPF
             text = text + salt;
 
             byte[] bytes = Encoding.UTF8.GetBytes(text);
-            SHA256Managed hashString = new SHA256Managed();
-            byte[] hash = hashString.ComputeHash(bytes);
-            string hashString1 = string.Empty;
+            SHA256Managed sha256 = new SHA256Managed();
+            byte[] hash = sha256.ComputeHash(bytes);
+            string hashString = string.Empty;
             foreach (byte x in hash)
             {
-                hashString1 += string.Format("{0:x2}", x);
+                hashString += string.Format("{0:x2}", x);
             }
 
-            return hashString1;
+            return hashString;
         }
 
         private static GameStaticticData GetDataModel(GameStatisticViewModel model, Guid clubId)
