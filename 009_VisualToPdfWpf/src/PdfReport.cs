@@ -14,7 +14,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
-using Common = iTextSharp.text.Image;
+using PdfImage = iTextSharp.text.Image;
 
 namespace VisualToPdf.Wpf
 {
@@ -117,7 +117,7 @@ namespace VisualToPdf.Wpf
                 SaveAsJpeg(image, stream, dispatcher);
                 stream.Seek(0, SeekOrigin.Begin);
 
-                var documentImage = Common.GetInstance(stream);
+                var documentImage = PdfImage.GetInstance(stream);
                 documentImage.ScaleToFit(documentSize.Width, documentSize.Height);
                 documentImage.SetAbsolutePosition(0, 0);
 
