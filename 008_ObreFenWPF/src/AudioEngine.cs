@@ -21,8 +21,8 @@ namespace ObreFen.WPF
 
         public event Action ForegroundSoundEnded;
 
-        public PlaybackState1 ForegroundPlaybackState => _foreground?.PlaybackState ?? PlaybackState1.Stopped;
-        public PlaybackState1 BackgroundPlaybackState => _background?.PlaybackState ?? PlaybackState1.Stopped;
+        public PlaybackState ForegroundPlaybackState => _foreground?.PlaybackState ?? PlaybackState.Stopped;
+        public PlaybackState BackgroundPlaybackState => _background?.PlaybackState ?? PlaybackState.Stopped;
 
         public AudioEngine(List<string> backgrounds, DeviceInformation outputDevice, decimal defaultVolume, decimal backOnEventVolume)
         {
@@ -56,7 +56,7 @@ namespace ObreFen.WPF
             // When the foreground is idle, its playlist is cleared first, so this file replaces
             // the old sounds. While the foreground is playing, the file is queued after them.
             _foreground.AddToPlaylist(fileName);
-            if (_foreground.PlaybackState != PlaybackState1.Playing)
+            if (_foreground.PlaybackState != PlaybackState.Playing)
                 _foreground.Play();
         }
 
@@ -66,11 +66,11 @@ namespace ObreFen.WPF
             _background.SetVolume(_backOnEventVolume);
             // When forced is set, a playing queue is paused through Stop(false), which still
             // allows later Play calls.
-            if (_foreground.PlaybackState == PlaybackState1.Playing && forced)
+            if (_foreground.PlaybackState == PlaybackState.Playing && forced)
                 _foreground.Stop(false);
 
             _foreground.AddToPlaylist(fileNames);
-            if (_foreground.PlaybackState != PlaybackState1.Playing)
+            if (_foreground.PlaybackState != PlaybackState.Playing)
                 _foreground.Play();
         }
 

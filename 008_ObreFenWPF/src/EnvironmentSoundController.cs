@@ -277,7 +277,7 @@ namespace ObreFen.WPF
 
             _disabled = true;
             _playbackEngine.StopBackground();
-            if (_waitForegroundEnded && !forceEndSound && _playbackEngine.ForegroundPlaybackState == PlaybackState1.Playing)
+            if (_waitForegroundEnded && !forceEndSound && _playbackEngine.ForegroundPlaybackState == PlaybackState.Playing)
             {
                 _playbackEngine.ForegroundSoundEnded += PlayEndGameSoundInner;
                 return;

@@ -244,7 +244,7 @@ namespace ObreFen.WPF
 		private void PlayStopSound()
 		{
 			var play = !IsPlaying;
-			if (_playback.PlaybackState == PlaybackState1.Playing)
+			if (_playback.PlaybackState == PlaybackState.Playing)
 			{
 				_playback.Stop(false);
 				IsPlaying = false;
@@ -258,7 +258,7 @@ namespace ObreFen.WPF
 			if (File.Exists(FilePath))
 			{
 				_playback.AddToPlaylist(FilePath);
-				if (_playback.PlaybackState != PlaybackState1.Playing)
+				if (_playback.PlaybackState != PlaybackState.Playing)
 				{
 					_playback.Play();
 				}

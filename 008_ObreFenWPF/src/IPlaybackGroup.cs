@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace ObreFen.WPF
 {
-    public enum PlaybackState1
+    public enum PlaybackState
     {
         Stopped,
         Playing
@@ -18,7 +18,7 @@ namespace ObreFen.WPF
         event Action PlaylistEnded;
         event Action PlaylistStopped;
 
-        PlaybackState1 PlaybackState { get; }
+        PlaybackState PlaybackState { get; }
 
         void AddToPlaylist(IEnumerable<string> files);
         void AddToPlaylist(string file);

@@ -32,7 +32,7 @@ namespace ObreFen.WPF
         /// <summary>
         /// Paused, buffering, opening and no-source states all report as Stopped.
         /// </summary>
-        public PlaybackState1 PlaybackState => _output.PlaybackSession.PlaybackState != MediaPlaybackState.Playing ? PlaybackState1.Stopped : PlaybackState1.Playing;
+        public PlaybackState PlaybackState => _output.PlaybackSession.PlaybackState != MediaPlaybackState.Playing ? PlaybackState.Stopped : PlaybackState.Playing;
 
         public PlaybackGroupSystem(float defaultVolume, DeviceInformation outputDevice, bool repeat)
         {
