@@ -282,7 +282,6 @@ namespace ObreFen.WPF
                 _playbackEngine.ForegroundSoundEnded += PlayEndGameSoundInner;
                 return;
             }
-            var test = _playbackEngine.ForegroundPlaybackState;
             PlayEndGameSoundInner();
         }
 
