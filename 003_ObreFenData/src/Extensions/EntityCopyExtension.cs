@@ -179,91 +179,91 @@ namespace ObreFen.Data.Extensions
             var parameters = new List<WeaponParameterData>();
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305474,
+                Code = (uint)ParametersIdentity.Parameters.BulletsInCartridgeCount,
                 Weapon = weapon,
                 Value = BitConverter.GetBytes(bulletsInCartridgeCount)
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305473,
+                Code = (uint)ParametersIdentity.Parameters.CartridgesCount,
                 Weapon = weapon,
                 Value = new[] { cartridgesCount }
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305736,
+                Code = (uint)ParametersIdentity.Parameters.ReloadWeaponMode,
                 Weapon = weapon,
                 Value = new[] { (byte)reloadWeaponMode }
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305738,
+                Code = (uint)ParametersIdentity.Parameters.SilencerMode,
                 Weapon = weapon,
                 Value = BitConverter.GetBytes(silencerMode)
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305477,
+                Code = (uint)ParametersIdentity.Parameters.BulletDamage,
                 Weapon = weapon,
                 Value = new[] { bulletDamage }
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305476,
+                Code = (uint)ParametersIdentity.Parameters.FireRate,
                 Weapon = weapon,
                 Value = BitConverter.GetBytes(fireRate)
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305475,
+                Code = (uint)ParametersIdentity.Parameters.ShotsWithCutterCount,
                 Weapon = weapon,
                 Value = new[] { shotsWithCutterCount }
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305478,
+                Code = (uint)ParametersIdentity.Parameters.ReloadWeaponDuration,
                 Weapon = weapon,
                 Value = new[] { reloadWeaponDurationSec }
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305480,
+                Code = (uint)ParametersIdentity.Parameters.OverheatingValue,
                 Weapon = weapon,
                 Value = new[] { overheatingValue }
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305737,
+                Code = (uint)ParametersIdentity.Parameters.BreakageDuration,
                 Weapon = weapon,
                 Value = new[] { breakageDurationSec }
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305985,
+                Code = (uint)ParametersIdentity.Parameters.GrenadeLauncherMode,
                 Weapon = weapon,
                 Value = BitConverter.GetBytes(grenadeLauncherMode)
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305483,
+                Code = (uint)ParametersIdentity.Parameters.GrenadeCount,
                 Weapon = weapon,
                 Value = new[] { grenadeCount }
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305485,
+                Code = (uint)ParametersIdentity.Parameters.GrenadeDamage,
                 Weapon = weapon,
                 Value = new[] { grenadeDamage }
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305486,
+                Code = (uint)ParametersIdentity.Parameters.GrenadeFlyDuration,
                 Weapon = weapon,
                 Value = new[] { grenadeFlyDurationSec }
             });
             parameters.Add(new WeaponParameterData()
             {
-                Code = 67305484,
+                Code = (uint)ParametersIdentity.Parameters.GrenadeReloadDuration,
                 Weapon = weapon,
                 Value = new[] { grenadeReloadDurationSec }
             });
@@ -294,61 +294,61 @@ namespace ObreFen.Data.Extensions
             var parameters = new List<PlayerRoleParameterData>();
             parameters.Add(new PlayerRoleParameterData()
             {
-                Code = 67239950,
+                Code = (uint)ParametersIdentity.Parameters.LivesCount,
                 PlayerRole = role,
                 Value = new[] { livesCount }
             });
             parameters.Add(new PlayerRoleParameterData()
             {
-                Code = 67239939,
+                Code = (uint)ParametersIdentity.Parameters.MaximumXP,
                 PlayerRole = role,
                 Value = BitConverter.GetBytes(maximumXP)
             });
             parameters.Add(new PlayerRoleParameterData()
             {
-                Code = 67239949,
+                Code = (uint)ParametersIdentity.Parameters.StartXP,
                 PlayerRole = role,
                 Value = BitConverter.GetBytes(startXP)
             });
             parameters.Add(new PlayerRoleParameterData()
             {
-                Code = 67239944,
+                Code = (uint)ParametersIdentity.Parameters.AutorevivalDuration,
                 PlayerRole = role,
                 Value = new[] { autorevivalDurationSec }
             });
             parameters.Add(new PlayerRoleParameterData()
             {
-                Code = 67239943,
+                Code = (uint)ParametersIdentity.Parameters.RegenerationDuration,
                 PlayerRole = role,
                 Value = new[] { regenerationDurationSec }
             });
             parameters.Add(new PlayerRoleParameterData()
             {
-                Code = 67239946,
+                Code = (uint)ParametersIdentity.Parameters.BleedingDuration,
                 PlayerRole = role,
                 Value = new[] { bleedingDurationSec }
             });
             parameters.Add(new PlayerRoleParameterData()
             {
-                Code = 67239941,
+                Code = (uint)ParametersIdentity.Parameters.InvulnerabilityDuration,
                 PlayerRole = role,
                 Value = BitConverter.GetBytes(invulnerabilityDurationMs)
             });
             parameters.Add(new PlayerRoleParameterData()
             {
-                Code = 67239942,
+                Code = (uint)ParametersIdentity.Parameters.ShockDuration,
                 PlayerRole = role,
                 Value = BitConverter.GetBytes(shockDurationMs)
             });
             parameters.Add(new PlayerRoleParameterData()
             {
-                Code = 67305739,
+                Code = (uint)ParametersIdentity.Parameters.MaximumBulletsCount,
                 PlayerRole = role,
                 Value = BitConverter.GetBytes(maximumBulletsCount)
             });
             parameters.Add(new PlayerRoleParameterData()
             {
-                Code = 67305740,
+                Code = (uint)ParametersIdentity.Parameters.MaximumGrenadeCount,
                 PlayerRole = role,
                 Value = new[] { maximumGrenadeCount }
             });
@@ -379,91 +379,91 @@ namespace ObreFen.Data.Extensions
             var parameters = new List<ScenarioParameterData>();
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 67239940,
+                Code = (uint)ParametersIdentity.Parameters.FriendlyFire,
                 Scenario = scenario,
                 Value = BitConverter.GetBytes(friendlyFire)
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 67305735,
+                Code = (uint)ParametersIdentity.Parameters.IRSensorMode,
                 Scenario = scenario,
                 Value = new[] { (byte)iRSensorMode }
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 67371266,
+                Code = (uint)ParametersIdentity.Parameters.BackgroundBrightness,
                 Scenario = scenario,
                 Value = new byte[] { backgroundBrightness }
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 67371267,
+                Code = (uint)ParametersIdentity.Parameters.DamagedGlowColor,
                 Scenario = scenario,
                 Value = new[] { (byte)damagedGlowColor }
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 67239948,
+                Code = (uint)ParametersIdentity.Parameters.RestoreCartridgesOnRevive,
                 Scenario = scenario,
                 Value = BitConverter.GetBytes(restoreCartridgesOnRevive)
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 67239947,
+                Code = (uint)ParametersIdentity.Parameters.VampireMode,
                 Scenario = scenario,
                 Value = BitConverter.GetBytes(vampireMode)
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 2164260865,
+                Code = (uint)ParametersIdentity.Parameters.StatisticRefreshDelay,
                 Scenario = scenario,
                 Value = BitConverter.GetBytes(statisticRefreshDelaySec)
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 2164260866,
+                Code = (uint)ParametersIdentity.Parameters.DeathPoints,
                 Scenario = scenario,
                 HasSign = true,
                 Value = BitConverter.GetBytes(deathPoints)
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 2164260867,
+                Code = (uint)ParametersIdentity.Parameters.FragPoints,
                 Scenario = scenario,
                 HasSign = true,
                 Value = BitConverter.GetBytes(fragPoints)
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 2164260868,
+                Code = (uint)ParametersIdentity.Parameters.KillTeammatePoints,
                 Scenario = scenario,
                 HasSign = true,
                 Value = BitConverter.GetBytes(killTeammatePoints)
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 2164260869,
+                Code = (uint)ParametersIdentity.Parameters.HitPoints,
                 Scenario = scenario,
                 HasSign = true,
                 Value = BitConverter.GetBytes(hitPoints)
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 2164260870,
+                Code = (uint)ParametersIdentity.Parameters.RevivePoints,
                 Scenario = scenario,
                 HasSign = true,
                 Value = BitConverter.GetBytes(revivePoints)
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 2164260871,
+                Code = (uint)ParametersIdentity.Parameters.TeamsCount,
                 Scenario = scenario,
                 HasSign = true,
                 Value = BitConverter.GetBytes(teamsCount)
             });
             parameters.Add(new ScenarioParameterData()
             {
-                Code = 2164260872,
+                Code = (uint)ParametersIdentity.Parameters.ScenarioType,
                 Scenario = scenario,
                 HasSign = false,
                 Value = BitConverter.GetBytes((int)type)
