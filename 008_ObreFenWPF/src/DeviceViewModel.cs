@@ -727,7 +727,7 @@ namespace ObreFen.WPF
             OnPropertyChanged(nameof(DeviceName));
         }
 
-        public void RefreshCurrentTeamColor1()
+        public void RefreshCurrentTeamColor()
         {
             if (!(_device is IPlayableDeviceContract complexDevice))
                 return;
@@ -1149,10 +1149,10 @@ namespace ObreFen.WPF
                 slots.TryGetValue(slotNumber, out SlotViewModel slot);
                 var g = (uint)parameterType;
                 if (g == TEAM_COLOR_PARAMETER_ID)
-                    RefreshCurrentTeamColor1();
+                    RefreshCurrentTeamColor();
 
                 if (g == TTC_TEAM_COLOR_PARAMETER_ID)
-                    RefreshCurrentTeamColor1();
+                    RefreshCurrentTeamColor();
 
                 if (g == PLAYER_ID_PARAMETER_ID)
                     RefreshCurrentPlayerId();
@@ -1452,7 +1452,7 @@ namespace ObreFen.WPF
             var gameTypeParameter = Master.GetParameterViewModel(_playableDevice.IndexOfParam(ParameterIdentification.GameType, Master.SlotNumber, physicalType));
             var result = await _service.SetDeviceGamePreset(DeviceUniqueId, playerId, deviceName, team, new[] { gameTypeParameter, scenarioParameter }, true);
 
-            RefreshCurrentTeamColor1();
+            RefreshCurrentTeamColor();
 
             return result;
         }
