@@ -30,10 +30,10 @@ namespace ObreFen.WPF
 
         private const int SOUNDS_DISK_SIZE = 8388480;
 
-        private const uint TEAM_COLOR_PARAMETER_ID = 67239938;
-        private const uint TTC_TEAM_COLOR_PARAMETER_ID = 84017154;
-        private const uint PLAYER_ID_PARAMETER_ID = 67239937;
-        private const uint DEVICE_NAME_PARAMETER_ID = 50331654;
+        private const uint TEAM_COLOR_PARAMETER_ID = (uint)ParameterIdentification.TeamColor;
+        private const uint TTC_TEAM_COLOR_PARAMETER_ID = (uint)ParameterIdentification.GamePlayerTeam;
+        private const uint PLAYER_ID_PARAMETER_ID = (uint)ParameterIdentification.PlayerId;
+        private const uint DEVICE_NAME_PARAMETER_ID = (uint)ParameterIdentification.DeviceName;
         private const uint MASTER_IDENTIFICATION_NUMBER_PARAMETER_ID = 83886081;
 
         #endregion
