@@ -732,8 +732,7 @@ namespace ObreFen.WPF
             if (!(_device is IPlayableDeviceContract complexDevice))
                 return;
 
-            var teamColor = complexDevice.GetCurrentTeam();
-            TeamColor = teamColor;
+            TeamColor = complexDevice.GetCurrentTeam();
         }
 
         public void RefreshCurrentPlayerId()
