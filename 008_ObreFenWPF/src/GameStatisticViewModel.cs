@@ -617,9 +617,9 @@ namespace ObreFen.WPF
 			}
 		}
 
-		void ProcessDeviceUpdate(IStatisticUpdateContract update1)
+		void ProcessDeviceUpdate(IStatisticUpdateContract statisticUpdate)
 		{
-			var update = update1 as IDeviceStatisticUpdateContract;
+			var update = statisticUpdate as IDeviceStatisticUpdateContract;
 
 			DeviceType deviceType = DeviceType.Undefined;
 			IDeviceStatisticProvider deviceStats = null;
