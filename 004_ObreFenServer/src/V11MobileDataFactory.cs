@@ -57,10 +57,10 @@ namespace ObreFen.Server
         {
             long time = DateTime.UtcNow.ToFileTimeUtc();
 
-            var time1 = (CommunicationDataParameter<long>) dataParameters["RecvTime"];
+            var recvTime = (CommunicationDataParameter<long>) dataParameters["RecvTime"];
             var nickName = dataParameters["PlayerName"];
 
-            var specData = DeviceExtension.ConcatArrays(time1.ToBytes(), BitConverterEx.ToBytes(time),
+            var specData = DeviceExtension.ConcatArrays(recvTime.ToBytes(), BitConverterEx.ToBytes(time),
                 serverId.ToByteArray(), nickName.ToBytes());
 
 
