@@ -97,7 +97,7 @@ namespace ObreFen.Service
                     IDevice device = _server.GetDevice(deviceId);
                     if (device == null)
                     {
-                        return (IResult)Result.GenerateFail("Device not found");
+                        return Result.GenerateFail("Device not found");
                     }
                     IPlayableDevice d = device as IPlayableDevice;
                     if (d == null)
@@ -123,7 +123,7 @@ namespace ObreFen.Service
                     IDevice device = _server.GetDevice(deviceId);
                     if (device == null)
                     {
-                        return (IResult)Result.GenerateFail("Device not found");
+                        return Result.GenerateFail("Device not found");
                     }
                     IPlayableDevice d = device as IPlayableDevice;
                     if (d == null)
@@ -149,7 +149,7 @@ namespace ObreFen.Service
                     IDevice device = _server.GetDevice(deviceId);
                     if (device == null)
                     {
-                        return (IResult)Result.GenerateFail("Device not found");
+                        return Result.GenerateFail("Device not found");
                     }
                     IPlayableDevice d = device as IPlayableDevice;
                     if (d == null)
@@ -201,12 +201,12 @@ namespace ObreFen.Service
                     IDevice device = _server.GetDevice(deviceId);
                     if (device == null)
                     {
-                        return (IResult)Result.GenerateFail("Operation couldn't be processed");
+                        return Result.GenerateFail("Operation couldn't be processed");
                     }
                     IPlayableDevice d = device as IPlayableDevice;
                     if (d == null)
                     {
-                        return (IResult)Result.GenerateFail("Operation couldn't be processed");
+                        return Result.GenerateFail("Operation couldn't be processed");
                     }
                     return d.SetServerControl(control);
                 }
@@ -313,7 +313,7 @@ namespace ObreFen.Service
                     IDevice device = _server.GetDevice(deviceId);
                     if (device == null)
                     {
-                        return (IResult)Result.GenerateFail("Device not found");
+                        return Result.GenerateFail("Device not found");
                     }
                     IPlayableDevice d = device as IPlayableDevice;
                     if (d == null)
@@ -813,7 +813,7 @@ namespace ObreFen.Service
                     IDevice device = _server.GetDevice(deviceId);
                     if (device == null)
                     {
-                        return (IResult)Result.GenerateFail("Device not found");
+                        return Result.GenerateFail("Device not found");
                     }
                     IPlayableDevice pd = device as IPlayableDevice;
                     if (pd == null)
@@ -838,7 +838,7 @@ namespace ObreFen.Service
                     IDevice device = _server.GetDevice(deviceId);
                     if (device == null)
                     {
-                        return (IResult)Result.GenerateFail("Device not found");
+                        return Result.GenerateFail("Device not found");
                     }
                     IPlayableDevice pd = device as IPlayableDevice;
                     if (pd == null)
@@ -947,7 +947,7 @@ namespace ObreFen.Service
             if (_cachedPlayers.ContainsKey(playerData.Id))
             {
                 var oldPlayerContarct = _cachedPlayers[playerData.Id];
-                _cachedPlayers[oldPlayerContarct.Id] = (IPlayerDataContract)new PlayerDataContract(playerData);
+                _cachedPlayers[oldPlayerContarct.Id] = new PlayerDataContract(playerData);
             }
         }
 
@@ -973,7 +973,7 @@ namespace ObreFen.Service
             return Task.Run(() =>
             {
                 TryCachePlayers();
-                return (IPlayerDataContract)_cachedPlayers[playerId];
+                return _cachedPlayers[playerId];
             });
         }
 
@@ -1330,7 +1330,7 @@ namespace ObreFen.Service
                     IDevice device = _server.GetDevice(deviceId);
                     if (device == null)
                     {
-                        return (IResult)Result.GenerateFail("Device not found");
+                        return Result.GenerateFail("Device not found");
                     }
                     IPlayableDevice pd = device as IPlayableDevice;
                     if (pd == null)
