@@ -206,13 +206,13 @@ namespace ObreFen.WPF
 		private static void Add(Dictionary<string, List<DragDropContainer>> dictionary, object sender)
 		{
 			ItemsControl control = sender as ItemsControl;
-			if (((ItemsControl) control)?.ItemsSource == null)
+			if (control?.ItemsSource == null)
 			{
 				return;
 			}
             DependencyObject obj2 = sender as DependencyObject;
 			string groupName = GetGroupName(obj2);
-            if (((IEnumerable<DragDropContainer>)dictionary.FirstOrDefault(p => p.Key == groupName).Value).Any(g => g == control))
+            if (dictionary.FirstOrDefault(p => p.Key == groupName).Value.Any(g => g == control))
 			{
 				return;
 			}
@@ -223,13 +223,13 @@ namespace ObreFen.WPF
 		private static void Remove(Dictionary<string, List<DragDropContainer>> dictionary, object sender)
 		{
             ItemsControl control = sender as ItemsControl;
-            if (((ItemsControl) control)?.ItemsSource == null)
+            if (control?.ItemsSource == null)
 			{
 				return;
 			}
 			DependencyObject obj2 = sender as DependencyObject;
 			string groupName = GetGroupName(obj2);
-            if (((IEnumerable<DragDropContainer>)dictionary.FirstOrDefault(p => p.Key == groupName).Value).Any(g => g == control))
+            if (dictionary.FirstOrDefault(p => p.Key == groupName).Value.Any(g => g == control))
 			{
 				dictionary[groupName].RemoveAll(g => g == control);
 			}
@@ -324,7 +324,7 @@ namespace ObreFen.WPF
 		private static void Drop(object sender, DragEventArgs e)
 		{
             ItemsControl targetControl = sender as ItemsControl;
-            if (((ItemsControl) targetControl) == null || ((ItemsControl) targetControl).ItemsSource == null)
+            if (targetControl == null || targetControl.ItemsSource == null)
 			{
 				return;
 			}
@@ -353,7 +353,7 @@ namespace ObreFen.WPF
 			{
 				return;
 			}
-            IRangeObservableCollection sourceList = (IRangeObservableCollection)((ItemsControl) sourceControl).ItemsSource;
+            IRangeObservableCollection sourceList = (IRangeObservableCollection)sourceControl.ItemsSource;
             IRangeObservableCollection targetList = (IRangeObservableCollection)(targetControl).ItemsSource;
 			var filteredItems = items.Where(i => !targetList.Contains(i)).Distinct();
 			if (filteredItems.Count() == 0)
@@ -398,7 +398,7 @@ namespace ObreFen.WPF
 				    || Math.Abs(vector.Y) > MinimumVerticalDragDistance)
 				{
 					ItemsControl control = sender as ItemsControl;
-					if (((ItemsControl) control) == null)
+					if (control == null)
 					{
 						return;
 					}
