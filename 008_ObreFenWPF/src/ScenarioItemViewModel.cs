@@ -228,7 +228,7 @@ namespace ObreFen.WPF
                     var paramVM = ParametersMapper.Map(param, ProtocolVersion.V11_1);
                     if (paramVM != null)
                     {
-                        _parametersByIdentity.Add(param.TypeDescr.Id, (IParameterContractBase)paramVM);
+                        _parametersByIdentity.Add(param.TypeDescr.Id, paramVM);
                     }
                 }
             }

@@ -132,7 +132,7 @@ namespace ObreFen.WPF.ViewModel
                 {
                     try
                     {
-                        _parametersByIdentity.Add(parameter.TypeDescr.Id, (IParameterContractBase)mappedParameter);
+                        _parametersByIdentity.Add(parameter.TypeDescr.Id, mappedParameter);
                     }
                     catch (Exception)
                     {
