@@ -39,25 +39,25 @@ namespace ObreFen.Server.Common.Strategies
 
         ICommunicationDataFactory GetDataFactory(ProtocolVersion version)
         {
-            var _ = _dataFactories.FirstOrDefault(x => x.ApplicableTo(version));
+            var dataFactory = _dataFactories.FirstOrDefault(x => x.ApplicableTo(version));
 
-            if (_ == null)
+            if (dataFactory == null)
             {
                 throw new Exception("Data processor is not registered");
             }
 
-            return _;
+            return dataFactory;
         }
         public ICommunicationDataFactory GetDataFactory(ProtocolVersion version, DeviceType deviceType)
         {
-            var _ = _dataFactories.FirstOrDefault(x => x.ApplicableTo(version, deviceType));
+            var dataFactory = _dataFactories.FirstOrDefault(x => x.ApplicableTo(version, deviceType));
 
-            if (_ == null)
+            if (dataFactory == null)
             {
                 throw new Exception("Data processor is not registered");
             }
 
-            return _;
+            return dataFactory;
         }
         public IDatagram ReadResponsePackage(ProtocolVersion version, IPEndPoint endPoint, byte[] buffer)
         {

@@ -257,21 +257,21 @@ namespace ObreFen.Server.Common.Strategies
 
         public System.Collections.Generic.Dictionary<byte, DatagramStatus> PackageToWriteParamsResult(IDatagram datagram)
         {
-            System.Collections.Generic.Dictionary<byte, DatagramStatus> _;
+            System.Collections.Generic.Dictionary<byte, DatagramStatus> statuses;
 
-            _ = new System.Collections.Generic.Dictionary<byte, DatagramStatus>();
+            statuses = new System.Collections.Generic.Dictionary<byte, DatagramStatus>();
             var handle = BitConverterEx.GetUInt32(datagram.Data);
             while (datagram.Data.UnreadLength > 0)
             {
                 var paramKey = BitConverterEx.GetByte(datagram.Data);
                 var paramValue = BitConverterEx.GetByte(datagram.Data);
-                if (!_.ContainsKey(paramKey))
+                if (!statuses.ContainsKey(paramKey))
                 {
-                    _.Add(paramKey, (DatagramStatus)paramValue);
+                    statuses.Add(paramKey, (DatagramStatus)paramValue);
                 }
             }
 
-            return _;
+            return statuses;
         }
 
         public virtual IDatagram CreateStartGameRequest(IPEndPoint endPoint, byte packId, Guid gameId, DateTime startTime, TimeSpan gameDuration, CommunicationDataParameters dataParameters = null)
