@@ -53,10 +53,10 @@ namespace ObreFen.WPF
                 string result;
                 using (HttpClient httpClient = new HttpClient())
                 {
-                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                string requestUri = $"{GetUpdateUrl()}update/check?token={UpdateRequestAccessKey}&version={currentVersion}&releaseType={releaseType}";
-                using (HttpResponseMessage response = await httpClient.GetAsync(requestUri))
-                    result = await response.Content.ReadAsStringAsync();
+                    httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    string requestUri = $"{GetUpdateUrl()}update/check?token={UpdateRequestAccessKey}&version={currentVersion}&releaseType={releaseType}";
+                    using (HttpResponseMessage response = await httpClient.GetAsync(requestUri))
+                        result = await response.Content.ReadAsStringAsync();
                 }
                 CurrentUpdate = JsonConvert.DeserializeObject<ReleaseResponse>(result);
                 if (IsUpdateAvailable == false)

@@ -146,14 +146,7 @@ namespace ObreFen.WPF
         public int ShotsCount
         {
             get { return _shotsCount; }
-            protected set
-            {
-                var previous = _shotsCount;
-                SetField(ref _shotsCount, value, () => ShotsCount);
-                var shown = previous;
-                SetField(ref shown, value, () => ShotsCountDisplay);
-                SetField(ref previous, value, () => Accuracy);
-            }
+            protected set { SetField(ref _shotsCount, value, nameof(ShotsCount), nameof(ShotsCountDisplay), nameof(Accuracy)); }
         }
 
         public string ShotsCountDisplay
