@@ -58,18 +58,18 @@ namespace ObreFen.WPF
                 contentControl.FontSize,
                 contentControl.Foreground);
 
-            var totalHeightPadding = contentControl.Padding.Left + contentControl.Padding.Right;
-            var totalWidthPadding = contentControl.Padding.Top + contentControl.Padding.Bottom;
+            var totalWidthPadding = contentControl.Padding.Left + contentControl.Padding.Right;
+            var totalHeightPadding = contentControl.Padding.Top + contentControl.Padding.Bottom;
 
             if (wrap)
             {
-                formattedText.MaxTextWidth = Math.Max(0, totalWidth - totalHeightPadding);
+                formattedText.MaxTextWidth = Math.Max(0, totalWidth - totalWidthPadding);
             }
 
             var isTooLong = wrap
-                                 ? formattedText.MinWidth + totalHeightPadding > totalWidth
-                                 : formattedText.Width + totalHeightPadding > totalWidth;
-            bool isTooTall = wrap && totalHeight > 0 && formattedText.Height + totalWidthPadding > totalHeight;
+                                 ? formattedText.MinWidth + totalWidthPadding > totalWidth
+                                 : formattedText.Width + totalWidthPadding > totalWidth;
+            bool isTooTall = wrap && totalHeight > 0 && formattedText.Height + totalHeightPadding > totalHeight;
 
             return isTooTall || isTooLong;
         }
