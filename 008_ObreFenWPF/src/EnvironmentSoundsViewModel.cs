@@ -122,60 +122,60 @@ namespace ObreFen.WPF
 
 			try
 			{
-			var setting = await this._service.GetGeneralSoundSettings();
-			this.BackgroundSoundLevel = setting.VolumeBackOnEvent;
-			this.GeneralSoundLevel = setting.VolumeGeneral;
-			this.IsBackgroundSoundsOn = setting.BackgroundSoundsOn;
-			this.IsEventsSoundsOn = setting.EventSoudsOn;
-			this.OutputDevices = await this._controller.GetDevicesForSelection();
-			this._availableDevices = await this._controller.GetDevices();
-			this.SelectedOutputDevice = setting.OutputDeviceId ?? string.Empty;
+				var setting = await this._service.GetGeneralSoundSettings();
+				this.BackgroundSoundLevel = setting.VolumeBackOnEvent;
+				this.GeneralSoundLevel = setting.VolumeGeneral;
+				this.IsBackgroundSoundsOn = setting.BackgroundSoundsOn;
+				this.IsEventsSoundsOn = setting.EventSoudsOn;
+				this.OutputDevices = await this._controller.GetDevicesForSelection();
+				this._availableDevices = await this._controller.GetDevices();
+				this.SelectedOutputDevice = setting.OutputDeviceId ?? string.Empty;
 
-			this.OnPropertyChanged("OutputDevices");
+				this.OnPropertyChanged("OutputDevices");
 
-			DeviceInformation device = null;
-			if (!this.SelectedOutputDevice.Empty() && _availableDevices.ContainsKey(this.SelectedOutputDevice))
-			{
-				device = this._availableDevices[this.SelectedOutputDevice];
-			}
-
-			this._playback = new PlaybackGroupSystem((float)this.GeneralSoundLevel, device, false);
-
-			var custom = await this._service.GetCustomScenarios(LanguageManager.Instance.CurrentLanguage.Name);
-			var scenarios = await this._service.GetSystemScenarios(LanguageManager.Instance.CurrentLanguage.Name);
-			var allScenario = scenarios.Union(custom).ToList();
-			var allSounds = await this._service.GetEnvironmentSoundsAll();
-
-			var scenarioSounds = new List<ScenarioSoundSettingsViewModel>();
-			foreach (var item in allScenario)
-			{
-				var scenarioSound = allSounds.Where(x => x.ScenarioId == item.Id).ToList();
-				var vm = new ScenarioSoundSettingsViewModel(this._service, item, _playback, scenarioSound);
-				scenarioSounds.Add(vm);
-			}
-
-			this.ScenarioSounds = new WpfObservableRangeCollection<ScenarioSoundSettingsViewModel>(scenarioSounds, true);
-			this.SelectedScenarioSound = ScenarioSounds.FirstOrDefault();
-
-			var generalEnv = allSounds.Where(x => x.ScenarioId == null).ToList();
-
-			_generalSounds = new WpfObservableRangeCollection<IEnvironmentSoundEditViewModel>(true);
-			foreach (var item in generalEnv)
-			{
-				IEnvironmentSoundEditViewModel soundVm;
-				if(item.FilePath.Contains("%team%"))
+				DeviceInformation device = null;
+				if (!this.SelectedOutputDevice.Empty() && _availableDevices.ContainsKey(this.SelectedOutputDevice))
 				{
-					soundVm = new EnvironmentSoundGroupEditViewModel(item, _playback);
-				}
-				else
-				{
-					soundVm = new EnvironmentSoundEditViewModel(item, _playback);
+					device = this._availableDevices[this.SelectedOutputDevice];
 				}
 
-				_generalSounds.Add(soundVm);
-			}
+				this._playback = new PlaybackGroupSystem((float)this.GeneralSoundLevel, device, false);
 
-			this.OnPropertyChanged("GeneralSounds");
+				var custom = await this._service.GetCustomScenarios(LanguageManager.Instance.CurrentLanguage.Name);
+				var scenarios = await this._service.GetSystemScenarios(LanguageManager.Instance.CurrentLanguage.Name);
+				var allScenario = scenarios.Union(custom).ToList();
+				var allSounds = await this._service.GetEnvironmentSoundsAll();
+
+				var scenarioSounds = new List<ScenarioSoundSettingsViewModel>();
+				foreach (var item in allScenario)
+				{
+					var scenarioSound = allSounds.Where(x => x.ScenarioId == item.Id).ToList();
+					var vm = new ScenarioSoundSettingsViewModel(this._service, item, _playback, scenarioSound);
+					scenarioSounds.Add(vm);
+				}
+
+				this.ScenarioSounds = new WpfObservableRangeCollection<ScenarioSoundSettingsViewModel>(scenarioSounds, true);
+				this.SelectedScenarioSound = ScenarioSounds.FirstOrDefault();
+
+				var generalEnv = allSounds.Where(x => x.ScenarioId == null).ToList();
+
+				_generalSounds = new WpfObservableRangeCollection<IEnvironmentSoundEditViewModel>(true);
+				foreach (var item in generalEnv)
+				{
+					IEnvironmentSoundEditViewModel soundVm;
+					if(item.FilePath.Contains("%team%"))
+					{
+						soundVm = new EnvironmentSoundGroupEditViewModel(item, _playback);
+					}
+					else
+					{
+						soundVm = new EnvironmentSoundEditViewModel(item, _playback);
+					}
+
+					_generalSounds.Add(soundVm);
+				}
+
+				this.OnPropertyChanged("GeneralSounds");
 			}
 			finally
 			{
