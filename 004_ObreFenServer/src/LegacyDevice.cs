@@ -208,16 +208,16 @@ namespace ObreFen.Server
                     var result = _udpPipeline.SendSync(datagram, _deviceLog);
                     if (result.Data == null || result.Data.Status.CriticalError())
                     {
-                        if (result.Data != null) break;
+                        if (result.Data != null) return false;
 
                         DeviceState = DeviceStateEnum.Failed;
-                        break;
+                        return false;
                     }
 
                     DeviceState = DeviceStateEnum.Ready;
                     var pData = result.Data.Data;
 
-                    while (pData.UnreadLength > 4)
+                    while (pData.UnreadLength >= 4)
                     {
                         var handle = pData.GetUInt16();
                         var pStatus = (DatagramStatus)pData.GetByte();

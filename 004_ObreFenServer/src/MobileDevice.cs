@@ -256,7 +256,11 @@ namespace ObreFen.Server
             var requestedTime = new DateTime(2000, 3, 1) + TimeSpan.FromSeconds(buffer.GetInt32());
             var cutOffDate = requestedTime.Truncate(TimeSpan.TicksPerMillisecond);
             var requestedSkip = buffer.GetUInt32();
-            var statsKey = _gameStatsCache.Keys.OrderBy(x => x).FirstOrDefault(x => x >= cutOffDate);
+            DateTime statsKey;
+            lock (_gameStatsCache)
+            {
+                statsKey = _gameStatsCache.Keys.OrderBy(x => x).FirstOrDefault(x => x >= cutOffDate);
+            }
 
             if (!_getHistStatResponses.ContainsKey(statsKey))
             {
@@ -323,9 +327,12 @@ namespace ObreFen.Server
             _gameProcessingStatus = ans.Data.Status == DatagramStatus.Ok ? DeviceGameProcessingStatus.Started : DeviceGameProcessingStatus.Stopped;
             var cutOffDate = startTime.ToUniversalTime().Truncate(TimeSpan.TicksPerMillisecond);
 
-            if (!_gameStatsCache.ContainsKey(cutOffDate))
+            lock (_gameStatsCache)
             {
-                _gameStatsCache.Add(cutOffDate, gameId);
+                if (!_gameStatsCache.ContainsKey(cutOffDate))
+                {
+                    _gameStatsCache.Add(cutOffDate, gameId);
+                }
             }
 
             return Result.GenerateSuccess();
@@ -447,7 +454,8 @@ namespace ObreFen.Server
         }
 
         
-        private static Dictionary<DateTime, Guid> _gameStatsCache = new Dictionary<DateTime, Guid>();
+        // Start times of this device's player's games, loaded from the database and added as games start.
+        private readonly Dictionary<DateTime, Guid> _gameStatsCache = new Dictionary<DateTime, Guid>();
 
         public bool _loadingCacheInProgress { get; private set; }
 
@@ -468,9 +476,12 @@ namespace ObreFen.Server
                     {
                         var cutOffDate = item.GameStartTime.ToUniversalTime().Truncate(TimeSpan.TicksPerMillisecond);
 
-                        if (!_gameStatsCache.ContainsKey(cutOffDate))
+                        lock (_gameStatsCache)
                         {
-                            _gameStatsCache.Add(cutOffDate, item.GameId);
+                            if (!_gameStatsCache.ContainsKey(cutOffDate))
+                            {
+                                _gameStatsCache.Add(cutOffDate, item.GameId);
+                            }
                         }
                     }
                     _loadingCacheInProgress = false;
@@ -484,12 +495,16 @@ namespace ObreFen.Server
             });
         }
 
-        public static GameStatisticData GetClosestToDate(DateTime input)
+        public GameStatisticData GetClosestToDate(DateTime input)
         {
-            var cutOffDate = _gameStatsCache.Keys.OrderBy(x => x).FirstOrDefault(x => x >= input);
-            if (cutOffDate == DateTime.MinValue) return null;
+            Guid statsId;
+            lock (_gameStatsCache)
+            {
+                var cutOffDate = _gameStatsCache.Keys.OrderBy(x => x).FirstOrDefault(x => x >= input);
+                if (cutOffDate == DateTime.MinValue) return null;
 
-            var statsId = _gameStatsCache[cutOffDate];
+                statsId = _gameStatsCache[cutOffDate];
+            }
 
             return GameStatisticData.First(x => x.GameId == statsId);
         }

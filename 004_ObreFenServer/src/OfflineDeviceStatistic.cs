@@ -32,7 +32,7 @@ namespace ObreFen.Server
 
         #region Статистика
 
-        public decimal Accuracy { get; private set; }
+        public decimal Accuracy => (decimal)HitsCount / (ShotsCount == 0 ? 1 : ShotsCount);
         public ushort DeathsCount { get; private set; }
         public ushort DeviceCapturingsCount { get; private set; }
         public ushort FragsCount { get; private set; }

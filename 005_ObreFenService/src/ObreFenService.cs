@@ -937,34 +937,50 @@ namespace ObreFen.Service
             });
         }
 
+        // A cache that is not built yet is left alone: TryCachePlayers builds it from the database.
         void InsertPlayerToCache(IPlayerDataContract playerDataContract)
         {
-            _cachedPlayers.Add(playerDataContract.Id, playerDataContract);
+            lock (_cachedPlayersLock)
+            {
+                if (_cachedPlayers != null)
+                {
+                    _cachedPlayers[playerDataContract.Id] = playerDataContract;
+                }
+            }
         }
 
         void UpdatePlayerInCache(PlayerData playerData)
         {
-            if (_cachedPlayers.ContainsKey(playerData.Id))
+            lock (_cachedPlayersLock)
             {
-                var oldPlayerContarct = _cachedPlayers[playerData.Id];
-                _cachedPlayers[oldPlayerContarct.Id] = new PlayerDataContract(playerData);
+                if (_cachedPlayers != null && _cachedPlayers.ContainsKey(playerData.Id))
+                {
+                    var oldPlayerContarct = _cachedPlayers[playerData.Id];
+                    _cachedPlayers[oldPlayerContarct.Id] = new PlayerDataContract(playerData);
+                }
             }
         }
 
         void DeletePlayerFromCache(int id)
         {
-            if (_cachedPlayers.ContainsKey(id))
+            lock (_cachedPlayersLock)
             {
-                _cachedPlayers.Remove(id);
+                if (_cachedPlayers != null && _cachedPlayers.ContainsKey(id))
+                {
+                    _cachedPlayers.Remove(id);
+                }
             }
         }
 
         void TryCachePlayers()
         {
-            if (_cachedPlayers == null || _cachedPlayersUpdateTime < DbManager.Instance.PlayerDatas.LastChangesTime)
+            lock (_cachedPlayersLock)
             {
-                _cachedPlayers = DbManager.Instance.PlayerDatas.GetList().ToDictionary(k => k.Id, v => (IPlayerDataContract)new PlayerDataContract(v));
-                _cachedPlayersUpdateTime = DbManager.Instance.PlayerDatas.LastChangesTime;
+                if (_cachedPlayers == null || _cachedPlayersUpdateTime < DbManager.Instance.PlayerDatas.LastChangesTime)
+                {
+                    _cachedPlayers = DbManager.Instance.PlayerDatas.GetList().ToDictionary(k => k.Id, v => (IPlayerDataContract)new PlayerDataContract(v));
+                    _cachedPlayersUpdateTime = DbManager.Instance.PlayerDatas.LastChangesTime;
+                }
             }
         }
 
@@ -972,23 +988,32 @@ namespace ObreFen.Service
         {
             return Task.Run(() =>
             {
-                TryCachePlayers();
-                return _cachedPlayers[playerId];
+                lock (_cachedPlayersLock)
+                {
+                    TryCachePlayers();
+                    return _cachedPlayers[playerId];
+                }
             });
         }
 
         public IPlayerDataContract[] GetPlayersSync()
         {
-            TryCachePlayers();
-            return _cachedPlayers.Values.ToArray();
+            lock (_cachedPlayersLock)
+            {
+                TryCachePlayers();
+                return _cachedPlayers.Values.ToArray();
+            }
         }
 
         public Task<IPlayerDataContract[]> GetPlayers()
         {
             return Task.Run(() =>
             {
-                TryCachePlayers();
-                return _cachedPlayers.Values.ToArray();
+                lock (_cachedPlayersLock)
+                {
+                    TryCachePlayers();
+                    return _cachedPlayers.Values.ToArray();
+                }
             });
         }
 
@@ -1426,6 +1451,7 @@ namespace ObreFen.Service
                             {
                                 player = DbManager.Instance.PlayerDatas.GetById(deviceStat.Player.Id);
                                 player.LastVisitDate = gameStatistic.GameStartTime;
+                                DbManager.Instance.PlayerDatas.Update(player);
                             }
                             var dbDeviceStat = new DeviceGameStatisticData()
                             {
@@ -1479,7 +1505,7 @@ namespace ObreFen.Service
                 catch (Exception ex)
                 {
                     DbManager.Instance.Database.Rollback();
-                    return Result.GenerateFail(string.Empty);
+                    return Result.GenerateFail(ex.Message);
                 }
             });
         }
@@ -2041,6 +2067,7 @@ namespace ObreFen.Service
         }
 
         DateTime _cachedPlayersUpdateTime = DateTime.MinValue;
+        readonly object _cachedPlayersLock = new object();
 
         #region Jobs of the WPF app (scenario freshness, history clean-up, offline statistics, device files and bonuses, venue sounds)
 

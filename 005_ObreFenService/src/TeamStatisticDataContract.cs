@@ -1,5 +1,6 @@
 namespace ObreFen.Service
 {
+	using System;
 	using System.Collections.Generic;
 	using System.Linq;
 
@@ -153,7 +154,7 @@ namespace ObreFen.Service
 		{
 			get
 			{
-				return decimal.Zero;
+				return Math.Min((decimal)HitsCount / (ShotsCount == 0 ? 1 : ShotsCount), 1m);
 			}
 		}
 

@@ -12,6 +12,7 @@ namespace ObreFen.WPF
     public class AuthenticationManager
     {
         private const string SALT = "UExBQ0VIT0xERVJfU0FMVA==";
+        private const int NEW_ITERATIONS = 100000;
         private readonly IObreFenService _service;
         private List<IUserDataContract> _users;
 
@@ -52,8 +53,8 @@ namespace ObreFen.WPF
 
             var user = Users.First(x => x.Login.ToLower() == login);
 
-            string tmpHash = HashPassword(password, 1000);
-            if (tmpHash != user.PasswordHash)
+            bool valid = user.PasswordHash.Contains('|') ? IsValidPassword(password, user.PasswordHash) : HashPassword(password, 1000) == user.PasswordHash;
+            if (!valid)
             {
                 return false;
             }
@@ -116,16 +117,19 @@ namespace ObreFen.WPF
                 return Result.GenerateFail(message);
             }
 
-            IResult result = await _service.AddUser(login, HashPassword(password), phoneNumber, role);
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            string passwordHash = Convert.ToBase64String(salt) + "|" + NEW_ITERATIONS + "|" + HashPassword(password, NEW_ITERATIONS, salt);
+            IResult result = await _service.AddUser(login, passwordHash, phoneNumber, role);
 
             _users = null;
             
             return result;
         }
 
-        private string HashPassword(string password, int iterations = 1000)
+        // Users added before the per-user salt have a bare hash made with the shared SALT and 1000 iterations.
+        private string HashPassword(string password, int iterations = 1000, byte[] salt = null)
         {
-            byte[] salt = Convert.FromBase64String(SALT);
+            salt = salt ?? Convert.FromBase64String(SALT);
 
             // Generate the hash
             Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(password, salt, iterations);

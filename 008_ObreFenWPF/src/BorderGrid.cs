@@ -12,12 +12,12 @@ namespace ObreFen.WPF
 
         protected override void OnRender(DrawingContext dc)
         {
+            base.OnRender(dc);
+
             if (ShowBorders)
             {
                 DrawBorders(dc);
             }
-
-            base.OnRender(dc);
         }
 
         private void DrawBorders(DrawingContext dc)

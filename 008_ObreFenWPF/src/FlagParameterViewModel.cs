@@ -114,6 +114,11 @@ namespace ObreFen.WPF
                 SetItemsSelected(typedSource.Value);
                 return true;
             }
+            if (newSource.TypeDescr.Equals(_source.TypeDescr) && newSource is IParameterContract<byte> byteSource)
+            {
+                SetItemsSelected(byteSource.Value);
+                return true;
+            }
             return false;
         }
 

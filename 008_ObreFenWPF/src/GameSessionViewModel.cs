@@ -153,31 +153,39 @@ namespace ObreFen.WPF
         private async void StopSession(bool navigateBack = false)
         {
             ModalController.Instance.ShowLoadingIndicator();
-
-            IFiscalStatisticDataContract fiscalStats = null;
-            IGameSessionStatisticDataContract gameSession = null;
-            if (!navigateBack)
+            try
             {
-                if (SettingsModel.Instance.ShowFiscalStatsAfterSessionEnd)
+                IFiscalStatisticDataContract fiscalStats = null;
+                IGameSessionStatisticDataContract gameSession = null;
+                if (!navigateBack)
                 {
-                    await Task.Run(() => fiscalStats = ModalController.Instance.ShowFiscalDataSessionFinish(GameSessionInfo.GameSessionStartTime.Date, GameSessionInfo.PlayersCount, GameSessionInfo.GameSessionDuration, GameSessionInfo.GamesCount));
+                    if (SettingsModel.Instance.ShowFiscalStatsAfterSessionEnd)
+                    {
+                        await Task.Run(() => fiscalStats = ModalController.Instance.ShowFiscalDataSessionFinish(GameSessionInfo.GameSessionStartTime.Date, GameSessionInfo.PlayersCount, GameSessionInfo.GameSessionDuration, GameSessionInfo.GamesCount));
+                    }
+                    else
+                    {
+                        fiscalStats = new AddFiscalStatisticViewModel("", GameSessionInfo.GameSessionStartTime.Date, GameSessionInfo.PlayersCount, GameSessionInfo.GameSessionDuration, GameSessionInfo.GamesCount);
+                    }
+                    gameSession = await _service.GetSessionStatistic(GameSessionInfo.GameSessionId);
                 }
-                else
-                {
-                    fiscalStats = new AddFiscalStatisticViewModel("", GameSessionInfo.GameSessionStartTime.Date, GameSessionInfo.PlayersCount, GameSessionInfo.GameSessionDuration, GameSessionInfo.GamesCount);
-                }
-                gameSession = await _service.GetSessionStatistic(GameSessionInfo.GameSessionId);
-            }
 
-            await _service.FinishCurrentGameSession(fiscalStats);
-            _gameStateController.FinishGameSession();
-            if (!navigateBack)
+                await _service.FinishCurrentGameSession(fiscalStats);
+                _gameStateController.FinishGameSession();
+                if (!navigateBack)
+                {
+                    var stats = await GameSessionStatisticViewModel.Create(gameSession, _service);
+                    _navigationController.NavigateGameStatsSessionView(new GameSessionStatisticNavigationArguments(stats));
+                }
+            }
+            catch (Exception ex)
             {
-                var stats = await GameSessionStatisticViewModel.Create(gameSession, _service);
-                _navigationController.NavigateGameStatsSessionView(new GameSessionStatisticNavigationArguments(stats));
+                ModalController.Instance.ShowOkMessage(LocalizationHelper.ErrorTitle, ex.Message);
             }
-
-            ModalController.Instance.HideLoadingIndicator();
+            finally
+            {
+                ModalController.Instance.HideLoadingIndicator();
+            }
         }
 
         private void OpenLastGameStats()
@@ -215,7 +223,7 @@ namespace ObreFen.WPF
         {
             if (_gameStateController.IsGameFinished && !_gameStateController.HasDevicesUnderControl)
             {
-                if (GameSessionInfo.GameSessionStarted)
+                if (GameSessionInfo?.GameSessionStarted == true)
                 {
                     StopSession(true);
                 }

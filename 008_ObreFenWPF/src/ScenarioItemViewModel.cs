@@ -287,7 +287,7 @@ namespace ObreFen.WPF
         private void FinishParam_ValueChanged(IParameterContractBase source)
         {
             var finishCondition = (source as IParameterContract<GameFinishConditionType>).Value;
-            if (finishCondition.HasFlag(GameFinishConditionType.PlayerTarget))
+            if (finishCondition.HasFlag(GameFinishConditionType.PlayerTarget) && _targetRole != null)
             {
                 _targetRole.IsVisible = true;
             }
@@ -295,7 +295,7 @@ namespace ObreFen.WPF
             {
                 _targetRole.IsVisible = false;
             }
-            if (finishCondition.HasFlag(GameFinishConditionType.FragsPlayer))
+            if (finishCondition.HasFlag(GameFinishConditionType.FragsPlayer) && _playerFragsPointParam != null)
             {
                 _playerFragsPointParam.IsVisible = true;
             }
@@ -303,7 +303,7 @@ namespace ObreFen.WPF
             {
                 _playerFragsPointParam.IsVisible = false;
             }
-            if (finishCondition.HasFlag(GameFinishConditionType.FragsTeam))
+            if (finishCondition.HasFlag(GameFinishConditionType.FragsTeam) && _teamFragsPointParam != null)
             {
                 _teamFragsPointParam.IsVisible = true;
             }

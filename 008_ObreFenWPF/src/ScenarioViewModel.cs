@@ -100,7 +100,11 @@ public class ScenarioViewModel : NavigationViewModel
                 SelectedScenario = _scenarioItems.FirstOrDefault();
             else
                 SelectedScenario = _scenarioItems.FirstOrDefault(x => x.Code == selectedScenarioCode);
-        });
+        }).ContinueWith(t =>
+        {
+            LogManager.ServerLog.Exception(t.Exception.GetBaseException());
+            ModalController.Instance.ShowOkMessage(LocalizationHelper.ErrorTitle, t.Exception.GetBaseException().Message);
+        }, TaskContinuationOptions.OnlyOnFaulted);
     }
 
     public WpfObservableRangeCollection<ScenarioItemViewModel> ScenarioItems

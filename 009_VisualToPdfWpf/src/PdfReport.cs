@@ -191,7 +191,7 @@ namespace VisualToPdf.Wpf
             return result;
         }
 
-        public static void ExportAsSinglePageVector_old(UIElement element, object dataContext, PageOrientation pageOrientation = PageOrientation.Portrait)
+        public static void ExportAsSinglePageVector_old(string pdfpath, UIElement element, object dataContext, PageOrientation pageOrientation = PageOrientation.Portrait)
         {
             // A4 size
             using (var pageStream = new MemoryStream())
@@ -232,8 +232,7 @@ namespace VisualToPdf.Wpf
                 package.Close();
 
                 pageStream.Seek(0, SeekOrigin.Begin);
-                string pdfpath = @"C:\test.xps";
-                using (FileStream f = new FileStream(@"C:\test.xps", FileMode.Create, FileAccess.Write))
+                using (FileStream f = new FileStream(pdfpath, FileMode.Create, FileAccess.Write))
                 {
                     pageStream.CopyTo(f);
                 }

@@ -36,7 +36,7 @@ namespace ObreFen.Server.Statistic
 		public DateTime CapturingStartTime { get; private set; }
 		public int CapturingPoints { get; set; }
 		public PhysicalAddress DeviceId => ((IDeviceContract)_device).MacAddress;
-		public decimal Accuracy { get; private set; }
+		public decimal Accuracy => (decimal)HitsCount / (ShotsCount == 0 ? 1 : ShotsCount);
 		public ushort DeathsCount { get; private set; }
 		public ushort DeviceCapturingsCount { get; private set; }
 		public ushort FragsCount { get; private set; }

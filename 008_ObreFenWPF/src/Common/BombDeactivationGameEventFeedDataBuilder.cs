@@ -1,6 +1,6 @@
 /*
  * Builds a "deactivated" feed entry for a device deactivation event, but only when the device is
- * not of the nuclear-case physical type; otherwise it returns null.
+ * of the nuclear-case physical type; otherwise it returns null.
  */
 using ObreFen.Common;
 using ObreFen.WPF.ViewModel;
@@ -11,9 +11,7 @@ namespace ObreFen.WPF.Common
     {
         public DeviceEventFeedData BuildIfApplicable(IDeviceStatisticUpdateContract update, IDeviceStatisticProvider deviceStats)
         {
-            // The device test is the reverse of the activation and explosion builders: a
-            // nuclear-case device makes this return null.
-            if (deviceStats.DeviceType.IsOfPhysicalType(DeviceType.NuclearCase) || update.EventType != GameEventType.DeviceDeactivation)
+            if (!deviceStats.DeviceType.IsOfPhysicalType(DeviceType.NuclearCase) || update.EventType != GameEventType.DeviceDeactivation)
             {
                 return null;
             }

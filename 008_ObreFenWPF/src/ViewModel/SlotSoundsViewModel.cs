@@ -177,6 +177,8 @@ namespace ObreFen.WPF.ViewModel
                 // the state is Ok.
                 if (localFile != null)
                 {
+                    // The cached entries are shared by every slot, so this slot's state goes on its own copy.
+                    localFile = new SoundFileInfo(localFile.LocalPath, localFile.Duration, localFile.WeaponType);
                     if (deviceFile == null)
                     {
                         state = SoundFileState.NotFound;
@@ -189,8 +191,6 @@ namespace ObreFen.WPF.ViewModel
                     {
                         state = SoundFileState.Ok;
                     }
-                    // This changes the shared static SoundFileInfo, so the state stays visible to
-                    // other instances until the next refresh.
                     localFile.SetState(state);
                     localFile.SetDeviceFileSize(deviceFile?.FileSize ?? 0);
                     joinedFiles.Add(localFile);

@@ -111,6 +111,7 @@ namespace ObreFen.Tests.Server
             var stats = game.ProcessStats(points).ToDictionary(x => x.PlayerId);
 
             Assert.Equal((5, 1, 1, 0, 0, 12), (stats[1].ShotsCount, stats[1].HitsCount, stats[1].FragsCount, stats[1].WoundsCount, stats[1].DeathsCount, stats[1].RatePoints));
+            Assert.Equal(0.2m, stats[1].Accuracy);
             Assert.Equal((0, 0, 0, 1, 1, -3), (stats[2].ShotsCount, stats[2].HitsCount, stats[2].FragsCount, stats[2].WoundsCount, stats[2].DeathsCount, stats[2].RatePoints));
         }
 

@@ -191,12 +191,18 @@ namespace ObreFen.Tests.Service
             Assert.Equal(exported, (await _service.GetGameStatistic(game.GameId)).LastGameServerExportTime.Value.ToUniversalTime());
             Assert.False((await _service.SaveGameStatisticExportTime(Guid.NewGuid(), exported)).Ok);
 
+            stored = await _service.GetGameStatistic(game.GameId);
             Assert.True((await _service.DeleteGameStatistic(game.GameId)).Ok);
             Assert.Null(await _service.GetGameStatistic(game.GameId));
             Assert.True((await _service.AddGameStatistic(stored)).Ok);
             Assert.Equal(3, (await _service.GetGameStatistic(game.GameId)).TeamsStatistic.Single().DevicesStatistic.Single().FragsCount);
+            Assert.Equal(start, (await _service.GetPlayer(player.Id)).LastVisitDate.ToUniversalTime());
             Assert.True((await _service.DeleteGameStatistic(game.GameId)).Ok);
             Assert.False((await _service.DeleteGameStatistic(game.GameId)).Ok);
+
+            Assert.True((await _service.PlayerDelete(player.Id)).Ok);
+            Assert.NotEmpty((await _service.AddGameStatistic(stored)).Message);
+            Assert.Null(await _service.GetGameStatistic(game.GameId));
         }
 
         [Fact]
